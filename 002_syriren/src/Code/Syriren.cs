@@ -1,0 +1,41 @@
+using System;
+using Syriren.Engine.Graphics;
+
+namespace Syriren
+{
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            ParamManager.ParseParams(args);
+
+            using (Syriren game = new Syriren())
+            {
+                game.Run();
+            }
+        }
+    }
+
+    public static class ParamManager
+    {
+        public static void ParseParams(string[] args)
+        {
+            for (int i = 0; i < args.Length; ++i)
+            {
+                if (args[i].ToLower() == "-windowed")
+                {
+                    Syriren.StartWindowed = true;
+                }
+                else if (args[i].ToLower().StartsWith("-scale="))
+                {
+                    string numStr = args[i].Substring("-scale=".Length);
+                    int num = Convert.ToInt32(numStr);
+                    if (num > 0)
+                    {
+                        Renderer.ForcedScale = (float)num;
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Syriren.Engine.Audio;
+using Syriren.Engine.Context;
+using Syriren.Engine.Graphics;
+using Syriren.Engine.Save;
+using Syriren.Engine.System;
+using Syriren.System.Input;
+namespace Syriren.Game.Menu
+{
+	// Token: 0x020007F4 RID: 2036
+	public class TitleScreen : Context
+	{
+		// Token: 0x06006677 RID: 26231
+		private readonly Vector2 TITLESCREEN_PRESSSTART_POS = new Vector2(192f, 151f);
+
+		// Token: 0x0400572E RID: 22318
+		private const string TITLESCREEN_LOGO = "Menu\\MainMenu\\wizorb_titlescreen";
+
+		// Token: 0x0400572F RID: 22319
+		private const string TITLESCREEN_PRESSSTART_TXT = "PRESS START";
+
+		// Token: 0x04005730 RID: 22320
+		private const float TITLESCREEN_FADE_DURACTION = 1f;
+
+		// Token: 0x04005731 RID: 22321
+		private Texture2D m_logoTxt;
+
+		// Token: 0x04005732 RID: 22322
+		private float m_fLocalTimer = 1f;
+
+		// Token: 0x04005733 RID: 22323
+		private bool m_bBlinkedOut;
+
+		// Token: 0x04005734 RID: 22324
+		private bool m_bRequestStart;
+
+		public TitleScreen()
+		{
+		}
+
+		public override void Init()
+		{
+			base.Init();
+			ContextManager contextManager = ContextManager.Singleton();
+			this.m_logoTxt = contextManager.LoadContent<Texture2D>(TITLESCREEN_LOGO);
+			contextManager.QuickSetDrapePos(0);
+		}
+
+		public override void Tick(GameTime gameTime)
+		{
+			if (this.m_bRequestStart)
+			{
+				if (SaveSystemBase.Singleton.Ready)
+				{
+					ContextManager contextManager = ContextManager.Singleton();
+					contextManager.SwitchToContext(typeof(MainMenu).AssemblyQualifiedName, 1.0, Color.Black);
+				}
+			}
+			else
+			{
+				base.Tick(gameTime);
+				this.m_fLocalTimer -= (float)gameTime.ElapsedGameTime.TotalSeconds;
+				if (this.m_fLocalTimer <= 0f)
+				{
+					this.m_fLocalTimer = TITLESCREEN_FADE_DURACTION;
+					this.m_bBlinkedOut = !this.m_bBlinkedOut;
+				}
+				if (InputManager.Singleton.IsButtonJustPressed(0, Buttons.Start))
+				{
+					this.PressedStart(InputManager.InputType.Gamepad1);
+					return;
+				}
+				if (InputManager.Singleton.IsKeyJustPressed(Keys.Enter) || InputManager.Singleton.IsMouseLeftJustClicked())
+				{
+					if (SaveSystemBase.Singleton.Ready)
+					{
+						this.PressedStart(InputManager.InputType.Keyboard);
+					}
+				}
+			}
+		}
+
+		public override void Uninit()
+		{
+			base.Uninit();
+		}
+
+		public override void Render()
+		{
+			base.Render();
+			Renderer renderer = Renderer.Singleton;
+			renderer.DrawTexture(this.m_logoTxt, Vector2.Zero, Vector2.Zero, Vector2.Zero, Vector2.Zero, Color.White);
+			if (!this.m_bBlinkedOut)
+			{
+				int font = 1;
+				Vector2 textPos = this.TITLESCREEN_PRESSSTART_POS;
+				textPos.X = textPos.X - renderer.MeasureString(font, TITLESCREEN_PRESSSTART_TXT).X / 2f;
+				renderer.DrawText(font, textPos, TITLESCREEN_PRESSSTART_TXT);
+			}
+		}
+
+		private void PressedStart(InputManager.InputType i_inputType)
+		{
+			GameInfo.Singleton.Players[0] = new GameInfo.PlayerInfo(i_inputType);
+			this.m_bBlinkedOut = false;
+			AudioManager.Singleton.PlaySound(50);
+			PlayerIndex playerIndex = GameInfo.Singleton.Players[0].m_controller.GetPlayerIndex();
+			if (!SaveSystemBase.Singleton.LoadedSave(playerIndex))
+			{
+				SaveSystemBase.Singleton.RequestLoad(GameInfo.Singleton.Save, playerIndex);
+			}
+			this.m_bRequestStart = true;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using Syriren.Game.Controller;
+
+namespace Syriren.Game.Controller
+{
+    class NetworkController : MainController
+    {
+        public NetworkController() { }
+    }
+}

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Syriren.Engine;
+using Syriren.Engine.Actor2d;
+using Syriren.Engine.Graphics.Playfield;
+using Syriren.Engine.Scene;
+
+namespace Syriren.Game.Spawner
+{
+    public class NPCSpawner : GameObject2d
+    {
+        List<GameObject2d> m_spawnNPCs = new List<GameObject2d>();
+
+        private const int NPCSPAWNER_MAX_NPCS = 50;
+
+        public NPCSpawner()
+        {
+        }
+
+        public override void Init()
+        {
+            base.Init();
+        }
+
+        public override void Load()
+        {
+            base.Load();
+        }
+
+        public override void Reset()
+        {
+            base.Reset();
+            m_spawnNPCs.Clear();
+            SpawnNPCs();
+        }
+
+        public override void Tick(GameTime gameTime)
+        {
+            base.Tick(gameTime);
+        }
+
+        public override void Render()
+        {
+            base.Render();
+        }
+
+        private void SpawnNPCs()
+        {
+            Scene2d scene2d = Scene2d.Active;
+
+            TileLayer collisions = scene2d.Playfield.CollisionLayer;
+            Vector2 size = collisions.Size * collisions.TileScale;
+
+            Rectangle rect = new Rectangle(0, 0, (int)size.X, (int)size.Y);
+
+            for (int i = 0; i < NPCSPAWNER_MAX_NPCS; i++)
+            {
+                GameObjectLayer.GameObjectData ctrlGo = new GameObjectLayer.GameObjectData("2d\\Actor2d\\NPC\\NPC1", false);
+
+                ctrlGo.m_gameObject.Position2D = SyrirenMath.GetRandom(rect);
+                m_spawnNPCs.Add(ctrlGo.m_gameObject);
+                scene2d.Playfield.GOLayer.AddGameObject(ctrlGo.m_gameObject);
+            }
+        }
+
+        void ReactivateNPC(GameObject2d i_npc)
+        {
+
+        }
+    }
+}
