@@ -11,20 +11,16 @@ using Syriren.Engine.System.Localisation;
 using Syriren.Engine.Scene;
 using Syriren.Engine.Scene.HUD;
 using Syriren.Engine.Messaging;
-using Syriren.Engine.Ressources;
 using Syriren.Engine.Context;
 using Syriren.Engine.Audio;
 using Syriren.Engine;
 using Syriren.Game.Actor;
 using Syriren.Game.Actor.Enemy;
 using Syriren.Game.Actor.Objects;
-using Syriren.Game.CTF;
 using Syriren.Game.Controller;
 using Syriren.Game.Data;
 using Syriren.Game.Menu;
 using Syriren.Game.Menu.Control;
-using Syriren.Game.Data.CTF;
-using Syriren.Game.Menu.FrontEnd;
 using Syriren.System.FSM;
 using LevelType = Syriren.Engine.Scene.Scene2d.LevelType;
 
@@ -279,9 +275,9 @@ namespace Syriren.Game.HUD
             m_magicHelper.Init();
             m_gameOverControl.Init();
 
-            LinkMessage(AIMessages.MSG_AI_GOT_SMASHED);
-            LinkMessage(AIMessages.MSG_AI_FREED);
-            LinkMessage(SyrirenMessages.MSG_GAMEOVER);
+            LinkMessage((int)MessageType.LoseBall);
+            LinkMessage((int)MessageType.AIFreed);
+            LinkMessage((int)MessageType.StopScrolling);
 
             ContextManager context = ContextManager.Singleton();
 
@@ -332,7 +328,7 @@ namespace Syriren.Game.HUD
 			m_keyTxt = context.LoadContent<Texture2D>(WIZORBHUD_KEY);
 
 			m_controller = GameInfo.Singleton.Players[0].m_controller;
-			bool bCyrusUsingKeyboard = m_controller.GetControllerType() >= eControllerType.KeyboardMouseGamepad && m_controller.GetControllerType() <= eControllerType.KeyboardMouseGamepadXbox;
+			bool bCyrusUsingKeyboard = m_controller.GetControllerType() >= Syriren.System.Input.InputManager.InputType.Keyboard1 && m_controller.GetControllerType() <= Syriren.System.Input.InputManager.InputType.Mouse;
 			if (bCyrusUsingKeyboard)
 			{
 				m_placeBallBubble = context.LoadContent<Texture2D>(LocManager.Singleton.GetString(262)); //HUD - Place ball bubble [Keyboard]
@@ -789,17 +785,17 @@ namespace Syriren.Game.HUD
 
             switch(i_messageType)
             {
-                case AIMessages.MSG_AI_GOT_SMASHED:
+                case (int)MessageType.LoseBall:
                     m_portraitAni.CurrentAnimation = (int)WizorbHUDAnimations.FailTakingBallDown;
                     m_portraitAni.CycleOnLastFrame = true;
                 break;
 
-                case AIMessages.MSG_AI_FREED:
+                case (int)MessageType.AIFreed:
                     m_portraitAni.CurrentAnimation = (int)WizorbHUDAnimations.WaveGiveBall;
                     m_portraitAni.CycleOnLastFrame = true;
                 break;
 
-                case SyrirenMessages.MSG_GAMEOVER:
+                case (int)MessageType.StopScrolling:
                     m_bGameOver = true;
                 break;
 
@@ -1098,7 +1094,7 @@ namespace Syriren.Game.HUD
 									{
 										GameInfo.Singleton.EndSequence = true;
 										
-										SendMessageAll(SyrirenMessages.MSG_PICKUP_SUCCESS_BANZAI, null);
+										SendMessageAll((int)MessageType.HideBalls, null);
 									}
 								}
                                 
@@ -1303,7 +1299,7 @@ namespace Syriren.Game.HUD
 			switch (i_stateStep)
             {
                 case FSM.StateStep.Init:
-                    SendMessageAll(SyrirenMessages.MSG_ALLMONSTERS_KILLED, null);
+                    SendMessageAll((int)MessageType.AllMonstersKilled, null);
 
                     m_success.Visible = true; 
                     m_success.CurrentAnimation = (int)WizorbAnimationText.TextSuccess_TextStart;

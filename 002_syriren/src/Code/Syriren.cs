@@ -9,7 +9,7 @@ namespace Syriren
         {
             ParamManager.ParseParams(args);
 
-            using (Syriren game = new Syriren())
+            using (SyrirenGame game = new SyrirenGame())
             {
                 game.Run();
             }
@@ -24,7 +24,7 @@ namespace Syriren
             {
                 if (args[i].ToLower() == "-windowed")
                 {
-                    Syriren.StartWindowed = true;
+                    SyrirenGame.StartWindowed = true;
                 }
                 else if (args[i].ToLower().StartsWith("-scale="))
                 {

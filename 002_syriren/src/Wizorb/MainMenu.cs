@@ -14,10 +14,8 @@ using Syriren.Engine.Graphics.Animations;
 using Syriren.Game.Menu.Control;
 using Syriren.Engine.Audio;
 using Syriren.Engine.Graphics.Font;
-using Syriren.Game.Particules;
 using Syriren.Engine.System.Localisation;
 using Syriren.Engine.System.Leaderboards;
-using Syriren.Engine.Tools;
 using Syriren.Engine.System.Popup;
 using Syriren.Engine.System;
 using Syriren.Engine.Save;
@@ -465,7 +463,7 @@ namespace Syriren.Game.Menu
                 case FSM.StateStep.Begin:
                     m_fCameraPos = 0f;
                     break;
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Update:
                     m_fsm.ChangeState(new FSM.State(StateShowTitleScreen));
                     break;
             }
@@ -477,7 +475,7 @@ namespace Syriren.Game.Menu
                 case FSM.StateStep.Begin:
                     m_fCameraPos = 1f;
                     break;
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Update:
                     m_fsm.ChangeState(new FSM.State(StateShowMainMenu));
                     break;
             }
@@ -802,7 +800,7 @@ namespace Syriren.Game.Menu
                         m_difficultyAnim.CurrentAnimation = (int)AnimDefinitions.IDLE;
                         m_difficultySetting.Select();
                         m_difficultySetting.CurrentAnimation = (int)AnimDefinitions.IDLE;
-                        m_difficultySetting.Value = (int)GameInfo.DifficultyEnum.NORMAL;
+                        m_difficultySetting.Value = (int)GameInfo.DifficultyLevels.Normal;
                         ActiveButtons = Buttons.A | Buttons.B;
                         m_currentState = MainMenuState.DifficultyIdle;
                         break;

@@ -14,6 +14,7 @@ namespace Syriren
             OverPlayfield,
 
             Count,
+            ActorVeryVeryGood = TopMost,
         }
 
         public const float RENDER_PRIORITY_RANGE = 0.2f;

@@ -53,6 +53,21 @@ namespace Syriren.Engine.System.Localisation
             m_strings = ContextManager.Singleton().LoadContent<List<string>>(LOCMANAGER_ROOT_PATH + i_sFilename);
         }
 
+        public enum TextIDs
+        {
+            BLANK = 319,
+            LEVEL_NAME,
+            POPUP_BACK_TO_MAP,
+            POPUP_QUIT_WORLD,
+            PATH_HOWTOPLAY_2DSCREENS,
+            PATH_HOWTOPLAY_2DSCREENS_KB,
+        }
+
+        public string GetString(uint i_stringID)
+        {
+            return GetString((int)i_stringID);
+        }
+
         public string GetString(int i_stringID)
         {
             if (i_stringID < m_strings.Count)

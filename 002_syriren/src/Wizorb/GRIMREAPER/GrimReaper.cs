@@ -9,12 +9,10 @@ using Syriren.Engine.Graphics;
 using Syriren.System.FSM;
 using Syriren.Game;
 using Syriren.System.Helper;
-using Syriren.Engine.Input;
 using Syriren.Game.Actor;
 using Syriren.Game.Actor.Projectiles;
 using FarseerPhysics.Dynamics;
 using Syriren.Game.Actor.Pickups;
-using Syriren.Audio;
 using Syriren.Engine.Audio;
 using Syriren.Engine.System.Achievements;
 

@@ -38,7 +38,10 @@ namespace Syriren.Engine.Scene
 			Level,
 			Boss,
 			Bonus,
-			Shop
+			Shop,
+			Frontend,
+			Editor,
+			BonusLevel = Bonus
 		}
 		
 		static private List<Scene2d> ms_opennedScenes = new List<Scene2d>();

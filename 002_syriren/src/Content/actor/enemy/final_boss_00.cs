@@ -15,9 +15,6 @@ using FarseerPhysics.Collision;
 using Syriren.Engine.Effects;
 using Syriren.Engine.Audio;
 using FarseerPhysics.Factories;
-using Syriren.System.PropertyParsing;
-using Syriren.System.SDKVersionizer;
-using Syriren.System.Encryption;
 using Syriren.Engine.System.Achievements;
 using FSM = Syriren.System.FSM;
 
@@ -167,7 +164,7 @@ namespace Syriren.Game.Actor
             {
                 Body l_otherBody = i_fixture.Body;
                 Projectile l_projectile = ((Projectile)l_otherBody.UserData);
-                if (l_projectile.ProjectileType == Projectile.EProjectileType.Shield)
+                if (l_projectile.ProjectileType == (int)Projectile.ProjectileTypes.Shield)
                 {
                     base.PostCollision(i_fixture, i_contact);
                 }

@@ -1,4 +1,3 @@
-using Syriren.Engine.Sprite;
 using Syriren.System.FSM;
 using Microsoft.Xna.Framework;
 using Syriren.Engine;

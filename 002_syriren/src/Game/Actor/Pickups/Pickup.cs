@@ -7,7 +7,6 @@ using Syriren.Engine.Effects;
 using PickupTypes = Syriren.Game.Actor.Pickups.PickupTypes;
 using Microsoft.Xna.Framework.Graphics;
 using Syriren.Game.Actor;
-using Syriren.Engine.Particles;
 using Syriren.System.Utilities;
 using Syriren.Engine.Audio;
 using FarseerPhysics.Collision.Shapes;

@@ -9,11 +9,7 @@ using Syriren.Engine.Scene.HUD;
 using Syriren.Engine;
 using Syriren.Engine.Effects;
 using Syriren.System.FSM;
-using Syriren.Engine.Physics;
-using Syriren.Game.Actors;
-using Syriren.Game.Logic;
 using Syriren.Engine.Audio;
-using Syriren.Game.Tile;
 using Syriren.Engine.Context;
 using Syriren.Game.Menu;
 

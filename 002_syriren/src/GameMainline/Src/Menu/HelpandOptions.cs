@@ -9,10 +9,7 @@ using Syriren.System.FSM;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Syriren.System.Input;
-using Syriren.System.Debug;
 using Syriren.Engine.Audio;
-using Syriren.Game.Collision;
-using Syriren.Game.Space;
 
 namespace Syriren.Game.Menu
 {

@@ -21,8 +21,10 @@ namespace Syriren.Game.Menu
         [Flags]
         public enum Buttons
         {
+            None = 0,
             A = 1,
-            B = 2
+            B = 2,
+            Accept = A
         };
         #region Menu assets
         private const string MENUBASE_BUTTON_A = "Menu\\ButtonA";
@@ -131,7 +133,7 @@ namespace Syriren.Game.Menu
                 l_renderer.DrawTexture(m_backgroundTxt, Vector2.Zero, Vector2.Zero, Vector2.Zero, Vector2.Zero, Color.White);
             }
 
-            bool l_bUseControllerButtons = (m_controller.GetControllerType() >= ControllerType.WiredWithJoystick && m_controller.GetControllerType() <= ControllerType.WirelessWithGamepad);
+            bool l_bUseControllerButtons = (m_controller.GetControllerType() >= Syriren.System.Input.InputManager.InputType.Joystick1 && m_controller.GetControllerType() <= Syriren.System.Input.InputManager.InputType.Joystick4);
 
             if ((m_bActiveButtons & Buttons.A) != 0)
             {

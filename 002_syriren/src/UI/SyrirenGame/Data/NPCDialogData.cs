@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Syriren.Game.Actor.Objects.Rune;
+using static Syriren.Game.Actor.Objects.Rune;
 using Syriren.Engine.System.Localisation;
 
 namespace Syriren.Game.Data
@@ -31,6 +31,11 @@ namespace Syriren.Game.Data
             ChildRed,
             ChildYellow,
             Cow,
+            Npc01 = Unknown,
+            Npc02 = Barman,
+            MayorRescuable = Mayor,
+            RampBuilder = Mason,
+            Builder = Mason,
         }
 
         public const int DIA_NO_LINE = -1;

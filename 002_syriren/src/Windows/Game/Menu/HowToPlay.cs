@@ -3,14 +3,12 @@ using System.Linq;
 using System.Text;
 using Syriren.Engine.Context;
 using Syriren.Engine.Graphics.Animations;
-using Syriren.Engine.Input;
 using Syriren.Engine.Graphics;
 using Syriren.Engine;
 using Microsoft.Xna.Framework;
 using Syriren.Engine.System.Localisation;
 using Syriren.System.Input;
 using Syriren.Game.Menu.Control;
-using Syriren.Game.SaveLoad;
 using Syriren.Engine.System.Popup;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -50,7 +48,7 @@ namespace Syriren.Game.Menu
             base.Init();
 
             m_slides = new Texture2D[HOWTOPLAY_SLIDES_CONTROLLER.Length];
-            bool l_bUsesController = m_controller.GetControllerType() >= PlayerController.ControllerType.Xbox360_PC && m_controller.GetControllerType() <= PlayerController.ControllerType.PS3_PC;
+            bool l_bUsesController = m_controller.GetControllerType() >= InputManager.InputType.Joystick1 && m_controller.GetControllerType() <= InputManager.InputType.Joystick4;
             for (int i = 0; i < HOWTOPLAY_SLIDES_CONTROLLER.Length; i++)
             {
                 if (l_bUsesController == false && HOWTOPLAY_SLIDES_CONTROLLER[i] == true)

@@ -5,12 +5,10 @@ using Syriren.Engine;
 using Syriren.Engine.Audio;
 using Syriren.Engine.Graphics;
 using Syriren.Engine.Scene;
-using Syriren.Engine.Core;
 using Syriren.Game.Controller;
 using Syriren.Game.HUD;
 using Syriren.System;
 using Syriren.System.Input;
-using Syriren.System.File;
 using Syriren.System.FSM;
 using Syriren.System.Helper;
 using Syriren;
@@ -18,7 +16,6 @@ using Syriren.Engine.System;
 using FarseerPhysics.Dynamics;
 using FarseerPhysic = FarseerPhysics.Factories;
 using FarseerPhysics.Collision;
-using FarseerPhysics.SpriteBatchExtension;
 using FarseerPhysics.Collision.Shapes;
 
 namespace Syriren.Game.Actor

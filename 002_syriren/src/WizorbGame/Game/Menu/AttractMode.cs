@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Syriren.System.FSM;
-using Syriren.Engine.SceneGraph.TopDestiny;
-using Syriren.Engine.SceneGraph;
 using Syriren.Engine.Audio;
 using Microsoft.Xna.Framework.Input;
 using Syriren.System.Input;

@@ -8,8 +8,6 @@ using Syriren.Engine.Graphics.Animations;
 using Syriren.Engine;
 using Syriren.Engine.Audio;
 using Syriren.Engine.Save;
-using Syriren.Engine.SceneGraph.TopDestiny;
-using Syriren.Engine.SceneGraph;
 
 namespace Syriren.Game.Menu
 {

@@ -4,27 +4,17 @@ using Microsoft.Xna.Framework.Media;
 
 using Syriren;
 using Syriren.Engine;
-using Syriren.Engine.System.Messaging;
 using Syriren.Engine.Context;
 using Syriren.Engine.Graphics;
-using Syriren.Engine.System.FSM;
 using Syriren.Engine.Audio;
-using Syriren.Engine.Content;
 using Syriren.Engine.Graphics.Animations;
 using Syriren.Engine.Scene;
-using Syriren.Engine.Scene.Map2d;
-using Syriren.Engine.System.Animation;
-using Syriren.Engine.Utils;
 using Syriren.System.FSM;
 using Syriren.System.Input;
-using Syriren.Engine.System.Messaging.DelayedMessageManager;
-using Syriren.Platform.XNA;
 using Syriren.Game.Controller;
 using System.Xml.Serialization;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Collision.Shapes;
-using Syriren.Game.GameFSM;
-using Syriren.Game.Actor.Enemies;
 using System.ComponentModel;
 
 
@@ -92,9 +82,9 @@ namespace Syriren.Game.Actor.Objects
                 {
                     TileActorPlayer player = (TileActorPlayer)obj;
 
-                    if (player.Direction == TileActor2d.DIRECTION.UP)
+                    if (player.Direction == TileActor.PlayerDirection.Up)
                     {
-                        SendMessage(player, MESSAGE.MSG_ENTER, null);
+                        SendMessage(player, (int)MessageType.Trigger, null);
 
                         m_fsm.ChangeState(StateOpen);
                     }

@@ -5,16 +5,12 @@ using Syriren.Game.Actor.Objects;
 using Syriren.Engine.Save;
 using Syriren.System.Input;
 using Syriren.Engine.Audio;
-using Syriren.Engine.Handlers;
 using Syriren.Engine.Context;
-using Syriren.Game.Actor.Enemies;
-using Syriren.Engine.Context.Scene;
 using Syriren.Engine.Scene;
 using Syriren.Engine.System.Leaderboards;
 using Syriren.Engine.System.Achievements;
 using Syriren.Engine.System.Localisation;
 using Syriren.Engine.Graphics;
-using Syriren.Engine.Utils;
 
 
 namespace Syriren.Game

@@ -27,7 +27,8 @@ namespace Syriren.Game.Data
             House1,     //9
             House2,     //10
             Count,
-            None
+            None,
+            Ramp = None
         };
         public struct VillageLayerInfo
         {
@@ -213,12 +214,12 @@ namespace Syriren.Game.Data
                                 if (go is NPC)
                                 {
                                     NPC npc = (NPC)go;
-                                    System.Console.WriteLine(string.Format("[VillageState] NPC '{0}' is active: {1}", name, npc.Active));
+                                    global::System.Console.WriteLine(string.Format("[VillageState] NPC '{0}' is active: {1}", name, npc.Active));
                                 }
                             }
                             else
                             {
-                                System.Console.WriteLine("[WARNING!] Could not set active state to '" + bRepaired + "' for object: " + name + ". Object was not found in the scene (Peasant, BarMan, etc.)");
+                                global::System.Console.WriteLine("[WARNING!] Could not set active state to '" + bRepaired + "' for object: " + name + ". Object was not found in the scene (Peasant, BarMan, etc.)");
                             }
                         }
                     }
@@ -234,7 +235,7 @@ namespace Syriren.Game.Data
                             }
                             else
                             {
-                                System.Console.WriteLine("[WARNING!] Could not set active state to '" + !bRepaired + "' for object: " + name + ". Object was not found in the scene (Peasant, BarMan, etc.)");
+                                global::System.Console.WriteLine("[WARNING!] Could not set active state to '" + !bRepaired + "' for object: " + name + ". Object was not found in the scene (Peasant, BarMan, etc.)");
                             }
                         }
                     }

@@ -5,19 +5,15 @@ using Microsoft.Xna.Framework;
 using Syriren.Engine;
 using Syriren.Engine.DialogSystem;
 using Syriren.Engine.Graphics;
-using Syriren.Engine.Graphics.Particle;
 using Syriren.Engine.Graphics.Playfield;
-using Syriren.Engine.GUI;
 using Syriren.Engine.Scene;
 using Syriren.Engine.System;
 using Syriren.Engine.System.Localisation;
 using Syriren.Game.Actor.Objects;
-using Syriren.Game.Collision;
 using Syriren.Game.Controller;
 using Syriren.Game.Data;
 using Syriren.System.FSM;
 using Syriren.Engine.Audio;
-using Syriren.Game.Visual;
 using Syriren.Engine.System.Achievements;
 using Syriren.Game.Shop;
 
@@ -389,8 +385,8 @@ namespace Syriren.Game.Actor
                     if (data.m_gameObject is TileActorPlayer)
                     {
                         TileActorPlayer player = (TileActorPlayer)data.m_gameObject;
-                        AchievementManager.Singleton.UnlockAchievement((int)AchievementManager.Achievements.
-                            CompleteAllRepairs);
+                        AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.
+                            GoodSamaritan);
                         player.StartAllRepairedSequence();
                     }
                 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Syriren.Engine;
-using Syriren.Engine.Actor2d;
 using Syriren.Engine.Graphics.Playfield;
 using Syriren.Engine.Scene;
 

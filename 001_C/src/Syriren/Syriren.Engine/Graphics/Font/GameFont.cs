@@ -6,9 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Syriren.Engine.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Syriren.Engine.Context;
-using Syriren.ToolManagement.ResourceManagement;
-using Syriren.Engine.System.PropertyManagement;
-using Syriren.Engine.CustomComponent;
 
 namespace Syriren.Engine.Graphics.Font
 {

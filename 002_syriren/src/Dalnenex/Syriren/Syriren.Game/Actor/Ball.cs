@@ -15,7 +15,6 @@ using Syriren.Game.Actor.Objects;
 using FarseerPhysics.Dynamics.Contacts;
 using Syriren.Engine.Messaging;
 using FarseerPhysics.Collision;
-using Syriren.Game.Particules;
 using Syriren.Engine.System.Achievements;
 
 namespace Syriren.Game.Actor

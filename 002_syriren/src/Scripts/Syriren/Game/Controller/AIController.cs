@@ -5,14 +5,10 @@ using Syriren.Game.Actor.Pickups;
 using Syriren.Game.Actor.Projectiles;
 using Syriren.Engine;
 using Syriren.Engine.Scene;
-using Syriren.Engine.System.Resource;
 using Syriren.Engine.Graphics;
-using Syriren.Engine.Graphics.Animation;
 using Syriren.Engine.Audio;
 using Syriren.System.FSM;
 using Syriren.System.Helper;
-using Syriren.Engine.System.Input;
-using Syriren.System.Pool;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Syriren.Game.Controller

@@ -159,7 +159,7 @@ namespace Syriren.Game.Actor.Enemy
                     Animator.CurrentAnimation = (int)SlimeAnimations.DEATH;
                     Animator.CycleOnLastFrame = true;
                     AudioManager.Singleton.PlaySound(34); // Slime death
-                    SendMessageAll((int)MessageTypes.SLIME_DEAD, null);
+                    SendMessageAll((int)MessageType.SlimeDeath, null);
                     break;
             }
         }

@@ -9,7 +9,6 @@ using Syriren.Engine.Scene;
 using Syriren.Engine.Scene.HUD;
 using Syriren.Engine.Messaging;
 using Syriren.Game.Controller;
-using Syriren.Game.Messages;
 using Syriren.Engine;
 using Syriren.Engine.Graphics.Animations;
 using Syriren.Game.Menu.Control;
@@ -214,7 +213,7 @@ namespace Syriren.Game.Menu
                     Vector2 l_pos = INVENTORY_CHARM_TEXT_POS;
                     for (int i = 0; i < m_charmText.Length; i++)
                     {
-                        renderer.DrawText((uint)Renderer.Fonts.Arial7, l_pos, m_charmText[i], INVENTORY_CHARM_TEXT_COLOR);
+                        renderer.DrawText((int)FontData.FontType.FontType_Game, l_pos, m_charmText[i], INVENTORY_CHARM_TEXT_COLOR);
                         l_pos += INVENTORY_CHARM_TEXT_SPACING;
                     }
 
@@ -222,8 +221,8 @@ namespace Syriren.Game.Menu
                     {
                         // Level box textures
                         renderer.DrawTexture(m_levelBox, Vector2.Zero, Vector2.Zero, INVENTORY_LEVEL_BOX_POS, Vector2.Zero, Color.White);
-                        renderer.DrawText((uint)Renderer.Fonts.Arial7, INVENTORY_LEVEL_BOX_TEXT_POS, LocManager.Singleton.GetString((uint)LocManager.TextIDs.LEVEL_NAME), INVENTORY_CHARM_TEXT_COLOR);
-                        renderer.DrawTextAligned((uint)Renderer.Fonts.Arial7, INVENTORY_LEVEL_BOX_TEXTID_POS, m_currentLevel, INVENTORY_CHARM_TEXT_COLOR, Renderer.Alignement.Right);
+                        renderer.DrawText((int)FontData.FontType.FontType_Game, INVENTORY_LEVEL_BOX_TEXT_POS, LocManager.Singleton.GetString((uint)LocManager.TextIDs.LEVEL_NAME), INVENTORY_CHARM_TEXT_COLOR);
+                        renderer.DrawTextAligned((int)FontData.FontType.FontType_Game, INVENTORY_LEVEL_BOX_TEXTID_POS, m_currentLevel, INVENTORY_CHARM_TEXT_COLOR, Renderer.Alignement.Right);
                     }
                 }
             }
@@ -232,7 +231,7 @@ namespace Syriren.Game.Menu
         private void SelectMenuItem(MenuOptions i_menuSelected)
         {
             GameHUD l_hud = Scene2d.Active.HUD;
-            AudioManager.Singleton.PlaySound((uint)SoundIDs.INVENTORY_SELECT);
+            AudioManager.Singleton.PlaySound((int)SoundIDs.INVENTORY_SELECT);
 
             switch (i_menuSelected)
             {
@@ -245,7 +244,7 @@ namespace Syriren.Game.Menu
                     break;
 
                 case MenuOptions.UseAmulets:
-                    MessageSystem.Singleton().SendMessage(null, (uint)MessageIDs.AMULETS_USED, null);
+                    l_hud.SendMessageAll((int)Syriren.Game.Actor.MessageType.StartChildBeam, null);
                     GameInfo.Singleton.AmuletCharged = false;
                     if (l_hud != null)
                     {
@@ -332,7 +331,7 @@ namespace Syriren.Game.Menu
 
         public void Show()
         {
-            AudioManager.Singleton.PlaySound((uint)SoundIDs.INVENTORY_SHOW);
+            AudioManager.Singleton.PlaySound((int)SoundIDs.INVENTORY_SHOW);
             m_fPreviousDimVolume = AudioManager.Singleton.MusicDimVolume;
             AudioManager.Singleton.MusicDimVolume = INVENTORY_PAUSE_DIM_VOLUME;
 
@@ -348,7 +347,7 @@ namespace Syriren.Game.Menu
             m_selectionControl.Items[3].Hidden = l_bShowExitWithoutSave;
             m_selectionControl.Items[4].Hidden = l_bShowExitWithoutSave == false;
 
-            m_selectionControl.MoveSound = (uint)SoundIDs.INVENTORY_MOVE;
+            m_selectionControl.MoveSound = (int)SoundIDs.INVENTORY_MOVE;
             m_selectionControl.RefreshPositioning();
             m_selectionControl.Reset();
 

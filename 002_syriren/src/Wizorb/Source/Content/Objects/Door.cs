@@ -2,10 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using Syriren.Engine;
-using Syriren.Engine.Object;
 using Syriren.Engine.Graphics;
-using Syriren.Engine.Types;
-using Syriren.Engine.Graphics.Animation;
 using Syriren.Engine.Messaging;
 using Syriren.Engine.Context;
 using Syriren.Engine.Scene;
@@ -15,8 +12,6 @@ using Syriren.Engine.Audio;
 using Syriren.System.FSM;
 
 using Syriren.Game.Data;
-using Syriren.Game.Gameplay;
-using Syriren.Game.UI;
 
 using System.Xml.Serialization;
 
@@ -24,7 +19,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using EasyPackage;
 
 namespace Syriren.Game.Actor.Objects
 {    
@@ -220,13 +214,13 @@ namespace Syriren.Game.Actor.Objects
             base.ProcessMessage(i_sender, i_messageType, i_param);
 
 			// Opening
-			if(i_messageType == Messages.OPEN)
+			if(i_messageType == (int)MessageType.Open)
 			{
 				AudioManager.Singleton.PlaySound(SfxEnums.GATE_OPENING);
 				m_fsm.ChangeState(new FSM.State(StateOpen));
 			}
 			// Warping ball back
-			else if(i_messageType == Messages.WARP)
+			else if(i_messageType == (int)MessageType.Warp)
 			{				
 			    // This is coming from a upstream door => Open handles capturing / downstream 
                 // door => This one
@@ -359,7 +353,7 @@ namespace Syriren.Game.Actor.Objects
                                 {
                                     WarpMessageInfo info = new WarpMessageInfo();
                                     info.m_object = m_capturedBall;
-                                    m_warpTo.GetLink().ProcessMessage(this, Messages.WARP, info);
+                                    m_warpTo.GetLink().ProcessMessage(this, (int)MessageType.Warp, info);
                                     m_capturedBall = null;
                                     m_fsm.ChangeState(new FSM.State(StateOpen));
                                 }

@@ -21,16 +21,16 @@ using Syriren.System.Stats;
 
 namespace Syriren
 {
-	public class Syriren : global::Microsoft.Xna.Framework.Game
+	public class SyrirenGame : global::Microsoft.Xna.Framework.Game
 	{
 		[DllImport("user32.dll", EntryPoint = "MessageBox", CharSet = CharSet.Auto)]
 		public static extern uint MessageBox(IntPtr hWnd, string text, string caption, uint type);
 
-		public Syriren()
+		public SyrirenGame()
 		{
 			this.m_content = new ContentManager(this.Services, "Content");
 			this.m_contextManager = new ContextManager(this);
-			this.m_renderer = Renderer.CreateSingleton(this, Syriren.StartWindowed);
+			this.m_renderer = Renderer.CreateSingleton(this, SyrirenGame.StartWindowed);
 			this.m_inputManager = new InputManager(this);
 			this.m_renderer.IsMouseVisible = false;
 		}

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Syriren.System.FSM;
-using Syriren.Engine.SceneGraph.PhysicsModule;
 using Syriren.Engine;
 using Syriren.Engine.Graphics.Playfield;
 using Syriren.Engine.Audio;

@@ -8,7 +8,6 @@ using Syriren.Engine.Graphics.Animations;
 using Syriren.Engine.Audio;
 using Syriren.Game.Controller;
 using Syriren.Engine.System.Localisation;
-using Syriren.Engine.System.Logging;
 
 
 namespace Syriren.Game.Menu.Control

@@ -4,10 +4,7 @@ using Microsoft.Xna.Framework.Input;
 using Syriren.Engine;
 using Syriren.Engine.Context;
 using Syriren.Engine.Graphics;
-using Syriren.Engine.GUI.Element;
-using Syriren.Engine.Region;
 using Syriren.Engine.Scene;
-using Syriren.Engine.Sound;
 using Syriren.Game.Controller;
 
 namespace Syriren.Game.Menu.Control
@@ -116,8 +113,8 @@ namespace Syriren.Game.Menu.Control
 			}
 
             PlayerController playerController = GameInfo.Singleton.Players[0].m_controller;
-            if (playerController.GetControllerType() >= PlayerController.ControllerTypes.Controller_None
-            && playerController.GetControllerType() <= PlayerController.ControllerTypes.Controller_WiiMote)
+            if (playerController.GetControllerType() >= Syriren.System.Input.InputManager.InputType.Joystick1
+            && playerController.GetControllerType() <= Syriren.System.Input.InputManager.InputType.Joystick4)
             {
                 m_boxAEnabled = cm.LoadContent<Texture2D>(MAGIC_BASE_PATH + MAGIC_BOX_A_ENABLED);
                 m_boxADisabled = cm.LoadContent<Texture2D>(MAGIC_BASE_PATH + MAGIC_BOX_A_DISABLED);

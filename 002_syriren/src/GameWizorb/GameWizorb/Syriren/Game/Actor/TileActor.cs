@@ -4,28 +4,17 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Audio;
 using FarseerPhysics.Dynamics;
 using Syriren.Engine;
 using Syriren.System.FSM;
 using Syriren.Engine.Scene;
-using Syriren.Engine.Resources;
 using Syriren.Engine.Graphics;
-using Syriren.Engine.Collision;
-using Syriren.Engine.Graphics.Lighting;
 using Syriren.Engine.Messaging;
 using Syriren.Engine.Graphics.Playfield;
-using Syriren.Engine.Graphics.Animation2d;
-using Syriren.Engine.Graphics.Material;
-using Syriren.Engine.Graphics.PostEffects;
 using FarseerPhysics.Collision;
 using System.ComponentModel;
-using Syriren.Engine.Particles;
 using Syriren.Engine.Audio;
-using Syriren.Engine.Graphics.SpriteNode;
-using Syriren.System.Widgets;
-using Syriren.System.DataBank;
 
 namespace Syriren.Game.Actor
 {

@@ -1,17 +1,10 @@
 using Microsoft.Xna.Framework;
 using Syriren.Engine;
 using Syriren.Engine.Scene;
-using Syriren.Engine.System.Resource;
 using Syriren.Engine.Graphics;
-using Syriren.Engine.Graphics.Animation;
 using Syriren.Engine.Audio;
 using Syriren.System.FSM;
 using Syriren.System.Helper;
-using Syriren.Engine.Graphics.Emitter;
-using Syriren.Engine.System.Input;
-using Syriren.System.Pool;
-using Syriren.Physics;
-using Syriren.Engine.System.Graphics;
 using Syriren.Engine.System;
 using Syriren.Game.Actor.Pickups;
 

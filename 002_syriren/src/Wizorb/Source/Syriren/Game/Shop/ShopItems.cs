@@ -113,7 +113,11 @@ namespace Syriren.Game.Shop
 			JewelCrown,
 			Count,
 			Key,
-			Rampart
+			Rampart,
+			WheelIconFood = Key,
+			WheelIconHearts = ExtraLife,
+			WheelIconMagic = BigPotion,
+			WheelIconKeep = Rampart
 		}
 	}
 }

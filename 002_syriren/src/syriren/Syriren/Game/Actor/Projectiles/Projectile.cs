@@ -23,6 +23,11 @@ namespace Syriren.Game.Actor.Projectiles
 			Tornado,		// friendly
 			Energy,			// enemy
 			DeathLaser,		// enemy Magikill
+			Glue,
+			ShrinkPaddle,
+			Steal,
+			DeathBall,
+			Shield,
 		}
 
 		private CircleShape m_dynamicShape;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -11,7 +10,6 @@ using Syriren.Engine;
 using Syriren.Engine.Audio;
 using Syriren.Engine.Save;
 using Syriren.Engine.Scene;
-using Syriren.Engine.Helper;
 using Syriren.Engine.Context;
 using Syriren.Engine.Graphics;
 using Syriren.Engine.Controller;
@@ -19,7 +17,6 @@ using Syriren.Engine.DialogSystem;
 using Syriren.Game.Actor.Objects;
 using Syriren.System.Input;
 using Syriren.System.FSM;
-using Syriren.System.Extensions;
 using Syriren.Engine.System.Localisation;
 using Syriren.Game.Controller;
 using Syriren.Game.Data;
@@ -109,7 +106,7 @@ namespace Syriren.Game.Actor
 				if (data.m_gameObject is NPC)
 				{
 					NPC npc = (NPC)data.m_gameObject;
-					if (npc.NPCType == (int)NPC.NPCTypes.CityMayor)
+					if (npc.NPCType == (int)NPCDialogData.NPCType.Mayor)
 					{
 						return npc;
 					}
@@ -494,7 +491,7 @@ namespace Syriren.Game.Actor
 
 							GameInfo gameInfo = GameInfo.Singleton;
 
-							int numJustSaved = NPCDialogData.JustSavedASacredChild();
+							Rune.Colors numJustSaved = NPCDialogData.JustSavedASacredChild();
 							if (numJustSaved != Rune.Colors.Count)
 							{
 								for (int index = 0; index < 4; index++)

@@ -1,23 +1,16 @@
 using System;
 using Microsoft.Xna.Framework;
-using Syriren.Engine.Resources;
-using Syriren.Engine.Graphics.Animation2d;
 using Syriren.Engine.Scene;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using System.ComponentModel;
 using Syriren.Engine;
 using Syriren.Engine.Messaging;
-using Syriren.Engine.Graphics.SpriteNode;
 using Syriren.System.FSM;
 using Syriren.Engine.Graphics.Playfield;
-using Syriren.Engine.Collision;
 using FarseerPhysics.Collision;
-using Syriren.Game.Consumable;
 using Syriren.Game.Actor.Projectiles;
 using Syriren.Engine.Audio;
-using Syriren.Game.Effects;
-using Syriren.Game.Spell;
 
 namespace Syriren.Game.Actor
 {

@@ -25,7 +25,7 @@ namespace Syriren.Game.Actor.Enemy
 		public override void Reset()
 		{
 			base.Reset();
-			this.m_fTeleportTimer = (float)global::Syriren.Engine.SyrirenMath.GetRandom(2, 5);
+			this.m_fTeleportTimer = (float)global::Syriren.SyrirenMath.GetRandom(2, 5);
 			base.m_fsm.SetState(new global::Syriren.System.FSM.FSM.State(this.StateIdle));
 		}
 
@@ -106,14 +106,14 @@ namespace Syriren.Game.Actor.Enemy
 				float num = 0f;
 				if (base.Position.Y >= 160f)
 				{
-					num = (float)global::Syriren.Engine.SyrirenMath.GetRandom(225, 315);
+					num = (float)global::Syriren.SyrirenMath.GetRandom(225, 315);
 				}
 				else
 				{
-					num = (float)global::Syriren.Engine.SyrirenMath.GetRandom(0, 360);
+					num = (float)global::Syriren.SyrirenMath.GetRandom(0, 360);
 				}
 				float radians = MathHelper.ToRadians(num);
-				base.SetMoveSpeed(global::Syriren.Engine.SyrirenMath.Vector2FromAngle(radians) * 15f);
+				base.SetMoveSpeed(global::Syriren.SyrirenMath.Vector2FromAngle(radians) * 15f);
 				return;
 			}
 			case global::Syriren.System.FSM.FSM.StateStep.Update:
@@ -160,7 +160,7 @@ namespace Syriren.Game.Actor.Enemy
 				}
 				break;
 			case global::Syriren.System.FSM.FSM.StateStep.End:
-				this.m_fTeleportTimer = (float)global::Syriren.Engine.SyrirenMath.GetRandom(2, 5);
+				this.m_fTeleportTimer = (float)global::Syriren.SyrirenMath.GetRandom(2, 5);
 				base.BodyComponent.Enabled = true;
 				this.ShowShadow = true;
 				break;

@@ -1,0 +1,32 @@
+// Stand-in for Farseer Physics, written from the game's callers (not from Farseer's source).
+// A touching pair of fixtures. Manifold is a public field so that callers can edit its normal.
+
+using FarseerPhysics.Collision;
+
+namespace FarseerPhysics.Dynamics.Contacts
+{
+    public class Contact
+    {
+        public Manifold Manifold;
+
+        internal Contact(Fixture fixtureA, Fixture fixtureB)
+        {
+            FixtureA = fixtureA;
+            FixtureB = fixtureB;
+            Enabled = true;
+        }
+
+        public Fixture FixtureA { get; private set; }
+
+        public Fixture FixtureB { get; private set; }
+
+        /// <summary>False when an OnCollision handler vetoed the contact this step: no response.</summary>
+        public bool Enabled { get; set; }
+
+        /// <summary>The other fixture of the pair.</summary>
+        public Fixture GetOther(Fixture fixture)
+        {
+            return fixture == FixtureA ? FixtureB : FixtureA;
+        }
+    }
+}
