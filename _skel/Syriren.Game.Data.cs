@@ -8,7 +8,7 @@ namespace Syriren.Game.Data
 {
     public enum LocID
     {
-        achCyrusSuperStar, achDescCyrusSuperStar, achNoBubbleWrap, achDescNoBubbleWrap, achMyPreciousss, achDescMyPreciousss,
+        achCyrusSuperStar = 283, achDescCyrusSuperStar, achNoBubbleWrap, achDescNoBubbleWrap, achMyPreciousss, achDescMyPreciousss,
         achInfiniteLoop, achDescInfiniteLoop, achInOneGulp, achDescInOneGulp, achFromTheGrave, achDescFromTheGrave,
         achCharmed, achDescCharmed, achTelekinesis, achDescTelekinesis, achFilthyRich, achDescFilthyRich,
         achGoodSamaritan, achDescGoodSamaritan, achKingdomSavior, achDescKingdomSavior, achPrivateDetective, achDescPrivateDetective,

@@ -10,7 +10,7 @@ namespace Syriren.Game
     public class WorldCollision { public enum CollisionGroup { PLAYER, BALL, WALL, EVILGUARD } }
 
     /// MainMenu.cs: (int)Syriren.Game.BackgroundChat.BkgChatStringDef.X -> LocManager string ids
-    public class BackgroundChat { public enum BkgChatStringDef { BKGCHAT_MAINMENU_OVERWRITE, BKGCHAT_MAINMENU_PRESSSTART, BKGCHAT_MAINMENU_STARTKEYBOARD, BKGCHAT_MAINMENU_DONTSAVE } }
+    public class BackgroundChat { public enum BkgChatStringDef { BKGCHAT_MAINMENU_OVERWRITE = 323, BKGCHAT_MAINMENU_PRESSSTART, BKGCHAT_MAINMENU_STARTKEYBOARD, BKGCHAT_MAINMENU_DONTSAVE } }
 
     /// VARIANT (final_boss_00.cs: m_difficulty == (int)ESpecialDifficulty.DontLookBack) - cf. GameInfo.DifficultyLevels
     public enum ESpecialDifficulty { DontLookBack }

@@ -55,7 +55,7 @@ namespace Syriren.Engine.System.Localisation
 
         public enum TextIDs
         {
-            BLANK = 319,
+            BLANK = 330,
             LEVEL_NAME,
             POPUP_BACK_TO_MAP,
             POPUP_QUIT_WORLD,
