@@ -9,11 +9,5 @@ namespace Syriren.Game
     /// EvilGuard.cs: (Category)Game.WorldCollision.CollisionGroup.X
     public class WorldCollision { public enum CollisionGroup { PLAYER, BALL, WALL, EVILGUARD } }
 
-    /// MainMenu.cs: (int)Syriren.Game.BackgroundChat.BkgChatStringDef.X -> LocManager string ids
-    public class BackgroundChat { public enum BkgChatStringDef { BKGCHAT_MAINMENU_OVERWRITE = 323, BKGCHAT_MAINMENU_PRESSSTART, BKGCHAT_MAINMENU_STARTKEYBOARD, BKGCHAT_MAINMENU_DONTSAVE } }
-
-    /// VARIANT (final_boss_00.cs: m_difficulty == (int)ESpecialDifficulty.DontLookBack) - cf. GameInfo.DifficultyLevels
-    public enum ESpecialDifficulty { DontLookBack }
-
     /// Door.cs: Messages.OPEN / Messages.WARP (int message ids)
 }

@@ -593,7 +593,7 @@ namespace Syriren.Game.HUD
             
             if (m_bPaused)
             {
-                RenderPause((int)FontType.FrontEnd, WIZORBHUD_PAUSE_POS - offset, 0.5f);
+                RenderPause((int)FontData.FontType.FontType_Menu, WIZORBHUD_PAUSE_POS - offset, 0.5f);
             }
 		}
 
@@ -684,13 +684,13 @@ namespace Syriren.Game.HUD
 				int nTextWidth = 0;
 				if (m_target is Block)
 				{
-					renderer.DrawText((int)FontType.Default, WIZORBHUD_ENEMY_POS, "CAGE");
-					nTextWidth = (int)renderer.MeasureString((int)FontType.Default, "CAGE").X;
+					renderer.DrawText((int)FontData.FontType.FontType_Default, WIZORBHUD_ENEMY_POS, "CAGE");
+					nTextWidth = (int)renderer.MeasureString((int)FontData.FontType.FontType_Default, "CAGE").X;
 				}
 				else
 				{
-					renderer.DrawText((int)FontType.Default, WIZORBHUD_ENEMY_POS, LocManager.Singleton.GetString(277)); // WizOrbHUD - Vegeton
-					nTextWidth = (int)renderer.MeasureString((int)FontType.Default, LocManager.Singleton.GetString(277)).X;
+					renderer.DrawText((int)FontData.FontType.FontType_Default, WIZORBHUD_ENEMY_POS, LocManager.Singleton.GetString(277)); // WizOrbHUD - Vegeton
+					nTextWidth = (int)renderer.MeasureString((int)FontData.FontType.FontType_Default, LocManager.Singleton.GetString(277)).X;
 				}
 				int barWidth = (int)((m_target.MaxHP * WIZORBHUD_HP_SIZE.X) + (2 * WIZORBHUD_HP_POS_OFFSET.X) + ((m_target.MaxHP - 1) * WIZORBHUD_HP_SPACING));
 				Rectangle barRect = new Rectangle((int)WIZORBHUD_ENEMY_BAR.X + nTextWidth, (int)WIZORBHUD_ENEMY_BAR.Y, barWidth, WIZORBHUD_ENEMY_BAR_HEIGHT);

@@ -502,7 +502,7 @@ namespace Syriren.Game.Actor
                         AchievementManager.Singleton.UnlockAchievement(10);
                         AchievementTestWorldOfRuin();
                         GameInfo info = GameInfo.Singleton;
-                        if (info.Save.m_difficulty == (int)ESpecialDifficulty.DontLookBack)
+                        if (info.Save.m_difficulty == (int)GameInfo.DifficultyLevels.Hard)
                         { 
                             AchievementManager.Singleton.UnlockAchievement(14);
                         }

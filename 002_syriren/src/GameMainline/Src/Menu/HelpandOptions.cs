@@ -193,7 +193,7 @@ namespace Syriren.Game.Menu
                 m_settingsControl[i] = (SettingsControl)Activator.CreateInstance(HELPOPTIONS_SETTINGS_INFO[i].ControlType);
                 m_settingsControl[i].Init(LocManager.Singleton.GetString(HELPOPTIONS_SETTINGS_INFO[i].AnimPath), v2, HELPOPTIONS_SETTINGS_INFO[i].OptionWidth);
                 m_settingsControl[i].Visible = false;
-                m_settingsControl[i].FontType = (int)MenuTextControl.FONT_TYPE.FONT_DELUXE;
+                m_settingsControl[i].FontType = (int)FontData.FontType.FontType_Options;
                 m_settingsControl[i].TextOffsetY = gameFontInfo.Font.Baseline - 2;
                 v2.Y += HELPOPTIONS_SETTINGS_OFFSET_Y;
             }
