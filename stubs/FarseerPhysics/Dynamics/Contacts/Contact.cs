@@ -9,6 +9,9 @@ namespace FarseerPhysics.Dynamics.Contacts
     {
         public Manifold Manifold;
 
+        /// <summary>The last sub-step of the current step in which the pair touched.</summary>
+        internal int LastTouch;
+
         internal Contact(Fixture fixtureA, Fixture fixtureB)
         {
             FixtureA = fixtureA;
