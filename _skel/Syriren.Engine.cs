@@ -107,16 +107,6 @@ namespace Syriren.Engine
     /// VARIANT: EvilGuard.cs `m_helpFX.ClassPriority = GameObjectClassPriority.HINT;` (no cast -> int constant)
     public static class GameObjectClassPriority { public const int HINT = 0; }
 
-    /// Paddle.cs: spring-like displacement helper (Position/Speed/Acceleration/MaxSpeed, Tick)
-    public class Vector3Displacement
-    {
-        public Vector3 Position { get; set; }
-        public Vector3 Speed { get; set; }
-        public Vector3 Acceleration { get; set; }
-        public Vector3 MaxSpeed { get; set; }
-        public void Tick(GameTime i_gameTime) { }
-    }
-
     /// VARIANT of Syriren.Game.Actor.TileActor (VillageDoor.cs: TileActor2d.DIRECTION.UP)
     public class TileActor2d
     {

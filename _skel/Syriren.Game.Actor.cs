@@ -31,19 +31,6 @@ namespace Syriren.Game.Actor
     /// MessageType ids (Ball.cs/Paddle.cs/EvilGuard.cs/TileActorPlayer.cs)
     /// VARIANT message ids (VillageiroHUD.cs case labels -> const int)
 
-    // VARIANT collision-category containers (Farseer Category values)
-    public static class CollisionCategory    // Paddle.cs
-    {
-        public const FarseerPhysics.Dynamics.Category Block = FarseerPhysics.Dynamics.Category.Cat5, Projectile = FarseerPhysics.Dynamics.Category.Cat6,
-            Paddle = FarseerPhysics.Dynamics.Category.Cat2, MagnetField = FarseerPhysics.Dynamics.Category.Cat16, BlobBall = FarseerPhysics.Dynamics.Category.Cat3,
-            Cannonball = FarseerPhysics.Dynamics.Category.Cat9, Wall = FarseerPhysics.Dynamics.Category.Cat1;
-    }
-    public static class CategoryType { public const FarseerPhysics.Dynamics.Category Obstacle = FarseerPhysics.Dynamics.Category.Cat1, Pit = FarseerPhysics.Dynamics.Category.Cat10; }   // DaddySlime.cs
-    public enum CollisionCategories { Ball }       // GrimReaper.cs ((int) cast)
-
-    /// VARIANT of Scene2d.LevelType (Paddle.cs: (int)LevelType.SACREDPLACE / MOUNTAIN / ICE)
-    public enum LevelType { SACREDPLACE, MOUNTAIN, ICE }
-
     // VARIANT per-actor animation-index containers (all used as (int)X.Y -> Animator.CurrentAnimation)
     public enum eEnemySprite { EYE_DIED, EYE_FLY, EYE_LASER, EYE_LASER_START, EYE_STONE_END, EYE_STONE_IDLE, EYE_STONE_START, KNI_DEFLECT, KNI_DEFLECT_FAIL, KNI_DEFLECT_SUCCESS, KNI_DIED, KNI_HIT, KNI_TELEPORT, KNI_WALK_BACK, KNI_WALK_FRONT, KNI_WALK_SIDE }   // EyeOfBeholder.cs, Knight.cs
     public enum DaddySlimeAnimations { CrushLand, CrushPrepare, HopPrepare, HurtedDeath, JumpLocomotion, Spawn, SpawnLand, SpawnPrepare, Spitting, Wander }   // DaddySlime.cs

@@ -23,8 +23,6 @@ namespace Syriren.Game.Data
         public static Color CREDITS_NAME_COLOR, CREDITS_NAME_COLOR_SHOW, CREDITS_TITLE_COLOR, CREDITS_TITLE_COLOR_SHOW;
         public static CreditLine[][] CREDITS_NAMES;
     }
-    /// VARIANT of Scene2d.LevelType (LevelInfoData.cs)
-    public class GameInfoData { public enum LevelType { Bonus_Level, Boss_Level, Shop } }
     public static class LocData
     {
         public static string[] LANGUAGES;

@@ -6,9 +6,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 namespace Syriren.Game
 {
-    /// EvilGuard.cs: (Category)Game.WorldCollision.CollisionGroup.X
-    public class WorldCollision { public enum CollisionGroup { PLAYER, BALL, WALL, EVILGUARD } }
-
     /// MainMenu.cs: (int)Syriren.Game.BackgroundChat.BkgChatStringDef.X -> LocManager string ids
     public class BackgroundChat { public enum BkgChatStringDef { BKGCHAT_MAINMENU_OVERWRITE = 323, BKGCHAT_MAINMENU_PRESSSTART, BKGCHAT_MAINMENU_STARTKEYBOARD, BKGCHAT_MAINMENU_DONTSAVE } }
 

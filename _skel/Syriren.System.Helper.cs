@@ -12,11 +12,6 @@ namespace Syriren.System.Helper
         public static string GetContentManagerRelativePath(string i_sPath) { return ""; }
     }
 
-    public static class GameObjectSpawner
-    {
-        public static Syriren.Engine.GameObject2d Spawn(string i_sTemplate, Vector3 i_vPosition) { return null; }
-    }
-
     /// LevelSelection.cs: new DirectoryStructure(rootPath)
     public class DirectoryStructure
     {

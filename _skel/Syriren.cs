@@ -11,8 +11,5 @@ namespace Syriren
     {
         public static readonly Vector2 GAME_SCREENSIZE = new Vector2(384, 216);
         public const bool USEBIGFILE = false;
-        public const FarseerPhysics.Dynamics.Category CATEGORY_ACTION = FarseerPhysics.Dynamics.Category.None;   // VARIANT (final_boss_00.cs)
-        public const FarseerPhysics.Dynamics.Category CATEGORY_WEAPON = FarseerPhysics.Dynamics.Category.None;   // VARIANT (final_boss_00.cs)
-        public const FarseerPhysics.Dynamics.Category CATEGORY_PLAYER = FarseerPhysics.Dynamics.Category.None;   // VARIANT (final_boss_00.cs)
     }
 }

@@ -250,7 +250,7 @@ namespace Syriren.Game.Actor
             Scene2d.Active.CollisionManager.CollisionWorld.RayCast(
                 (fixture, point, normal, fraction) =>
                 {
-                    if ((fixture.CollisionCategories & CategoryType.Obstacle) != 0)
+                    if ((fixture.CollisionCategories & CollisionCategory.Level) != 0)
                     {
                         m_iLeftSide = (int)(point.X + (CollisionBox.Width / 2) + 4);
                         return 1.0f;
@@ -262,7 +262,7 @@ namespace Syriren.Game.Actor
             Scene2d.Active.CollisionManager.CollisionWorld.RayCast(
                 (fixture, point, normal, fraction) =>
                 {
-                    if ((fixture.CollisionCategories & CategoryType.Obstacle) != 0)
+                    if ((fixture.CollisionCategories & CollisionCategory.Level) != 0)
                     {
                         m_iRightSide = (int)(point.X - ((CollisionBox.Width / 2) + 4));
                         return 1.0f;
@@ -316,7 +316,7 @@ namespace Syriren.Game.Actor
         /// </summary>
         public float SlimeRayCastCallback(Fixture fixture, Vector2 point, Vector2 normal, float fraction)
         {
-            if ((fixture.CollisionCategories & CategoryType.Pit) == 0)
+            if ((fixture.CollisionCategories & CollisionCategory.Pit) == 0)
             {
                 m_bHopSpotGood = false;
                 return 0.0f;

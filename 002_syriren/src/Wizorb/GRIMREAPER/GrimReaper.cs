@@ -160,7 +160,7 @@ namespace Syriren.Game.Actor
             if (i_contact != null)
             {
                 dot = SyrirenMath.Dot(dir, i_contact.Manifold.LocalNormal);
-                if ((((int)i_contact.FixtureA.CollisionCategories & (int)CollisionCategories.Ball)) != 0)
+                if ((((int)i_contact.FixtureA.CollisionCategories & (int)CollisionCategory.Ball)) != 0)
                     dot = -dot;
             }
 

@@ -41,7 +41,13 @@ namespace Syriren.Engine.Scene
 			Shop,
 			Frontend,
 			Editor,
-			BonusLevel = Bonus
+			SacredPlace,
+			Mountain,
+			Ice,
+			BonusLevel = Bonus,
+			SACREDPLACE = SacredPlace,
+			MOUNTAIN = Mountain,
+			ICE = Ice
 		}
 		
 		static private List<Scene2d> ms_opennedScenes = new List<Scene2d>();

@@ -160,7 +160,7 @@ namespace Syriren.Game.Actor
         public override void PostCollision(Fixture i_fixture, FarseerPhysics.Dynamics.Contacts.Contact i_contact)
         {
             Category l_category = i_fixture.CollisionCategories;
-            if (HP > 0 && (l_category & Constants.CATEGORY_ACTION) != 0)
+            if (HP > 0 && (l_category & CollisionCategory.FriendlyProjectile) != 0)
             {
                 Body l_otherBody = i_fixture.Body;
                 Projectile l_projectile = ((Projectile)l_otherBody.UserData);
@@ -169,7 +169,7 @@ namespace Syriren.Game.Actor
                     base.PostCollision(i_fixture, i_contact);
                 }
             }
-            else if ((l_category & Constants.CATEGORY_WEAPON) != 0)
+            else if ((l_category & CollisionCategory.Ball) != 0)
             {
                 m_shieldFX.Animator.CurrentAnimation = 0;
             }
@@ -266,7 +266,7 @@ namespace Syriren.Game.Actor
             {
 
                 Category l_category = fixture.CollisionCategories;
-                if ((l_category & Constants.CATEGORY_PLAYER) != 0)
+                if ((l_category & CollisionCategory.Paddle) != 0)
                 {
                     l_paddle = ((Paddle)fixture.Body.UserData);
                     return false;

@@ -166,17 +166,17 @@ namespace Syriren.Game.Data
         {
             GameInfo l_gameInfo = GameInfo.Singleton;
 
-            if (Scene2d.Active.TypeOfLevel == (int)GameInfoData.LevelType.Bonus_Level)
+            if (Scene2d.Active.TypeOfLevel == (int)Scene2d.LevelType.Bonus)
             {
                 AudioManager.Singleton.PlayMusic("Audio\\Music\\BGM_Bonus", true);
             }
             // Play boss music if its a boss or the end of the child path
-            else if (l_gameInfo.OnIntroLevel || Scene2d.Active.TypeOfLevel == (int)GameInfoData.LevelType.Boss_Level 
+            else if (l_gameInfo.OnIntroLevel || Scene2d.Active.TypeOfLevel == (int)Scene2d.LevelType.Boss 
                 || (l_gameInfo.OnSacredChildPath && l_gameInfo.CurrentLevel == LevelInfoData.Worlds[l_gameInfo.CurrentWorld].SacredLevels.Length - 1))
             {
                 AudioManager.Singleton.PlayMusic("Audio\\Music\\BGM_Boss", true);
             }
-            else if (Scene2d.Active.TypeOfLevel == (int)GameInfoData.LevelType.Shop)
+            else if (Scene2d.Active.TypeOfLevel == (int)Scene2d.LevelType.Shop)
             {
                 AudioManager.Singleton.PlayMusic("Audio\\Music\\BGM_Shop", true);
             }

@@ -28,6 +28,7 @@ using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Joints;
 using Syriren.Game.Actor.Enemy;
+using LevelType = Syriren.Engine.Scene.Scene2d.LevelType;
 
 namespace Syriren.Game.Actor
 {
