@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 namespace Syriren.Game.Data
 {
-    /// VARIANT of Scene2d.LevelType (LevelInfoData.cs)
-    public class GameInfoData { public enum LevelType { Bonus_Level, Boss_Level, Shop } }
     public static class SFXHeader
     {
         public static string[] Sounds;
