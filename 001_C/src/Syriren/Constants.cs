@@ -1,16 +1,20 @@
-using System;
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
+
 namespace Syriren
 {
-    /// used from Syriren.Engine.* AND from Syriren.Game.* files that do not import Syriren.Engine -> must live in `Syriren`
     public static class Constants
     {
+        /// <summary>
+        /// Virtual screen size: everything is drawn into a render target of this size,
+        /// then shown at an integer scale (see Renderer).
+        /// </summary>
         public static readonly Vector2 GAME_SCREENSIZE = new Vector2(384, 216);
+
+        /// <summary>
+        /// Content comes from loose .xnb files, not from a packed big file.
+        /// </summary>
         public const bool USEBIGFILE = false;
+
         public const FarseerPhysics.Dynamics.Category CATEGORY_ACTION = FarseerPhysics.Dynamics.Category.None;   // VARIANT (final_boss_00.cs)
         public const FarseerPhysics.Dynamics.Category CATEGORY_WEAPON = FarseerPhysics.Dynamics.Category.None;   // VARIANT (final_boss_00.cs)
         public const FarseerPhysics.Dynamics.Category CATEGORY_PLAYER = FarseerPhysics.Dynamics.Category.None;   // VARIANT (final_boss_00.cs)
