@@ -29,13 +29,4 @@ namespace Syriren.Game.Data
     {
         public static string[] LANGUAGES;
     }
-    public static class SFXHeader
-    {
-        public static string[] Sounds;
-    }
-    public static class LeaderboardData
-    {
-        public struct LeaderboardInfo { public int m_iName; public string m_sKey; }
-        public static LeaderboardInfo[] LEADERBOARDINFO;
-    }
 }

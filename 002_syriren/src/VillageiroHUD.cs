@@ -970,7 +970,7 @@ namespace Syriren.Game.HUD
                 if (m_fIncrementToSfx <= 0.0f)
                 {
                     m_fIncrementToSfx = WIZORBHUD_POINT_INCREMENT_TO_SFX;
-                    AudioManager.Singleton.PlaySound(Sounds.GUI_CountPoints);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.CountPoints);
                 }
 
                 if (m_fPointsToAdd == 0)
@@ -1305,7 +1305,7 @@ namespace Syriren.Game.HUD
                     m_success.CurrentAnimation = (int)WizorbAnimationText.TextSuccess_TextStart;
                     m_success.SetPosition(GetTextPosition());
 
-                    AudioManager.Singleton.PlayMusic(Music.BGM_LevelComplete, false);
+                    AudioManager.Singleton.PlayMusic("Audio\\Music\\BGM_LevelComplete", false);
                 break;
 
                 case FSM.StateStep.Execute:

@@ -160,7 +160,7 @@ namespace Syriren.Game.Menu
             m_mainMenuSelectionControl.Position2D = MAINMENU_SELECTION_START_POS;
             m_mainMenuSelectionControl.Offset = MAINMENU_SELECTION_OFFSET;
             m_mainMenuSelectionControl.CursorAnim = MAINMENU_CURSOR;
-            m_mainMenuSelectionControl.MoveSound = (int)AudioDefinitions.UI_MENU_MOVE_CURSOR;
+            m_mainMenuSelectionControl.MoveSound = (int)SoundIDs.MenuMove;
             
             m_difficultyAnim.Init();
             m_difficultyAnim.AnimationSetPath = LocManager.Singleton.GetString(273);
@@ -254,7 +254,7 @@ namespace Syriren.Game.Menu
                 {
                     return;
                 }
-                AudioManager.Singleton.PlaySound((int)AudioDefinitions.UI_MENU_ACCEPT_BLEEP);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.MenuAccept);
                 switch ((MenuSelection)m_mainMenuSelectionControl.Selection)
                 {
                     case MenuSelection.BuyGame:
@@ -306,7 +306,7 @@ namespace Syriren.Game.Menu
             }
             else if (m_currentState == MainMenuState.DifficultyIdle && m_difficultySetting.JustChangedValue == false)
             {
-                AudioManager.Singleton.PlaySound((int)AudioDefinitions.UI_MENU_ACCEPT_BLEEP);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.MenuAccept);
                 GameInfo.Singleton.CurrentWorld = 0;
                 GameInfo.Singleton.Save.Reset();
                 GameInfo.Singleton.Save.m_difficulty = m_difficultySetting.Value;
@@ -320,13 +320,13 @@ namespace Syriren.Game.Menu
             base.Cancel();
             if (m_currentState == MainMenuState.MainMenuIdle)
             {
-                AudioManager.Singleton.PlaySound((int)AudioDefinitions.UI_MENU_CANCEL_BLEEP);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.MenuBack);
                 m_fsm.ChangeState(new FSM.State(StateHideMainMenu));
                 m_bGotoSelectDifficulty = false;
             }
             else if (m_currentState == MainMenuState.DifficultyIdle)
             {
-                AudioManager.Singleton.PlaySound((int)AudioDefinitions.UI_MENU_CANCEL_BLEEP);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.MenuBack);
                 m_fsm.ChangeState(new FSM.State(StateHideDifficulty));
             }
         }
@@ -406,7 +406,7 @@ namespace Syriren.Game.Menu
                     break;
             }
 
-            AudioManager.Singleton.PlaySound((int)AudioDefinitions.UI_MENU_ACCEPT_BLEEP);
+            AudioManager.Singleton.PlaySound((int)SoundIDs.MenuAccept);
             m_fsm.ChangeState(new FSM.State(StateHideTitleScreen));
             m_controller = GameInfo.Singleton.Players[0].m_controller;
             AudioManager.Singleton.PlayMusic("", true);
@@ -489,18 +489,18 @@ namespace Syriren.Game.Menu
             {
                 case FSM.StateStep.Begin:
                     m_titleAnim.CurrentAnimation = (int)AnimDefinitions.BEGIN;
-                    AudioManager.Singleton.PlaySound((int)AudioDefinitions.UI_TITLE_APPEAR);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.TitleAppear);
                     break;
                 case FSM.StateStep.Update:
                     if (m_titleAnim.JustChangedFrames == true)
                     {
                         if (m_titleAnim.CurrentFrameID == MAINMENU_TITLE_HIT_FRAME)
                         {
-                            AudioManager.Singleton.PlaySound((int)AudioDefinitions.UI_TITLE_HIT);
+                            AudioManager.Singleton.PlaySound((int)SoundIDs.TitleHit);
                         }
                         else if (m_titleAnim.CurrentFrameID == MAINMENU_TITLE_IMPACT_FRAME)
                         {
-                            AudioManager.Singleton.PlaySound((int)AudioDefinitions.UI_TITLE_IMPACT);
+                            AudioManager.Singleton.PlaySound((int)SoundIDs.TitleImpact);
                         }
                     }
                     if (m_titleAnim.Finished == true)

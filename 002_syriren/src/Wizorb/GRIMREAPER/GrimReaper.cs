@@ -275,7 +275,7 @@ namespace Syriren.Game.Actor
                     Animator.CurrentAnimation = 3;
                     Animator.CycleOnLastFrame = true;
 
-                    AudioManager.Singleton.PlaySound((int)SoundId.GRIMREAPER_DEFLECT);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.GrimReaperDeflect);
                     break;
                 case FSM.StateStep.Run:
                     if (Animator.Finished)
@@ -291,7 +291,7 @@ namespace Syriren.Game.Actor
                     Animator.CurrentAnimation = 4;
                     Animator.CycleOnLastFrame = true;
 
-                    AudioManager.Singleton.PlaySound((int)SoundId.GRIMREAPER_SLASH);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.GrimReaperSlash);
                     break;
                 case FSM.StateStep.Run:
                     if (Animator.JustChangedFrames && Animator.CurrentFrameID == GRIMREAPER_SLASH_PROJECTILE_FRAME)
@@ -314,7 +314,7 @@ namespace Syriren.Game.Actor
                     Animator.CurrentAnimation = 2;
                     Animator.CycleOnLastFrame = true;
 
-                    AudioManager.Singleton.PlaySound((int)SoundId.GRIMREAPER_POINT);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.GrimReaperPoint);
                     break;
                 case FSM.StateStep.Run:
                     if (Animator.JustChangedFrames && Animator.CurrentFrameID == GRIMREAPER_POINT_PROJECTILE_FRAME)
@@ -342,7 +342,7 @@ namespace Syriren.Game.Actor
 
                     BodyComponent.Enabled = false;
 
-                    AudioManager.Singleton.PlaySound((int)SoundId.GRIMREAPER_BLOWUP);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.GrimReaperBlowUp);
                     break;
                 case FSM.StateStep.Run:
                     ApplyFlash(GRIMREAPER_FLASH);

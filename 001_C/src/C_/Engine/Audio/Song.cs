@@ -37,7 +37,7 @@ namespace Syriren.Engine.Audio
 
 		public Song(String i_sFilename)
 		{
-			m_fileStream = new FileStream("Content/" + i_sFilename + ".wav", FileMode.Open, FileAccess.Read);
+			m_fileStream = new FileStream(Path.Combine(AppContext.BaseDirectory, "Content", i_sFilename.Replace('\\', '/') + ".wav"), FileMode.Open, FileAccess.Read);
 
 			BinaryReader reader = new BinaryReader(m_fileStream);
 
@@ -81,7 +81,7 @@ namespace Syriren.Engine.Audio
 		~Song()
 		{
 			// destroy file steam
-			m_fileStream.Close();
+			m_fileStream?.Close();
 		}
 
 		#region Public methods

@@ -106,7 +106,7 @@ namespace Syriren.Game.Actor.Enemy
                     Animator.CurrentAnimation = 0;
                     Animator.CycleOnLastFrame = true;
 
-                    AudioManager.Singleton.PlaySound(Sfx.Boss_Evil_Eye_Dead);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyDeath);
 
                     SetMoveSpeed(Vector2.Zero);
 

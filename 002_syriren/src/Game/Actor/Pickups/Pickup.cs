@@ -176,28 +176,28 @@ namespace Syriren.Game.Actor
                 case PickupTypes.PickupType.AmuletRed:
                 case PickupTypes.PickupType.AmuletYellow:
                 {
-                    AudioManager.Singleton.PlaySound(Sfx.Pickup_Amulet);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.PickupAmulet);
                     break;
                 }
                 case PickupTypes.PickupType.Coin:
                 case PickupTypes.PickupType.Gem:
                 {
-                    AudioManager.Singleton.PlaySound(Sfx.Pickup_Coin);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.PickupCoin);
                     break;
                 }
                 case PickupTypes.PickupType.Key:
                 {
-                    AudioManager.Singleton.PlaySound(Sfx.Pickup_Key);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.PickupKey);
                     break;
                 }
                 case PickupTypes.PickupType.Life:
                 {
-                    AudioManager.Singleton.PlaySound(Sfx.Pickup_Life);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.PickupLife);
                     break;
                 }
                 case PickupTypes.PickupType.Potion:
                 {
-                    AudioManager.Singleton.PlaySound(Sfx.Pickup_Potion);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.PickupPotion);
                     break;
                 }
                 case PickupTypes.PickupType.Shrink:
@@ -207,7 +207,7 @@ namespace Syriren.Game.Actor
                 case PickupTypes.PickupType.DrainMagic:
                 case PickupTypes.PickupType.NoDamage:
                 {
-                    AudioManager.Singleton.PlaySound(Sfx.Pickup_Penalty);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.PickupPenalty);
                     break;
                 }
             }

@@ -171,7 +171,7 @@ namespace Syriren.Game.Menu
             m_mainSelection.Position2D = HELPOPTIONS_BOX_START_POS;
             m_mainSelection.Centered = true;
             m_mainSelection.Offset = HELPOPTIONS_BOX_OFFSET;
-            m_mainSelection.MoveSound = (int)AudioManager.Sounds.MENU_DISPLACEMENT;
+            m_mainSelection.MoveSound = (int)SoundIDs.MenuMove;
             m_mainSelection.RefreshPositioning();
 
             m_controlsTitle.AnimationSetPath = LocManager.Singleton.GetString(260);
@@ -265,7 +265,7 @@ namespace Syriren.Game.Menu
             }
             else if (m_currentState == HelpState.SettingsIdle)
             {
-                Engine.Audio.AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_DISPLACEMENT);
+                Engine.Audio.AudioManager.Singleton.PlaySound((int)SoundIDs.MenuMove);
                 m_settingsControl[m_iSettingsSelection].Unselect();
                 m_iSettingsSelection--;
                 if (m_iSettingsSelection < 0)
@@ -285,7 +285,7 @@ namespace Syriren.Game.Menu
             }
             else if (m_currentState == HelpState.SettingsIdle)
             {
-                Engine.Audio.AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_DISPLACEMENT);
+                Engine.Audio.AudioManager.Singleton.PlaySound((int)SoundIDs.MenuMove);
                 m_settingsControl[m_iSettingsSelection].Unselect();
                 m_iSettingsSelection++;
                 if (m_iSettingsSelection >= (int)SettingsSelection.Count)
@@ -305,7 +305,7 @@ namespace Syriren.Game.Menu
             {
                 if (!i_bMouseClick || m_mainSelection.IsMouseOverAnItem())
                 {
-                    Engine.Audio.AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_CLICK);
+                    Engine.Audio.AudioManager.Singleton.PlaySound((int)SoundIDs.MenuAccept);
                     switch ((MenuMainSelection)m_mainSelection.Selection)
                     {
                         case MenuMainSelection.HowToPlay:
@@ -336,26 +336,26 @@ namespace Syriren.Game.Menu
             if (m_currentState == HelpState.HelpIdle)
             {
                 ContextManager cm = ContextManager.Singleton();
-                Engine.Audio.AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_BACK);
+                Engine.Audio.AudioManager.Singleton.PlaySound((int)SoundIDs.MenuBack);
                 cm.SwitchToContext(typeof(MainMenu).AssemblyQualifiedName, (double)1.0, Color.Black);
                 MainMenu.GoStraightToMainMenu = true;
             }
             else if (m_currentState == HelpState.ControlsIdle)
             {
                 m_destination = Destination.HelpOptions;
-                Engine.Audio.AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_BACK);
+                Engine.Audio.AudioManager.Singleton.PlaySound((int)SoundIDs.MenuBack);
                 m_fsm.ChangeState(new FSM.State(StateControlsDisappear));
             }
             else if (m_currentState == HelpState.SettingsIdle)
             {
                 m_destination = Destination.HelpOptions;
-                Engine.Audio.AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_BACK);
+                Engine.Audio.AudioManager.Singleton.PlaySound((int)SoundIDs.MenuBack);
                 m_fsm.ChangeState(new FSM.State(StateSettingsDisappear));
             }
             else if (m_currentState == HelpState.CreditsIdle)
             {
                 m_destination = Destination.HelpOptions;
-                Engine.Audio.AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_BACK);
+                Engine.Audio.AudioManager.Singleton.PlaySound((int)SoundIDs.MenuBack);
                 m_fsm.ChangeState(new FSM.State(StateCreditsDisappear));
             }
         }
@@ -718,7 +718,7 @@ namespace Syriren.Game.Menu
                                     m_settingsControl[m_iSettingsSelection].Unselect();
                                     m_iSettingsSelection = iSelection;
                                     m_settingsControl[m_iSettingsSelection].Select();
-                                    AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_DISPLACEMENT);
+                                    AudioManager.Singleton.PlaySound((int)SoundIDs.MenuMove);
                                 }
                             }
                         }

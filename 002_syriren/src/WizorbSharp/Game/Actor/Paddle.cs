@@ -432,7 +432,7 @@ namespace Syriren.Game.Actor
             if (i_ball.NBHitsWithoutHurting >= PADDLE_NOKILL_HELPER_BOUNCE_NB)
             {
                 i_ball.NBHitsWithoutHurting = 0;
-                AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.PowerUp_4);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.PaddleMagicRefill);
                 GameInfo.Singleton.Magic += PADDLE_NOKILL_HELPER_MAGIC_REFILL;
             }
             else
@@ -453,7 +453,7 @@ namespace Syriren.Game.Actor
 
                 m_lastBallBounced = i_ball;
                 m_ballTimerToInfuse = PADDLE_USE_EPIC_MAGIC_DELAY;
-                AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.PaddleBounce_1);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.PaddleBounce);
             }
         }
 
@@ -1127,7 +1127,7 @@ namespace Syriren.Game.Actor
                         m_cannonballFX.Animator.CurrentAnimation = 0;
                         m_cannonballFX.Animator.SetPosition(Position);
                         m_lastBallBounced.Cannonball = true;
-                        AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.Switch_1);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.SpellCannonball);
                     }
                 }
                 else
@@ -1136,7 +1136,7 @@ namespace Syriren.Game.Actor
                     {
                         _gameInfo.Magic -= 30;
                         m_lastBallBounced.Control(m_controller);
-                        AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.ball_invigoration);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.SpellControlBall);
                     }
                 }
             }
@@ -1147,7 +1147,7 @@ namespace Syriren.Game.Actor
                     if ((_gameInfo.Magic >= 10) && ShootFireball())
                     {
                         _gameInfo.Magic -= 10;
-                        AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.FireBall_2);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.SpellFireball);
                     }
                 }
                 else
@@ -1177,7 +1177,7 @@ namespace Syriren.Game.Actor
                             m_windFX.Animator.HorizontalFlipped = _ballsPosMean.X > Position.X;
                             m_windFX.Position = PADDLE_WIND_FX_POS + new Vector3(0, _ballsPosMean.Y, 0);
 
-                            AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.Wind_1);
+                            AudioManager.Singleton.PlaySound((int)SoundIDs.SpellWind);
                         }
                     }
                 }
@@ -1248,7 +1248,7 @@ namespace Syriren.Game.Actor
                 case FSM.StateStep.ENTER:
                     Animator.CurrentAnimation = 0;
                     Animator.CycleOnLastFrame = true;
-                    AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.WARP_ENTER);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.PaddleWarpIn);
                     break;
                 case FSM.StateStep.STAY:
                     {
@@ -1381,7 +1381,7 @@ namespace Syriren.Game.Actor
 
                         if (m_controller.ThrowBall())
                         {
-                            AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.Paddle_BALLIN);
+                            AudioManager.Singleton.PlaySound((int)SoundIDs.PaddleThrowBall);
 
                             if (GameInfo.Singleton.HasMultiball)
                             {
@@ -1471,7 +1471,7 @@ namespace Syriren.Game.Actor
             {
                 case FSM.StateStep.ENTER:
                     {
-                        AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.FlyingGhostAttack);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ChildBeam);
                         SendMessageAll((int)MessageType.HideBalls, null);
                         m_childBeamFX.Animator.CurrentAnimation = 2;
                         m_childBeamFX.Visible = true;

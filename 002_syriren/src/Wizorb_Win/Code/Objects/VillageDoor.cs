@@ -128,7 +128,7 @@ namespace Syriren.Game.Actor.Objects
                         Animator.CurrentAnimation = 0;
                         BodyComponent.Enabled = false;
 
-                        AudioManager.Singleton.PlaySound(SOUNDS.sfx_door);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.VillageDoor);
                         
                         break;
                     }

@@ -493,7 +493,7 @@ namespace Syriren.Game.Actor
                         (Animator.CurrentAnimation == GetBaseIdleAnim() ||
                         Animator.CurrentAnimation == GetBaseIdleAnim() + 1)) // kneading
                     {
-                        AudioManager.Singleton.PlaySound((int)Sound.Sounds.Knead);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.NPCKnead);
                     }
                     break;
 

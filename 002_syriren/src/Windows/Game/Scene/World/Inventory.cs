@@ -231,7 +231,7 @@ namespace Syriren.Game.Menu
         private void SelectMenuItem(MenuOptions i_menuSelected)
         {
             GameHUD l_hud = Scene2d.Active.HUD;
-            AudioManager.Singleton.PlaySound((int)SoundIDs.INVENTORY_SELECT);
+            AudioManager.Singleton.PlaySound((int)SoundIDs.MenuAccept);
 
             switch (i_menuSelected)
             {
@@ -331,7 +331,7 @@ namespace Syriren.Game.Menu
 
         public void Show()
         {
-            AudioManager.Singleton.PlaySound((int)SoundIDs.INVENTORY_SHOW);
+            AudioManager.Singleton.PlaySound((int)SoundIDs.PauseMenuShow);
             m_fPreviousDimVolume = AudioManager.Singleton.MusicDimVolume;
             AudioManager.Singleton.MusicDimVolume = INVENTORY_PAUSE_DIM_VOLUME;
 
@@ -347,7 +347,7 @@ namespace Syriren.Game.Menu
             m_selectionControl.Items[3].Hidden = l_bShowExitWithoutSave;
             m_selectionControl.Items[4].Hidden = l_bShowExitWithoutSave == false;
 
-            m_selectionControl.MoveSound = (int)SoundIDs.INVENTORY_MOVE;
+            m_selectionControl.MoveSound = (int)SoundIDs.MenuMove;
             m_selectionControl.RefreshPositioning();
             m_selectionControl.Reset();
 

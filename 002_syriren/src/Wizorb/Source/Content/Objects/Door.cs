@@ -216,7 +216,7 @@ namespace Syriren.Game.Actor.Objects
 			// Opening
 			if(i_messageType == (int)MessageType.Open)
 			{
-				AudioManager.Singleton.PlaySound(SfxEnums.GATE_OPENING);
+				AudioManager.Singleton.PlaySound((int)SoundIDs.GateOpen);
 				m_fsm.ChangeState(new FSM.State(StateOpen));
 			}
 			// Warping ball back
@@ -291,7 +291,7 @@ namespace Syriren.Game.Actor.Objects
                         if (ball != null && GameInfo.Singleton.Keys > 0)
                         {
                             GameInfo.Singleton.Keys--;
-                            AudioManager.Singleton.PlaySound(SfxEnums.GATE_OPENING);
+                            AudioManager.Singleton.PlaySound((int)SoundIDs.GateOpen);
                             m_fsm.ChangeState(new FSM.State(StateOpen));
                             return;
                         }

@@ -398,7 +398,7 @@ namespace Syriren.Game.Menu.Control
 				}
 
 				Value = iNewValue;
-				AudioManager.Singleton.PlaySound(SOUNDS.sfx_options_value_mod);
+				AudioManager.Singleton.PlaySound((int)SoundIDs.OptionValueChange);
 
 				// tell anyone that needs to know how the value has changed
 				ChangedValue();		

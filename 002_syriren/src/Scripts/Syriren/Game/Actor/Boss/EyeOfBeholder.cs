@@ -228,7 +228,7 @@ namespace Syriren.Game.Actor
                     Animator.CycleOnLastFrame = true; 
                     m_bLasering = true;
 
-                    AudioManager.Singleton.PlaySound( (int)eAudioSound.EYEOFBEHOLDER_LASER_START );
+                    AudioManager.Singleton.PlaySound( (int)SoundIDs.EyeOfBeholderLaserStart );
                     break;
                 // do the job
                 case FSM.StateStep.UPDATE:
@@ -243,7 +243,7 @@ namespace Syriren.Game.Actor
                             m_projectile.Reset();
                             m_projectile.Position = Position + EYEOFBEHOLDER_LASER_OFFSET;
 
-                            AudioManager.Singleton.PlaySound( (int)eAudioSound.EYEOFBEHOLDER_LASER );
+                            AudioManager.Singleton.PlaySound( (int)SoundIDs.EyeOfBeholderLaser );
                         }
                         else
                         {
@@ -269,7 +269,7 @@ namespace Syriren.Game.Actor
                     Animator.CurrentAnimation = (int)eEnemySprite.EYE_STONE_START;
                     Animator.CycleOnLastFrame = true;
 
-                    AudioManager.Singleton.PlaySound( (int)eAudioSound.EYEOFBEHOLDER_STONE );
+                    AudioManager.Singleton.PlaySound( (int)SoundIDs.EyeOfBeholderStone );
                     break;
                 // do the job
                 case FSM.StateStep.UPDATE:
@@ -318,7 +318,7 @@ namespace Syriren.Game.Actor
                     Animator.CycleOnLastFrame = true;
                     BodyComponent.Enabled = false;
 
-                    AudioManager.Singleton.PlaySound( (int)eAudioSound.EYEOFBEHOLDER_DEAD );
+                    AudioManager.Singleton.PlaySound( (int)SoundIDs.EyeOfBeholderDead );
                     break;
                 // do the job
                 case FSM.StateStep.UPDATE:

@@ -248,7 +248,7 @@ namespace Syriren.Game.Actor.Enemy
                     // create the explosion and spawn it
                     GameObjectSpawner.Spawn( PickupTypes.m_pickupTemplates[(int)PickupTypes.eType.EXTRA_HEART], Position );
 
-                    AudioManager.Singleton.PlaySound( (int)eAudioSound.KNIGHT_DEAD );
+                    AudioManager.Singleton.PlaySound( (int)SoundIDs.EnemyDeath );
                     break;
             }
         }
