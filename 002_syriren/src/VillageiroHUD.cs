@@ -933,7 +933,7 @@ namespace Syriren.Game.HUD
 
             if (!allDead)
             {
-                AchievementManager.Singleton.UnlockAchievement(Achievement.ACH_CONTRACT_OF_BLOOD);
+                AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.FromTheGrave);
             }
 
 			return allDead;
@@ -1023,14 +1023,14 @@ namespace Syriren.Game.HUD
                     return;
                 }
             }
-            AchievementManager.Singleton.UnlockAchievement(Achievement.ACH_CYRUS_THE_SUPER_WIZORB_START);
+            AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.CyrusSuperstar);
         }
         
         void AchievementTestInOneGulp()
         {
             if ( (BonusData.CompletedBonus(BonusData.BonusType.Perfect)) && (m_iCurrentWorld == 4) && (m_iCurrentLevel == 2) )
             {
-                AchievementManager.Singleton.UnlockAchievement(Achievement.ACH_INONEGULP);
+                AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.InOneGulp);
             }
         }
 

@@ -719,7 +719,7 @@ namespace Syriren.Game.Actor
 
                         if (Animator.Finished)
                         {
-                            AchievementManager.Singleton.UnlockAchievement(AchievementDescriptorIDs.BlowUpDaddySlime);
+                            AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.JellyBeans);
                             m_fsm.ChangeState(StateDead);
                         }
                     }

@@ -196,7 +196,7 @@ namespace Syriren.Game.Actor
             if (m_iSlimesKilledInARow >= 5)
             {
                 m_iSlimesKilledInARow = 0;
-                AchievementManager.Singleton.UnlockAchievement((int)Achievement.AchievementList.Conqueror);
+                AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.SlimeMasher);
             }
             }
         }
@@ -578,7 +578,7 @@ namespace Syriren.Game.Actor
                     {
                         if (Scene2d.Active.TypeOfLevel != (int)LevelType.SACREDPLACE)
                         {
-                            AchievementManager.Singleton.UnlockAchievement((int)Achievement.AchievementList.Scoobydoobydoo);
+                            AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.Telekinesis);
                         }
                     }
                     if (m_currentState != PaddleState.Dead)
@@ -1010,7 +1010,7 @@ namespace Syriren.Game.Actor
                         }
                     }
                 }
-                AchievementManager.Singleton.UnlockAchievement((int)Achievement.AchievementList.IamTheSacredBubbleWrapper);
+                AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.NoBubbleWrap);
             }
         }
 
@@ -1327,7 +1327,7 @@ namespace Syriren.Game.Actor
                             _gameInfo.Save.m_bHasStrongball && _gameInfo.Save.m_bHasSlowBall &&
                             _gameInfo.Save.m_bHasMultiball)
                         {
-                            AchievementManager.Singleton.UnlockAchievement((int)Achievement.AchievementList.TheCollector);
+                            AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.Charmed);
                         }
 
                         if (_gameInfo.HasMultiball)

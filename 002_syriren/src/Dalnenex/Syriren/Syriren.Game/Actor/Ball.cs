@@ -677,7 +677,7 @@ namespace Syriren.Game.Actor
 
             if (m_fInfiniteLoopTimer >= 45.0f)
             {
-                AchievementManager.Singleton.UnlockAchievement((int)AchievementManager.AchievementList.InfiniteLoop);
+                AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.InfiniteLoop);
             }
         }
         #endregion
@@ -731,7 +731,7 @@ namespace Syriren.Game.Actor
                 m_iFragileBounceNb = value;
                 if (m_iFragileBounceNb >= 50)
                 {
-                    AchievementManager.Singleton.UnlockAchievement((int)AchievementManager.AchievementList.Fragile);
+                    AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.Fragile);
                 }
             }
         }

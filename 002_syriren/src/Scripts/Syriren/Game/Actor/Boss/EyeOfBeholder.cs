@@ -333,7 +333,7 @@ namespace Syriren.Game.Actor
                     }
                     else if ( Animator.Finished )
                     {
-                        AchievementManager.Singleton.UnlockAchievement( (int)AchievementDefine.eID.ONEYESONLY );
+                        AchievementManager.Singleton.UnlockAchievement( (int)Syriren.Game.Data.AchievementsData.AchievementID.Perseus );
                         m_fsm.ChangeState( new FSM.State( StateDead ) );
                     }
                     break;
