@@ -36,7 +36,8 @@ namespace Syriren.Engine.Save
 
         public void Init(string i_sCompany, string i_sGame, string i_sFile)
         {
-            string root = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            // DoNotVerify: the folder may not exist yet (it is created by the first save)
+            string root = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
             m_sFilename = Path.Combine(root, i_sCompany, i_sGame, i_sFile);
             m_bLoadedSave = false;
         }

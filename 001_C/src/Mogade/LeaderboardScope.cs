@@ -1,0 +1,10 @@
+namespace Mogade
+{
+	public enum LeaderboardScope
+	{
+		Daily = 1,
+		Weekly = 2,
+		Overall = 3,
+		Yesterday = 4
+	}
+}
