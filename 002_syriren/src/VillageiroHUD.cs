@@ -933,7 +933,7 @@ namespace Syriren.Game.HUD
 
             if (!allDead)
             {
-                AchievementManager.Singleton.UnlockAchievement(Achievement.ACH_CONTRACT_OF_BLOOD);
+                AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.FromTheGrave);
             }
 
 			return allDead;
@@ -970,7 +970,7 @@ namespace Syriren.Game.HUD
                 if (m_fIncrementToSfx <= 0.0f)
                 {
                     m_fIncrementToSfx = WIZORBHUD_POINT_INCREMENT_TO_SFX;
-                    AudioManager.Singleton.PlaySound(Sounds.GUI_CountPoints);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.CountPoints);
                 }
 
                 if (m_fPointsToAdd == 0)
@@ -1023,14 +1023,14 @@ namespace Syriren.Game.HUD
                     return;
                 }
             }
-            AchievementManager.Singleton.UnlockAchievement(Achievement.ACH_CYRUS_THE_SUPER_WIZORB_START);
+            AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.CyrusSuperstar);
         }
         
         void AchievementTestInOneGulp()
         {
             if ( (BonusData.CompletedBonus(BonusData.BonusType.Perfect)) && (m_iCurrentWorld == 4) && (m_iCurrentLevel == 2) )
             {
-                AchievementManager.Singleton.UnlockAchievement(Achievement.ACH_INONEGULP);
+                AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.InOneGulp);
             }
         }
 
@@ -1305,7 +1305,7 @@ namespace Syriren.Game.HUD
                     m_success.CurrentAnimation = (int)WizorbAnimationText.TextSuccess_TextStart;
                     m_success.SetPosition(GetTextPosition());
 
-                    AudioManager.Singleton.PlayMusic(Music.BGM_LevelComplete, false);
+                    AudioManager.Singleton.PlayMusic("Audio\\Music\\BGM_LevelComplete", false);
                 break;
 
                 case FSM.StateStep.Execute:

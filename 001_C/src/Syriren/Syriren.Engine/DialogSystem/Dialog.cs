@@ -247,13 +247,13 @@ namespace Syriren.Engine.DialogSystem
                     if (move != 0)
                     {
                         m_iSelectedChoice = (m_iSelectedChoice + move + m_choices.Count) % m_choices.Count;
-                        PlaySound(AudioManager.Sounds.MENU_DISPLACEMENT);
+                        PlaySound(SoundIDs.MenuMove);
                     }
                 }
 
                 if (bAccept)
                 {
-                    PlaySound(AudioManager.Sounds.MENU_CLICK);
+                    PlaySound(SoundIDs.MenuAccept);
                     Finish(m_iSelectedChoice);
                 }
                 return;
@@ -370,7 +370,7 @@ namespace Syriren.Engine.DialogSystem
         {
             if (m_iPage + 1 < m_pages.Count)
             {
-                PlaySound(AudioManager.Sounds.MENU_CLICK);
+                PlaySound(SoundIDs.MenuAccept);
                 StartPage(m_iPage + 1);
             }
             else
@@ -544,7 +544,7 @@ namespace Syriren.Engine.DialogSystem
             i_renderer.DrawText(DIALOG_FONT, i_vPos, i_sText, m_textColor);
         }
 
-        private void PlaySound(AudioManager.Sounds i_sound)
+        private void PlaySound(SoundIDs i_sound)
         {
             if (m_bSilent)
                 return;

@@ -69,7 +69,7 @@ namespace Syriren.Game.Menu
             m_rightArrow.CurrentAnimation = LEADERBOARDMENU_ARROW_IDLE;
 
             m_iCurrentBoard = 0;
-            CurrentBoard.DownloadScores(LEADERBOARDMENU_NB_ENTRIES);
+            CurrentBoard.RequestEntries(1, LEADERBOARDMENU_NB_ENTRIES);
 
             Renderer.Singleton.IsMouseVisible = true;
         }
@@ -133,13 +133,13 @@ namespace Syriren.Game.Menu
             l_renderer.DrawTextAligned(l_iFont, new Vector2(LEADERBOARDMENU_SCORE_X, l_pos.Y), LocManager.Singleton.GetString(LEADERBOARDMENU_SCORE), LEADERBOARDMENU_HEADER_COLOR, Renderer.Alignement.Right);
 
             LeaderboardBase l_board = CurrentBoard;
-            if (l_board.ScoresReady == false)
+            if (l_board.EntriesReady == false)
             {
                 l_renderer.DrawTextAligned(l_iFont, LEADERBOARDMENU_MESSAGE_POS, LocManager.Singleton.GetString(LEADERBOARDMENU_LOADING), LEADERBOARDMENU_ENTRY_COLOR, Renderer.Alignement.Center);
                 return;
             }
 
-            int l_iCount = global::System.Math.Min(l_board.GetScoreCount(), LEADERBOARDMENU_NB_ENTRIES);
+            int l_iCount = global::System.Math.Min(l_board.Entries.Count, LEADERBOARDMENU_NB_ENTRIES);
             if (l_iCount == 0)
             {
                 l_renderer.DrawTextAligned(l_iFont, LEADERBOARDMENU_MESSAGE_POS, LocManager.Singleton.GetString(LEADERBOARDMENU_NO_SCORES), LEADERBOARDMENU_ENTRY_COLOR, Renderer.Alignement.Center);
@@ -150,12 +150,13 @@ namespace Syriren.Game.Menu
             l_pos = LEADERBOARDMENU_ENTRY_POS;
             for (int i = 0; i < l_iCount; i++)
             {
-                string l_sName = l_board.GetScorerName(i);
+                LeaderboardEntry l_entry = l_board.Entries[i];
+                string l_sName = l_entry.m_sName;
                 Color l_color = (l_sName == l_sUsername) ? LEADERBOARDMENU_PLAYER_COLOR : LEADERBOARDMENU_ENTRY_COLOR;
 
-                l_renderer.DrawTextAligned(l_iFont, new Vector2(LEADERBOARDMENU_RANK_X, l_pos.Y), l_board.GetScorerRank(i).ToString() + ".", l_color, Renderer.Alignement.Right);
+                l_renderer.DrawTextAligned(l_iFont, new Vector2(LEADERBOARDMENU_RANK_X, l_pos.Y), l_entry.m_iRank.ToString() + ".", l_color, Renderer.Alignement.Right);
                 l_renderer.DrawText(l_iFont, new Vector2(LEADERBOARDMENU_NAME_X, l_pos.Y), l_sName, l_color);
-                l_renderer.DrawTextAligned(l_iFont, new Vector2(LEADERBOARDMENU_SCORE_X, l_pos.Y), l_board.GetScore(i).ToString(), l_color, Renderer.Alignement.Right);
+                l_renderer.DrawTextAligned(l_iFont, new Vector2(LEADERBOARDMENU_SCORE_X, l_pos.Y), l_entry.m_iScore.ToString(), l_color, Renderer.Alignement.Right);
                 l_pos += LEADERBOARDMENU_ENTRY_OFFSET;
             }
         }
@@ -176,7 +177,7 @@ namespace Syriren.Game.Menu
         {
             base.Cancel();
 
-            AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_BACK);
+            AudioManager.Singleton.PlaySound((int)SoundIDs.MenuBack);
             ContextManager.Singleton().SwitchToContext(typeof(MainMenu).AssemblyQualifiedName, 1.0, Color.Black);
             MainMenu.GoStraightToMainMenu = true;
         }
@@ -195,8 +196,8 @@ namespace Syriren.Game.Menu
                 m_rightArrow.CurrentAnimation = LEADERBOARDMENU_ARROW_PRESSED;
             }
 
-            AudioManager.Singleton.PlaySound((int)AudioManager.Sounds.MENU_DISPLACEMENT);
-            CurrentBoard.DownloadScores(LEADERBOARDMENU_NB_ENTRIES);
+            AudioManager.Singleton.PlaySound((int)SoundIDs.MenuMove);
+            CurrentBoard.RequestEntries(1, LEADERBOARDMENU_NB_ENTRIES);
         }
     }
 }

@@ -197,7 +197,7 @@ namespace Syriren.Game.Actor
             if (m_iSlimesKilledInARow >= 5)
             {
                 m_iSlimesKilledInARow = 0;
-                AchievementManager.Singleton.UnlockAchievement((int)Achievement.AchievementList.Conqueror);
+                AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.SlimeMasher);
             }
             }
         }
@@ -433,7 +433,7 @@ namespace Syriren.Game.Actor
             if (i_ball.NBHitsWithoutHurting >= PADDLE_NOKILL_HELPER_BOUNCE_NB)
             {
                 i_ball.NBHitsWithoutHurting = 0;
-                AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.PowerUp_4);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.PaddleMagicRefill);
                 GameInfo.Singleton.Magic += PADDLE_NOKILL_HELPER_MAGIC_REFILL;
             }
             else
@@ -454,7 +454,7 @@ namespace Syriren.Game.Actor
 
                 m_lastBallBounced = i_ball;
                 m_ballTimerToInfuse = PADDLE_USE_EPIC_MAGIC_DELAY;
-                AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.PaddleBounce_1);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.PaddleBounce);
             }
         }
 
@@ -579,7 +579,7 @@ namespace Syriren.Game.Actor
                     {
                         if (Scene2d.Active.TypeOfLevel != (int)LevelType.SACREDPLACE)
                         {
-                            AchievementManager.Singleton.UnlockAchievement((int)Achievement.AchievementList.Scoobydoobydoo);
+                            AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.Telekinesis);
                         }
                     }
                     if (m_currentState != PaddleState.Dead)
@@ -1011,7 +1011,7 @@ namespace Syriren.Game.Actor
                         }
                     }
                 }
-                AchievementManager.Singleton.UnlockAchievement((int)Achievement.AchievementList.IamTheSacredBubbleWrapper);
+                AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.NoBubbleWrap);
             }
         }
 
@@ -1128,7 +1128,7 @@ namespace Syriren.Game.Actor
                         m_cannonballFX.Animator.CurrentAnimation = 0;
                         m_cannonballFX.Animator.SetPosition(Position);
                         m_lastBallBounced.Cannonball = true;
-                        AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.Switch_1);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.SpellCannonball);
                     }
                 }
                 else
@@ -1137,7 +1137,7 @@ namespace Syriren.Game.Actor
                     {
                         _gameInfo.Magic -= 30;
                         m_lastBallBounced.Control(m_controller);
-                        AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.ball_invigoration);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.SpellControlBall);
                     }
                 }
             }
@@ -1148,7 +1148,7 @@ namespace Syriren.Game.Actor
                     if ((_gameInfo.Magic >= 10) && ShootFireball())
                     {
                         _gameInfo.Magic -= 10;
-                        AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.FireBall_2);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.SpellFireball);
                     }
                 }
                 else
@@ -1178,7 +1178,7 @@ namespace Syriren.Game.Actor
                             m_windFX.Animator.HorizontalFlipped = _ballsPosMean.X > Position.X;
                             m_windFX.Position = PADDLE_WIND_FX_POS + new Vector3(0, _ballsPosMean.Y, 0);
 
-                            AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.Wind_1);
+                            AudioManager.Singleton.PlaySound((int)SoundIDs.SpellWind);
                         }
                     }
                 }
@@ -1249,7 +1249,7 @@ namespace Syriren.Game.Actor
                 case FSM.StateStep.ENTER:
                     Animator.CurrentAnimation = 0;
                     Animator.CycleOnLastFrame = true;
-                    AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.WARP_ENTER);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.PaddleWarpIn);
                     break;
                 case FSM.StateStep.STAY:
                     {
@@ -1328,7 +1328,7 @@ namespace Syriren.Game.Actor
                             _gameInfo.Save.m_bHasStrongball && _gameInfo.Save.m_bHasSlowBall &&
                             _gameInfo.Save.m_bHasMultiball)
                         {
-                            AchievementManager.Singleton.UnlockAchievement((int)Achievement.AchievementList.TheCollector);
+                            AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.Charmed);
                         }
 
                         if (_gameInfo.HasMultiball)
@@ -1382,7 +1382,7 @@ namespace Syriren.Game.Actor
 
                         if (m_controller.ThrowBall())
                         {
-                            AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.Paddle_BALLIN);
+                            AudioManager.Singleton.PlaySound((int)SoundIDs.PaddleThrowBall);
 
                             if (GameInfo.Singleton.HasMultiball)
                             {
@@ -1472,7 +1472,7 @@ namespace Syriren.Game.Actor
             {
                 case FSM.StateStep.ENTER:
                     {
-                        AudioManager.Singleton.PlaySound((int)SoundBank.GameAudio.FlyingGhostAttack);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ChildBeam);
                         SendMessageAll((int)MessageType.HideBalls, null);
                         m_childBeamFX.Animator.CurrentAnimation = 2;
                         m_childBeamFX.Visible = true;
