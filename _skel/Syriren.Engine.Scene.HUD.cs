@@ -26,7 +26,4 @@ namespace Syriren.Engine.Scene.HUD
         public virtual void RenderOverDrapes() { }
         protected virtual void RenderPause(int i_fontType, Vector2 i_vPos, float i_fDimScreen) { }
     }
-
-    /// [TypeConverter(typeof(HUDTypeConverter))] on Scene2d.HUDType
-    public class HUDTypeConverter : global::System.ComponentModel.TypeConverter { }
 }

@@ -120,7 +120,7 @@ namespace Syriren.Game.Actor
                         {
                             block.IsCage = true;
                             m_helpFX = new FX(block, LocManager.Singleton.GetString(275), EVILGUARD_HELP_MESSAGE_OFFSET, true, false, false);
-                            m_helpFX.ClassPriority = GameObjectClassPriority.HINT;
+                            m_helpFX.ClassPriority = (int)PrioritySettings.Priority.TopMost;
                             break;
                         }
                     }
