@@ -49,10 +49,12 @@ namespace Syriren.System.FSM
             get { return m_bChangePending; }
         }
 
+        /// <summary>
+        /// Nothing to prepare: the machine starts with no state (Uninit leaves it so too); a ChangeState
+        /// asked before Init, e.g. by a property set while loading, is kept.
+        /// </summary>
         public void Init()
         {
-            m_pendingState = null;
-            m_bChangePending = false;
         }
 
         public void Uninit()
