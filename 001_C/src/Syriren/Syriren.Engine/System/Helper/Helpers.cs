@@ -23,18 +23,9 @@ namespace Syriren.Engine.System.Helper
             }
 
             Type type;
-            lock (ms_typeCache)
+            if (!ms_typeCache.TryGetValue(i_sTypeName, out type))
             {
-                if (ms_typeCache.TryGetValue(i_sTypeName, out type))
-                {
-                    return type;
-                }
-            }
-
-            type = FindType(i_sTypeName);
-
-            lock (ms_typeCache)
-            {
+                type = FindType(i_sTypeName);
                 ms_typeCache[i_sTypeName] = type;
             }
             return type;
@@ -69,15 +60,7 @@ namespace Syriren.Engine.System.Helper
 
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                try
-                {
-                    type = assembly.GetType(sFullName, false);
-                }
-                catch (Exception)
-                {
-                    type = null;
-                }
-
+                type = assembly.GetType(sFullName, false);
                 if (type != null)
                 {
                     return type;
