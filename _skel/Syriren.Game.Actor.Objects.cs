@@ -10,22 +10,4 @@ namespace Syriren.Game.Actor.Objects
     {
         public const int DOOR_SIDE_CLOSED = 0, DOOR_SIDE_HALF_CLOSED = 1, DOOR_SIDE_OPENING = 2, DOOR_TOP_CLOSED = 3, DOOR_TOP_HALF_CLOSED = 4, DOOR_TOP_OPENING = 5;
     }
-    public class Rune : Syriren.Engine.Actor2d
-    {
-        public enum Colors { Blue, Green, Red, Yellow, Count }
-    }
-    public class Block : Syriren.Game.Actor.Character
-    {
-        public bool ShieldBlock { get; set; }
-        public bool Breakable { get; set; }
-        public bool Rampart { get; set; }
-        public bool NeededForLevelEnd { get; set; }
-        public bool IsCage { get; set; }
-        public Syriren.Engine.GameObjectLink ActivateLink { get; set; }
-    }
-    public class RubyBlock : Block { }
-    public class Bubble : Syriren.Engine.Actor2d
-    {
-        public bool IsPopped { get { return false; } }
-    }
 }

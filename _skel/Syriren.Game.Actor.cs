@@ -9,25 +9,6 @@ namespace Syriren.Game.Actor
     using FarseerPhysics.Dynamics.Contacts;
     using Syriren.System.FSM;
 
-    public class Character : Syriren.Engine.Actor2d
-    {
-        protected Syriren.Engine.Effects.FX m_shadow;
-        public bool Dead { get; set; }
-        public bool Flashing { get { return false; } }
-        public bool ShowShadow { get; set; }
-        public int HP { get; set; }
-        public int MaxHP { get; set; }
-        public bool RemovedHeart { get { return false; } }
-        public virtual bool CanRunThrough { get { return false; } }
-        public virtual bool DisableCollisionOnDeath { get { return true; } }
-        protected virtual bool DirectlyGoToDeathState { get { return true; } }
-        public virtual bool RemoveHearts(int i_iHearts) { return false; }
-        public virtual void DoHit(Ball i_ball, Contact i_contact, int i_damage) { }
-        // virtual here (not in GameObject2d): Ball/Paddle/VillageDoor/Trigger declare their own *private* OnCollision with the same signature
-        public virtual bool OnCollision(FarseerPhysics.Dynamics.Fixture i_fixtureA, FarseerPhysics.Dynamics.Fixture i_fixtureB, Contact i_contact) { return true; }
-        public virtual void StateDead(FSM.StateStep i_stateStep, GameTime i_gameTime) { }
-    }
-
     /// MessageType ids (Ball.cs/Paddle.cs/EvilGuard.cs/TileActorPlayer.cs)
     /// VARIANT message ids (VillageiroHUD.cs case labels -> const int)
 

@@ -137,7 +137,7 @@ namespace Syriren.Game.Actor
 	            {
 		            bool	l_bItemSpawned = false;
 
-		            if (DropType >= (int)DataType.AmuletBlue && DropType <= (int)DataType.AmuletRed)
+		            if (DropType >= (int)DataType.AmuletBlue && DropType <= (int)DataType.AmuletYellow)
 		            {
 			            l_bItemSpawned = GameInfo.Singleton.Save.m_amuletPickedUp[DropType - (int)DataType.AmuletBlue];
 		            }

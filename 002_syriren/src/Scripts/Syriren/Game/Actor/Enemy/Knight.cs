@@ -246,7 +246,7 @@ namespace Syriren.Game.Actor.Enemy
                     SetMoveSpeed( Vector2.Zero );
 
                     // create the explosion and spawn it
-                    GameObjectSpawner.Spawn( PickupTypes.m_pickupTemplates[(int)PickupTypes.eType.EXTRA_HEART], Position );
+                    GameObjectSpawner.Spawn( PickupTypes.m_pickupTemplates[(int)PickupTypes.PickupType.Life], Position );
 
                     AudioManager.Singleton.PlaySound( (int)eAudioSound.KNIGHT_DEAD );
                     break;
