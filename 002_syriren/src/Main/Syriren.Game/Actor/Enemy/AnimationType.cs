@@ -1,0 +1,13 @@
+namespace Syriren.Game.Actor.Enemy
+{
+    /// <summary>
+    /// Animation indexes of the wolf kid's animation set (WolfKid.cs).
+    /// </summary>
+    public enum AnimationType
+    {
+        Death,
+        Drop,
+        Finish,
+        Walk,
+    }
+}
