@@ -35,6 +35,7 @@ namespace Syriren.Tests
             Directory.CreateDirectory(ConfigFolder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigFolder);
 
+            ResetSingletons();
             SyrirenGame.StartWindowed = true;
             m_game = new SyrirenGame();
             m_game.RunOneFrame();
@@ -42,6 +43,24 @@ namespace Syriren.Tests
         }
 
         public SyrirenGame Game => m_game;
+
+        /// <summary>
+        /// Each run starts like a new process: the game's singletons (static fields holding an
+        /// instance of their own class) are dropped so the game creates them again.
+        /// </summary>
+        static void ResetSingletons()
+        {
+            foreach (Type l_type in typeof(SyrirenGame).Assembly.GetTypes())
+            {
+                foreach (FieldInfo l_field in l_type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (l_field.FieldType == l_type && !l_field.IsInitOnly && !l_field.IsLiteral && !l_type.IsValueType)
+                    {
+                        l_field.SetValue(null, null);
+                    }
+                }
+            }
+        }
 
         public string SavePath => Path.Combine(ConfigFolder, "Example Studio", "Wizorb", "GameSave.sav");
 
@@ -108,6 +127,26 @@ namespace Syriren.Tests
         {
             ((List<Keys>)ms_keys.GetValue(null)).Clear();
             m_game.Dispose();
+        }
+    }
+}
+
+namespace Syriren.Tests
+{
+    public static class Private
+    {
+        /// <summary>Reads a private field (a menu's current state) by name.</summary>
+        public static object Get(object i_object, string i_sField)
+        {
+            for (Type l_type = i_object.GetType(); l_type != null; l_type = l_type.BaseType)
+            {
+                FieldInfo l_field = l_type.GetField(i_sField, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (l_field != null)
+                {
+                    return l_field.GetValue(i_object);
+                }
+            }
+            throw new ArgumentException(i_sField);
         }
     }
 }
