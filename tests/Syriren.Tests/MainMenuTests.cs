@@ -135,3 +135,51 @@ namespace Syriren.Tests
         }
     }
 }
+
+namespace Syriren.Tests
+{
+    public class HelpTests
+    {
+        static void ToHelp(GameRunner i_runner)
+        {
+            MainMenuTests.PressStart(i_runner);
+            MainMenuTests.Choose(i_runner, 2);
+            i_runner.Until(() => MainMenuTests.MenuState(i_runner) == "HelpIdle", 5f, "help and options");
+        }
+
+        [Fact]
+        public void ControlsHowToPlayAndCreditsOpenFromHelpAndOptions()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                ToHelp(l_runner);
+
+                l_runner.Press(Keys.Enter);                 // How to Play: its slides
+                l_runner.Until(() => l_runner.ActiveContext is HowToPlay, 5f, "how to play");
+                l_runner.Seconds(0.5f);
+                l_runner.Press(Keys.Right);
+                Assert.Equal(1, (int)Private.Get(l_runner.ActiveContext, "m_iCurrentSlide"));
+                l_runner.Press(Keys.Left);
+                l_runner.Press(Keys.Left);                  // before the first slide: the last one
+                Assert.Equal(((object[])Private.Get(l_runner.ActiveContext, "m_slides")).Length - 1, (int)Private.Get(l_runner.ActiveContext, "m_iCurrentSlide"));
+                l_runner.Press(Keys.K);
+                l_runner.Until(() => MainMenuTests.MenuState(l_runner) == "HelpIdle", 5f, "help and options again");
+
+                l_runner.Press(Keys.Down);                  // Controls
+                l_runner.Press(Keys.Enter);
+                l_runner.Until(() => MainMenuTests.MenuState(l_runner) == "ControlsIdle", 5f, "the controls");
+                l_runner.Press(Keys.K);
+                l_runner.Until(() => MainMenuTests.MenuState(l_runner) == "HelpIdle", 5f, "help and options again");
+
+                SelectionMenuControl l_items = (SelectionMenuControl)Private.Get(l_runner.ActiveContext, "m_mainSelection");
+                while (l_items.Selection != 3)              // Credits
+                {
+                    l_runner.Press(Keys.Down);
+                }
+                l_runner.Press(Keys.Enter);
+                l_runner.Until(() => MainMenuTests.MenuState(l_runner) == "CreditsIdle", 5f, "the credits");
+                l_runner.Until(() => (int)Private.Get(l_runner.ActiveContext, "m_iCreditPage") == 1, 15f, "the next credits page");
+            }
+        }
+    }
+}
