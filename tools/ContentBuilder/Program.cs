@@ -38,14 +38,23 @@
  *                          {"type": "TileLayer", "name": "Collision", "collision": true, "hidden": true,
  *                           "tileset": "", "tileScale": 16, "size": [18,14], "tiles": ["111111111111111111", "1....1"]},
  *                          {"type": "GameObjectLayer", "name": "Objects"}]}
- *  *.scene.json     Scene2d. "playfield" is an asset name or an inline playfield object (written as <asset>_Playfield).
- *                   levelType: None Level Boss Bonus Shop or a number. objects[].template is a template asset
+ *  *.scene.json     Scene2d. "playfield" is an asset name (a playfield shared by many scenes) or an inline playfield
+ *                   object (written as <asset>_Playfield). levelType: None Level Boss Bonus Shop Frontend Editor
+ *                   SacredPlace Mountain Ice (Scene2d.LevelType) or a number. objects[].template is a template asset
  *                   (has a backslash) or a class name; "name" and "position" are shorthands for the Name/Position
- *                   (Vector3) properties, put first.
+ *                   (Vector3) properties, put first. "grid" (an object, or an array of them) adds one object per
+ *                   character of "rows" other than '.' and ' ', after the listed objects, row by row: the legend entry
+ *                   of that character (template or class, properties), at origin + cell × (column, row), named
+ *                   <legend "name", else the template's last segment>_<row>_<column> (<grid number>_ before the row
+ *                   when there are several grids). Object names must be unique.
  *                       {"playfield": "2d\\Level\\Playfield\\World1\\Begin", "levelType": "Level", "offset": [16,0],
- *                        "background": "#000000", "hud": "Syriren.Game.WizorbHUD", "music": "Audio\\Music\\BGM_Title",
+ *                        "background": "#000000", "hud": "Syriren.Game.HUD.WizorbHUD", "music": "Audio\\Music\\BGM_Title",
  *                        "useEarclip": true,
- *                        "objects": [{"template": "2d\\Actor2d\\Ball", "name": "Ball1", "position": [144,180]}]}
+ *                        "objects": [{"template": "2d\\Actor2d\\Ball", "name": "Ball1", "position": [144,180]}],
+ *                        "grid": {"origin": [24,36], "cell": [16,8], "rows": ["AAAA.BB"],
+ *                                 "legend": {"A": {"template": "2d\\Actor2d\\Blocks\\Brick"},
+ *                                            "B": {"template": "2d\\Actor2d\\Blocks\\Brick", "name": "Gold",
+ *                                                  "properties": {"DropType": 1}}}}}
  *  *.spritefont.json SpriteFont drawn from the built-in 5x8 pixel font, white on transparent, default char '?'.
  *                       {"spacing": 1, "lineSpacing": 10, "spaceWidth": 3}
  *  *.gamefont.json  engine GameFont (GameFontReader) + its glyph texture (chars 32..255, proportional rects).

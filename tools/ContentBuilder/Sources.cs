@@ -73,11 +73,11 @@ sealed partial class Builder
     //   str HUDType · str SceneMusicCue · bool UseEarclip · obj<List<GameObjectData>>
     //   GameObjectData elements: byte index(GameObjectDataReader) · str template-or-class · obj<List<PropertyData>>
 
-    static readonly string[] LEVEL_TYPES = { "None", "Level", "Boss", "Bonus", "Shop" };
+    static readonly string[] LEVEL_TYPES = { "None", "Level", "Boss", "Bonus", "Shop", "Frontend", "Editor", "SacredPlace", "Mountain", "Ice" };
 
     void Scene(string rel, string asset, JsonElement j)
     {
-        Known(j, rel, "playfield", "levelType", "offset", "background", "hud", "music", "useEarclip", "objects");
+        Known(j, rel, "playfield", "levelType", "offset", "background", "hud", "music", "useEarclip", "objects", "grid");
         string playfield = "";
         if (j.TryGetProperty("playfield", out var pf))
         {
@@ -107,6 +107,40 @@ sealed partial class Builder
         string music = Str(j, "music", "");
         if (music != "") Ref(music + ".wav", "music", rel);
 
+        var entries = new List<(string template, List<Prop> props)>();
+        int n = 0;
+        if (j.TryGetProperty("objects", out var oe))
+            foreach (var ob in oe.EnumerateArray())
+            {
+                string where = $"objects[{n++}]";
+                Known(ob, rel, "template", "class", "name", "position", "properties");
+                string template = Str(ob, "template", null) ?? Str(ob, "class", null)
+                                  ?? throw new SourceError($"{where}: needs \"template\" (asset) or \"class\"");
+                var props = new List<Prop>();
+                if (ob.TryGetProperty("name", out var nm)) props.Add(new Prop { Name = "Name", Kind = "String", S = AsString(nm, where + ".name") });
+                if (ob.TryGetProperty("position", out var p))
+                {
+                    var v = Floats(p, -1, where + ".position");
+                    props.Add(new Prop { Name = "Position", Kind = "Vector3", F = new[] { v[0], v[1], v.Length > 2 ? v[2] : 0 } });
+                }
+                props.AddRange(Props(ob, where, rel));
+                entries.Add((template, props));
+            }
+        if (j.TryGetProperty("grid", out var ge))
+        {
+            var grids = ge.ValueKind == JsonValueKind.Array ? ge.EnumerateArray().ToList() : new List<JsonElement> { ge };
+            for (int g = 0; g < grids.Count; g++)
+                Grid(rel, grids[g], grids.Count > 1 ? $"grid[{g}]" : "grid", grids.Count > 1 ? $"{g + 1}_" : "", entries);
+        }
+
+        var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        foreach (var (template, props) in entries)
+        {
+            var name = props.FirstOrDefault(p => p.Name == "Name" && p.Kind == "String");
+            if (name != null && !names.Add(name.S)) throw new SourceError($"two objects are named \"{name.S}\"");
+            if (template.Contains('\\') || template.Contains('/')) Ref(template, name != null ? $"object {name.S}" : "objects", rel);
+        }
+
         var x = new XnbWriter(R.Scene);
         x.Str(playfield);
         x.I32(levelType);
@@ -117,31 +151,52 @@ sealed partial class Builder
         x.Str(Str(j, "hud", ""));
         x.Str(music);
         x.Bool(Bool(j, "useEarclip", true));
-
-        var objects = j.TryGetProperty("objects", out var oe) ? oe.EnumerateArray().ToList() : new List<JsonElement>();
         x.Obj(R.ListGameObjectData);
-        x.I32(objects.Count);
-        int n = 0;
-        foreach (var ob in objects)
+        x.I32(entries.Count);
+        foreach (var (template, props) in entries)
         {
-            string where = $"objects[{n++}]";
-            Known(ob, rel, "template", "class", "name", "position", "properties");
-            string template = Str(ob, "template", null) ?? Str(ob, "class", null)
-                              ?? throw new SourceError($"{where}: needs \"template\" (asset) or \"class\"");
-            if (template.Contains('\\') || template.Contains('/')) Ref(template, where, rel);
-            var props = new List<Prop>();
-            if (ob.TryGetProperty("name", out var nm)) props.Add(new Prop { Name = "Name", Kind = "String", S = AsString(nm, where + ".name") });
-            if (ob.TryGetProperty("position", out var p))
-            {
-                var v = Floats(p, -1, where + ".position");
-                props.Add(new Prop { Name = "Position", Kind = "Vector3", F = new[] { v[0], v[1], v.Length > 2 ? v[2] : 0 } });
-            }
-            props.AddRange(Props(ob, where, rel));
             x.Elem(R.GameObjectData);
             x.Str(template);
             x.PropertyList(props);
         }
         Emit(rel, asset, x.ToArray());
+    }
+
+    /// <summary>A brick grid: one object per non-'.' cell of "rows", made from the legend entry of its character,
+    /// at origin + cell × (column, row), named &lt;legend name or template's last segment&gt;_&lt;prefix&gt;&lt;row&gt;_&lt;column&gt;.</summary>
+    void Grid(string rel, JsonElement g, string where, string prefix, List<(string, List<Prop>)> entries)
+    {
+        Known(g, rel, "origin", "cell", "rows", "legend");
+        var origin = g.TryGetProperty("origin", out var oe) ? Floats(oe, 2, where + ".origin") : throw new SourceError($"{where}: needs \"origin\": [x, y]");
+        var cell = g.TryGetProperty("cell", out var ce) ? Floats(ce, 2, where + ".cell") : throw new SourceError($"{where}: needs \"cell\": [w, h]");
+        var rows = g.TryGetProperty("rows", out var re) ? re.EnumerateArray().Select(r => AsString(r, where + ".rows")).ToList()
+                 : throw new SourceError($"{where}: needs \"rows\": [\"AA.B\", …]");
+        var legend = new Dictionary<char, (string template, string name, JsonElement entry)>();
+        if (!g.TryGetProperty("legend", out var le) || le.ValueKind != JsonValueKind.Object)
+            throw new SourceError($"{where}: needs \"legend\": {{\"A\": {{\"template\": …}}}}");
+        foreach (var l in le.EnumerateObject())
+        {
+            if (l.Name.Length != 1 || l.Name == ".") throw new SourceError($"{where}.legend: keys are single characters other than '.'");
+            Known(l.Value, rel, "template", "class", "name", "properties");
+            string template = Str(l.Value, "template", null) ?? Str(l.Value, "class", null)
+                              ?? throw new SourceError($"{where}.legend.{l.Name}: needs \"template\" (asset) or \"class\"");
+            string name = Str(l.Value, "name", null) ?? template.Replace('/', '\\').Split('\\', '.').Last();
+            legend[l.Name[0]] = (template, name, l.Value);
+        }
+        for (int r = 0; r < rows.Count; r++)
+            for (int c = 0; c < rows[r].Length; c++)
+            {
+                char ch = rows[r][c];
+                if (ch == '.' || ch == ' ') continue;
+                if (!legend.TryGetValue(ch, out var e)) throw new SourceError($"{where}.rows[{r}]: '{ch}' is not in the legend");
+                var props = new List<Prop>
+                {
+                    new() { Name = "Name", Kind = "String", S = $"{e.name}_{prefix}{r}_{c}" },
+                    new() { Name = "Position", Kind = "Vector3", F = new[] { origin[0] + c * cell[0], origin[1] + r * cell[1], 0f } },
+                };
+                props.AddRange(Props(e.entry, $"{where}.legend.{ch}", rel));
+                entries.Add((e.template, props));
+            }
     }
 
     // =============================================================================================
