@@ -89,6 +89,7 @@ namespace Syriren.Tests
                 TimeSpan l_elapsed = TimeSpan.FromSeconds(FRAME);
                 m_total += l_elapsed;
                 GameTime l_time = new GameTime(m_total, l_elapsed);
+                FrameworkDispatcher.Update();       // Game.Tick does this: sound instances report their end
                 ms_update.Invoke(m_game, new object[] { l_time });
                 ms_draw.Invoke(m_game, new object[] { l_time });
             }

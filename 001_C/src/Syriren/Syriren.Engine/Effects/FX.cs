@@ -171,8 +171,9 @@ namespace Syriren.Engine.Effects
 
         public override bool UpdateLink()
         {
+            // the offset from the owner is kept, so the owner's move is not added again
             Follow();
-            return base.UpdateLink();
+            return Dirty;
         }
 
         public override void Uninit()
