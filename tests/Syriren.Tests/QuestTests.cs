@@ -1,0 +1,96 @@
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Syriren.Engine.Save;
+using Syriren.Engine.Scene;
+using Syriren.Engine.System.Leaderboards;
+using Syriren.Game;
+using Syriren.Game.Menu;
+using Xunit;
+
+namespace Syriren.Tests
+{
+    public class QuestTests
+    {
+        static SaveGame ReadSave(GameRunner i_runner)
+        {
+            SaveGame l_save = new SaveGame();
+            using (BinaryReader l_reader = new BinaryReader(File.OpenRead(i_runner.SavePath)))
+            {
+                l_save.Read(l_reader);
+            }
+            return l_save;
+        }
+
+        static void PickDifficulty(GameRunner i_runner, Keys i_key)
+        {
+            i_runner.Until(() => MainMenuTests.MenuState(i_runner) == "DifficultyIdle", 5f, "the difficulty choice");
+            i_runner.Press(i_key);
+            i_runner.Press(Keys.Enter);
+            i_runner.Until(() => i_runner.ActiveContext is Scene2d, 5f, "the first level");
+        }
+
+        [Fact]
+        public void NewQuestAsksBeforeOverwritingThenStartsTheIntroWithTheDifficultysLives()
+        {
+            string l_sFolder;
+            using (GameRunner l_runner = new GameRunner())
+            {
+                l_sFolder = l_runner.ConfigFolder;
+                MainMenuTests.PressStart(l_runner);
+                MainMenuTests.Choose(l_runner, 0);          // New Quest (no save yet: no question)
+                PickDifficulty(l_runner, Keys.Left);        // Easy
+
+                Assert.True(GameInfo.Singleton.OnIntroLevel);
+                Assert.EndsWith("Intro", ((Scene2d)l_runner.ActiveContext).PlayfieldPath);
+                Assert.Equal(5, GameInfo.Singleton.Lives);
+                Assert.Equal((int)GameInfo.DifficultyLevels.Easy, ReadSave(l_runner).m_difficulty);
+            }
+
+            using (GameRunner l_runner = new GameRunner(l_sFolder))
+            {
+                MainMenuTests.PressStart(l_runner);
+                MainMenuTests.Choose(l_runner, 1);          // New Quest, under Continue Quest
+                Assert.True(Syriren.Engine.Context.ContextManager.Singleton().Popup.Visible);
+                l_runner.Press(Keys.K);                     // cancel the question: nothing is lost
+                Assert.Equal("MainMenuIdle", MainMenuTests.MenuState(l_runner));
+                Assert.Equal((int)GameInfo.DifficultyLevels.Easy, ReadSave(l_runner).m_difficulty);
+
+                l_runner.Press(Keys.Enter);                 // New Quest again
+                l_runner.Press(Keys.Left);                  // Yes
+                l_runner.Press(Keys.Enter);
+                PickDifficulty(l_runner, Keys.Right);       // Hard
+
+                Assert.Equal(2, GameInfo.Singleton.Lives);
+                Assert.Equal((int)GameInfo.DifficultyLevels.Hard, ReadSave(l_runner).m_difficulty);
+            }
+        }
+
+        [Fact]
+        public void ContinueQuestOpensTheWorldMapAndPostsTheSavedScores()
+        {
+            string l_sFolder;
+            using (GameRunner l_runner = new GameRunner())
+            {
+                l_sFolder = l_runner.ConfigFolder;
+                MainMenuTests.PressStart(l_runner);
+                GameInfo.Singleton.Save.m_iCurrentWorld = 1;
+                GameInfo.Singleton.Save.m_bInWorld = false;
+                GameInfo.Singleton.Save.m_iScores[1] = 4321;
+                SaveSystemBase.Singleton.RequestSave(GameInfo.Singleton.Save, PlayerIndex.One);
+            }
+
+            using (GameRunner l_runner = new GameRunner(l_sFolder))
+            {
+                MainMenuTests.PressStart(l_runner);
+                MainMenuTests.Choose(l_runner, 0);          // Continue Quest
+                l_runner.Until(() => l_runner.ActiveContext is WorldMap, 5f, "the world map");
+
+                LeaderboardBase l_board = LeaderboardManagerBase.Singleton.Leaderboards[0];
+                l_board.RequestEntries(1, 10);
+                l_runner.Until(() => l_board.EntriesReady, 2f, "the scores");
+                Assert.Contains(l_board.Entries, e => e.m_iScore == 4321);
+            }
+        }
+    }
+}
