@@ -8,6 +8,9 @@ using Syriren.Engine.Scene;
 using Syriren.Game;
 using Syriren.Game.Actor;
 using Syriren.Game.Actor.Objects;
+using Syriren.Game.Actor.Pickups;
+using Syriren.Game.HUD;
+using Syriren.System.Helper;
 using Syriren.Game.Data;
 using Syriren.System.FSM;
 using Xunit;
@@ -75,6 +78,81 @@ namespace Syriren.Tests
                 Assert.True(l_block.HP <= 0 || !l_block.Active);
                 Assert.True(l_ball.BodyComponent.LinearVelocity.Y > 0, "the ball comes back down");
                 Assert.True(l_ball.Position.Y > l_block.Position.Y, "the ball did not pass through the brick");
+            }
+        }
+
+        [Fact]
+        public void TheBallBouncesOffAWallAndThePaddleWhichStaysOnItsLine()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                StartLevel(l_runner, 1, 0);
+                Ball l_ball = Throw(l_runner);
+                Paddle l_paddle = Objects<Paddle>()[0];
+                float l_fPaddleY = l_paddle.Position.Y;
+
+                // into the left wall (x 0..16) at mid height
+                l_ball.Position = new Vector3(50, 120, 0);
+                l_ball.BodyComponent.LinearVelocity = new Vector2(-l_ball.CurrentSpeed, 0);
+                l_runner.Frames(30);
+                Assert.True(l_ball.BodyComponent.LinearVelocity.X > 0, "the ball comes back from the wall");
+                Assert.True(l_ball.Position.X > 16, "the ball stays inside the wall");
+
+                // down onto the paddle
+                l_ball.Position = l_paddle.Position - new Vector3(0, 30, 0);
+                l_ball.BodyComponent.LinearVelocity = new Vector2(0, l_ball.CurrentSpeed);
+                l_runner.Frames(20);
+                Assert.True(l_ball.BodyComponent.LinearVelocity.Y < 0, "the ball goes back up from the paddle");
+                Assert.Equal(l_fPaddleY, l_paddle.Position.Y);
+            }
+        }
+
+        [Fact]
+        public void ThePauseMenuStopsTheLevelAndResumesIt()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                StartLevel(l_runner, 1, 0);
+                Ball l_ball = Throw(l_runner);
+                l_runner.Press(Keys.Escape);
+                Assert.True(Scene2d.Active.HUD.Paused);
+                Vector3 l_vBall = l_ball.Position;
+                l_runner.Frames(10);
+                Assert.Equal(l_vBall, l_ball.Position);
+
+                l_runner.Press(Keys.Enter);                 // Resume
+                Assert.False(Scene2d.Active.HUD.Paused);
+                l_runner.Frames(10);
+                Assert.NotEqual(l_vBall, l_ball.Position);
+            }
+        }
+
+        [Fact]
+        public void FallingPickupsChangeTheHudAndASpellCostsMagic()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                StartLevel(l_runner, 1, 0);
+                Ball l_ball = Throw(l_runner);
+                Paddle l_paddle = Objects<Paddle>()[0];
+                WizorbHUD l_hud = (WizorbHUD)Scene2d.Active.HUD;
+
+                // a coin, then a potion, dropped above the paddle as a broken brick drops them
+                float l_fCoins = GameInfo.Singleton.Coins;
+                GameObjectSpawner.Spawn(PickupTypes.m_pickupTemplates[(int)PickupTypes.PickupType.Coin], l_paddle.Position - new Vector3(0, 30, 0));
+                l_runner.Until(() => (int)Private.Get(l_hud, "m_iCoins") == (int)l_fCoins + 1, 3f, "the coin in the HUD");
+
+                GameInfo.Singleton.Magic = 20f;
+                GameObjectSpawner.Spawn(PickupTypes.m_pickupTemplates[(int)PickupTypes.PickupType.Potion], l_paddle.Position - new Vector3(0, 30, 0));
+                l_runner.Until(() => GameInfo.Singleton.Magic > 20f, 3f, "the potion's magic");
+
+                // the ball far from the paddle: J casts a fireball for 10 magic
+                l_ball.Position = new Vector3(l_ball.Position.X, 60, 0);
+                l_ball.BodyComponent.LinearVelocity = new Vector2(0, -100);
+                float l_fMagic = GameInfo.Singleton.Magic;
+                l_runner.Press(Keys.J);
+                Assert.Equal(l_fMagic - 10f, GameInfo.Singleton.Magic);
+                Assert.NotEmpty(Objects<Syriren.Game.Actor.Projectiles.Projectile>());
             }
         }
 
