@@ -808,6 +808,10 @@ namespace Syriren.Game.HUD
         void GoToNextLevel()
         {
 			GameInfo gameInfo = GameInfo.Singleton;
+			if (!gameInfo.GameStarted)
+			{
+				return; // already on its way: the next level's switch waits for the drapes while this HUD still ticks
+			}
 			gameInfo.CurrentLevel += 1;
 			gameInfo.StartLevel(); 
 			gameInfo.ResetLevel();

@@ -364,6 +364,7 @@ namespace Syriren.Game.Actor.Objects
                                     {
                                         GameInfo game = GameInfo.Singleton;
                                         game.OnSacredChildPath = true;
+                                        game.CurrentLevel = 0;
                                         game.StartLevel();
                                         game.ResetLevel();
                                         LevelInfoData.GotoLevel(true);
