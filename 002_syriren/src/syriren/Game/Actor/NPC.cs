@@ -351,6 +351,10 @@ namespace Syriren.Game.Actor
                     Scene2d.Active.DialogBox.Play(LocManager.Singleton.GetString(70), m_controller, null,
                         new Dialog.DialogChoiceCallback(RewardCallback));
                     break;
+
+                default: // no line for this reward: the last repair still ends the village's rebuilding
+                    TestRepairedAllSequence();
+                    break;
             }
 
             

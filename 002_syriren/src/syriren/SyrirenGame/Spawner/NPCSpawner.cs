@@ -56,10 +56,28 @@ namespace Syriren.Game.Spawner
             {
                 GameObjectLayer.GameObjectData ctrlGo = new GameObjectLayer.GameObjectData("2d\\Actor2d\\NPC\\NPC1", false);
 
-                ctrlGo.m_gameObject.Position2D = SyrirenMath.GetRandom(rect);
+                // on free tiles: the villager stands on two of them
+                Vector2 position;
+                do
+                {
+                    position = SyrirenMath.GetRandom(rect);
+                }
+                while (!IsFreeTile(collisions, position) || !IsFreeTile(collisions, position + new Vector2(collisions.TileScale, 0)));
+
+                ctrlGo.m_gameObject.Position2D = position;
                 m_spawnNPCs.Add(ctrlGo.m_gameObject);
                 scene2d.Playfield.GOLayer.AddGameObject(ctrlGo.m_gameObject);
+
+                // the layer would only initialize it: it starts like the scene's own objects
+                ctrlGo.m_gameObject.Init();
+                ctrlGo.m_gameObject.Reset();
             }
+        }
+
+        private static bool IsFreeTile(TileLayer i_collisions, Vector2 i_vPosition)
+        {
+            Tile tile = i_collisions.GetTileAtPosition(i_vPosition);
+            return tile != null && tile.tileId == 0;
         }
 
         void ReactivateNPC(GameObject2d i_npc)
