@@ -20,36 +20,30 @@ namespace Syriren.Tests
         const int HOUSE2 = (int)VillageData.VillageSections.House2;
 
         /// <summary>
-        /// A new quest on Normal that has just left the Intro: world 0, out of any world, as the Intro's success
-        /// sends LevelInfoData to the village. The plain villagers NPCSpawner scatters are sent home so that
-        /// none stands in the way.
+        /// From the title, a fresh save with these coins, then the village as the Intro's success reaches it.
         /// </summary>
         static void StartVillage(GameRunner i_runner, bool i_bSeenMayor, float i_fCoins)
         {
             MainMenuTests.PressStart(i_runner);
+            GameInfo.Singleton.Save.Reset();
+            GameInfo.Singleton.Coins = i_fCoins;
+            EnterVillage(i_runner, i_bSeenMayor);
+        }
+
+        /// <summary>
+        /// A quest on Normal that has just left the Intro (world 0, out of any world, the save as the test made it):
+        /// LevelInfoData goes to the village. The plain villagers NPCSpawner scatters are sent home so that none
+        /// stands in the way.
+        /// </summary>
+        static void EnterVillage(GameRunner i_runner, bool i_bSeenMayor)
+        {
             GameInfo l_info = GameInfo.Singleton;
-            l_info.Save.Reset();
             l_info.Save.m_difficulty = (int)GameInfo.DifficultyLevels.Normal;
             l_info.ResetLives();
             l_info.OnIntroLevel = false;
             l_info.CurrentWorld = 0;
             l_info.CurrentLevel = 0;
             l_info.SeenMayorIntro = i_bSeenMayor;
-            l_info.Coins = i_fCoins;
-            LevelInfoData.GotoLevel(true);
-            WaitForVillage(i_runner);
-        }
-
-        /// <summary>As StartVillage, with what the test put in the save (the mayor already met).</summary>
-        static void StartVillageKeepingTheSave(GameRunner i_runner)
-        {
-            GameInfo l_info = GameInfo.Singleton;
-            l_info.Save.m_difficulty = (int)GameInfo.DifficultyLevels.Normal;
-            l_info.ResetLives();
-            l_info.OnIntroLevel = false;
-            l_info.CurrentWorld = 0;
-            l_info.CurrentLevel = 0;
-            l_info.SeenMayorIntro = true;
             LevelInfoData.GotoLevel(true);
             WaitForVillage(i_runner);
         }
@@ -115,7 +109,10 @@ namespace Syriren.Tests
             Assert.True(DialogBox.IsPlaying, "he speaks");
         }
 
-        /// <summary>Accepts (J: on a keyboard Enter is also the pause key) page after page (the first choice when there is one) until the dialog ends; returns every text shown.</summary>
+        /// <summary>
+        /// Accepts page after page (the first choice when there is one) until the dialog ends; returns every text
+        /// shown. J: on a keyboard Enter also pauses.
+        /// </summary>
         static List<string> TalkThrough(GameRunner i_runner)
         {
             List<string> l_texts = new List<string>();
@@ -196,7 +193,7 @@ namespace Syriren.Tests
             {
                 MainMenuTests.PressStart(l_runner);
                 GameInfo.Singleton.Save.m_repairStates[HOUSE2] = true;
-                StartVillageKeepingTheSave(l_runner);
+                EnterVillage(l_runner, true);
 
                 // rebuilt: its layers, its door, and its woman moved in
                 Playfield l_playfield = Scene2d.Active.Playfield;
@@ -301,7 +298,7 @@ namespace Syriren.Tests
                 {
                     GameInfo.Singleton.Save.m_repairStates[i] = i != (int)VillageData.VillageSections.Tent;
                 }
-                StartVillageKeepingTheSave(l_runner);
+                EnterVillage(l_runner, true);
                 GameInfo.Singleton.Coins = 1f;
                 GameInfo.Singleton.Magic = 10f;
 
