@@ -8,7 +8,6 @@ using Syriren.Engine.Graphics.Playfield;
 using Syriren.Engine.Scene;
 using Syriren.Game;
 using Syriren.Game.Actor;
-using Syriren.Game.Actor.Objects;
 using Syriren.Game.Data;
 using Syriren.Game.Menu;
 using Xunit;
