@@ -84,14 +84,7 @@ namespace Syriren.Engine.System.Achievements
 
         public void Tick(GameTime i_gameTime)
         {
-            for (int i = 0; i < m_achievements.Count; i++)
-            {
-                Achievement achievement = m_achievements[i];
-                if (!achievement.Unlocked && achievement.Test != null && achievement.Test())
-                {
-                    UnlockAchievement(i);
-                }
-            }
+            RunTests();
 
             if (m_toasts.Count > 0)
             {
@@ -100,6 +93,21 @@ namespace Syriren.Engine.System.Achievements
                 {
                     m_toasts.Dequeue();
                     m_fToastTimer = 0.0f;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Unlocks the locked achievements whose test now passes.
+        /// </summary>
+        private void RunTests()
+        {
+            for (int i = 0; i < m_achievements.Count; i++)
+            {
+                Achievement achievement = m_achievements[i];
+                if (!achievement.Unlocked && achievement.Test != null && achievement.Test())
+                {
+                    UnlockAchievement(i);
                 }
             }
         }
@@ -144,10 +152,13 @@ namespace Syriren.Engine.System.Achievements
         }
 
         /// <summary>
-        /// Writes the unlocked flags: their count, then one bool per achievement.
+        /// Writes the unlocked flags: their count, then one bool per achievement. The tests run first, so
+        /// a save written in the frame that met a condition (e.g. coins given, then saved) keeps it.
         /// </summary>
         public void Save(BinaryWriter i_writer)
         {
+            RunTests();
+
             i_writer.Write(m_achievements.Count);
             foreach (Achievement achievement in m_achievements)
             {
