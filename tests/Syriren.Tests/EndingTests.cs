@@ -107,6 +107,11 @@ namespace Syriren.Tests
                 Assert.Equal(50000f, l_save.m_fCoins);
                 Assert.False(l_save.m_bInWorld);
 
+                // the Netherworld's best score (end of the world) and the total with the big star (Rankings)
+                LeaderboardBase l_world = LeaderboardManagerBase.Singleton.Leaderboards[4];
+                l_world.RequestEntries(1, 100);
+                l_runner.Until(() => l_world.EntriesReady, 2f, "the Netherworld scores");
+                Assert.Contains(l_world.Entries, e => e.m_iScore == 1777);
                 LeaderboardBase l_total = LeaderboardManagerBase.Singleton.Leaderboards[5];
                 int l_iTotal = 1501 + 1502 + 1503 + 1504 + 1777 + BonusData.BIGSTAR_BONUS_POINTS;
                 l_total.RequestEntries(1, 100);
