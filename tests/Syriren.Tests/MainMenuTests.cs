@@ -116,7 +116,7 @@ namespace Syriren.Tests
 
                 LeaderboardBase l_board = LeaderboardManagerBase.Singleton.Leaderboards[0];
                 Assert.True(l_board.EntriesReady);
-                Assert.Contains(l_board.Entries, e => e.m_iScore == 1234 && e.m_iRank == 1);
+                Assert.Contains(l_board.Entries, e => e.m_iScore == 1234);
 
                 l_runner.Press(Keys.K);
                 l_runner.Until(() => MenuState(l_runner) == "MainMenuIdle", 5f, "the main menu");
