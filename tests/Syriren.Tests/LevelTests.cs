@@ -45,8 +45,9 @@ namespace Syriren.Tests
             GameInfo.Singleton.ResetLives();
             GameInfo.Singleton.OnIntroLevel = false;
             GameInfo.Singleton.CurrentWorld = i_iWorld;
-            LevelInfoData.GotoLevel(true);
+            GameInfo.Singleton.StartWorld();            // as the world map does
             GameInfo.Singleton.CurrentLevel = i_iLevel;
+            LevelInfoData.GotoLevel(true);
             i_runner.Until(() => HudState(i_runner) == "StateIdle", 15f, "the level to start");
         }
 
