@@ -31,12 +31,16 @@ namespace Syriren.Tests
         {
             i_runner.Until(() =>
             {
-                if (LevelTests.StateOf(i_ball) != "StateCaptured")
+                if (i_condition())
+                {
+                    return true;
+                }
+                if (i_ball.BodyComponent != null && LevelTests.StateOf(i_ball) != "StateCaptured")
                 {
                     i_ball.Position = i_door.Position + new Vector3(0, 8, 0);
                     i_ball.BodyComponent.LinearVelocity = new Vector2(0, -100);
                 }
-                return i_condition();
+                return false;
             }, 10f, i_sWhat);
         }
 
@@ -116,6 +120,144 @@ namespace Syriren.Tests
                 l_board.RequestEntries(1, 100);
                 l_runner.Until(() => l_board.EntriesReady, 2f, "the scores");
                 Assert.Contains(l_board.Entries, e => e.m_iScore == l_save.m_iScores[i_iWorld]);
+            }
+        }
+
+        static int ContextCount()
+        {
+            return ((global::System.Collections.IList)Private.Get(ContextManager.Singleton(), "m_contexts")).Count;
+        }
+
+        [Fact]
+        public void ABrokenBrickOpensTheBonusDoorWhoseRoomOpensOnTopOfTheLevelAndReturnsToItOnceCleared()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                LevelTests.StartLevel(l_runner, 2, 9);      // Nests
+                Scene2d l_level = Scene2d.Active;
+                Ball l_ball = LevelTests.Throw(l_runner);
+                Door l_door = LevelTests.Objects<Door>().Single();
+                l_runner.Frames(10);
+                Assert.Equal("StateIdle", LevelTests.StateOf(l_door));
+
+                LevelTests.Objects<Block>().Single(b => b.ActivateLink.GetLink() == l_door).ProcessMessage(null, (int)MessageType.Destroyed, null);
+                l_runner.Until(() => LevelTests.StateOf(l_door) == "StateOpen", 3f, "the door to open");
+                BallInto(l_runner, l_ball, l_door, () => Scene2d.Active != l_level && LevelTests.HudState(l_runner) == "StateIdle", "the bonus room");
+                Assert.Equal((int)Scene2d.LevelType.Bonus, Scene2d.Active.TypeOfLevel);
+                Assert.Equal(2, ContextCount());
+
+                LevelTests.Throw(l_runner);
+                foreach (Block l_block in LevelTests.Objects<Block>().Where(b => b.NeededForLevelEnd))
+                {
+                    l_block.ProcessMessage(null, (int)MessageType.Destroyed, null);
+                }
+                l_runner.Until(() => Scene2d.Active == l_level && ContextCount() == 1, 20f, "the level again");
+                Assert.Equal("StateIdle", LevelTests.StateOf(l_door));
+                LevelTests.Throw(l_runner);                 // the paddle holds a ball again
+            }
+        }
+
+        [Fact]
+        public void ALockedDoorRefusesTheBallWithoutAKeyAndTakesOneToOpen()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                LevelTests.StartLevel(l_runner, 4, 8);      // DoorsDoors
+                Scene2d l_level = Scene2d.Active;
+                Ball l_ball = LevelTests.Throw(l_runner);
+                Door l_door = LevelTests.Objects<Door>().Single(d => d.LockedDoor);
+
+                GameInfo.Singleton.Keys = 0;
+                for (int i = 0; i < 30; ++i)
+                {
+                    l_ball.Position = l_door.Position + new Vector3(0, 8, 0);
+                    l_ball.BodyComponent.LinearVelocity = new Vector2(0, -100);
+                    l_runner.Frames(1);
+                }
+                Assert.Equal("StateIdle", LevelTests.StateOf(l_door));
+
+                GameInfo.Singleton.Keys = 1;
+                BallInto(l_runner, l_ball, l_door, () => Scene2d.Active != l_level && LevelTests.HudState(l_runner) == "StateIdle", "the treasure room");
+                Assert.Equal(0, GameInfo.Singleton.Keys);
+                Assert.Equal(2, ContextCount());
+            }
+        }
+
+        [Fact]
+        public void AWarpDoorSendsTheBallOutOfItsTwin()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                LevelTests.StartLevel(l_runner, 3, 2);      // CluClu
+                Ball l_ball = LevelTests.Throw(l_runner);
+                Door l_in = LevelTests.Objects<Door>().Single(d => d.Name == "WarpA");
+                Door l_out = LevelTests.Objects<Door>().Single(d => d.Name == "WarpB");
+                BallInto(l_runner, l_ball, l_in, () => LevelTests.StateOf(l_out) == "StateUncapture", "the ball to warp");
+                l_runner.Until(() => LevelTests.StateOf(l_ball) == "StateRoll", 5f, "the ball out of the twin");
+                Assert.True(Vector3.Distance(l_ball.Position, l_out.Position) < 24f);
+                Assert.True(l_ball.Position.X < l_out.Position.X, "the ball comes out into the field");
+            }
+        }
+
+        [Fact]
+        public void TheSecretDoorLeadsDownTheSacredPathAndTheFreedChildBringsCyrusBackToTheVillageWithASave()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                LevelTests.StartLevel(l_runner, 2, 7);      // Passage
+                Scene2d l_level = Scene2d.Active;
+                Ball l_ball = LevelTests.Throw(l_runner);
+                Door l_door = LevelTests.Objects<Door>().Single(d => d.SacredPath);
+                LevelTests.Objects<Block>().Single(b => b.ActivateLink.GetLink() == l_door).ProcessMessage(null, (int)MessageType.Destroyed, null);
+                l_runner.Until(() => LevelTests.StateOf(l_door) == "StateOpen", 3f, "the secret door to open");
+                BallInto(l_runner, l_ball, l_door, () => Scene2d.Active != l_level && LevelTests.HudState(l_runner) == "StateIdle", "the first sacred level");
+                Assert.True(GameInfo.Singleton.OnSacredChildPath);
+                Assert.Equal(0, GameInfo.Singleton.CurrentLevel);
+
+                // the path's last level, as the levels before it lead there
+                GameInfo.Singleton.CurrentLevel = 3;
+                LevelInfoData.GotoLevel(true);
+                l_runner.Until(() => LevelTests.Objects<EvilGuard>().Count == 1 && LevelTests.HudState(l_runner) == "StateIdle", 15f, "the Evil Guard");
+                EvilGuard l_guard = LevelTests.Objects<EvilGuard>().Single();
+                Block l_cage = LevelTests.Objects<Block>().Single(b => b.IsCage);
+                LevelTests.Throw(l_runner);
+                l_cage.ProcessMessage(null, (int)MessageType.Destroyed, null);
+                l_runner.Until(() => l_guard.Dead, 10f, "the guard's death");
+
+                l_runner.Until(() => GameInfo.Singleton.CurrentWorld == 0 && !GameInfo.Singleton.OnSacredChildPath && Scene2d.Active != null
+                    && NPCDialogData.JustSavedASacredChild() == Rune.Colors.Count, 40f, "the village and the mayor's thanks");
+                Assert.True(ReadSave(l_runner).m_sacredChildSaved[0]);
+            }
+        }
+
+        [Fact]
+        public void TheAmuletsCanBeUsedFromThePauseMenuOnlyOnceAllFourChildrenAreFree()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                LevelTests.StartLevel(l_runner, 1, 2);
+                GameInfo.Singleton.Save.m_bSeenMayorIntro = true;
+                Paddle l_paddle = LevelTests.Objects<Paddle>()[0];
+                LevelTests.Throw(l_runner);
+
+                GameInfo.Singleton.Save.m_sacredChildSaved = new[] { true, true, true, false };
+                l_runner.Press(Keys.Escape);
+                l_runner.Seconds(1f);                       // the menu opens
+                l_runner.Press(Keys.Down);                  // Use amulets is disabled: the cursor goes past it
+                Assert.Equal(2, Private.Get(Private.Get(Private.Get(Scene2d.Active.HUD, "m_inventory"), "m_selectionControl"), "m_iSelectedItem"));
+                l_runner.Press(Keys.Up);
+                l_runner.Press(Keys.Enter);                 // Resume
+                Assert.False(Scene2d.Active.HUD.Paused);
+                Assert.NotEqual("StateChildBeam", LevelTests.StateOf(l_paddle));
+
+                GameInfo.Singleton.Save.m_sacredChildSaved = new[] { true, true, true, true };
+                l_runner.Press(Keys.Escape);
+                l_runner.Seconds(1f);                       // the menu opens
+                l_runner.Press(Keys.Down);
+                l_runner.Press(Keys.Enter);                 // Use amulets
+                Assert.False(Scene2d.Active.HUD.Paused);
+                Assert.Equal("StateChildBeam", LevelTests.StateOf(l_paddle));
+                Assert.False(GameInfo.Singleton.AmuletCharged);
             }
         }
 

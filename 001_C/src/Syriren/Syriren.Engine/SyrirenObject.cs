@@ -65,8 +65,8 @@ namespace Syriren.Engine
         }
 
         /// <summary>
-        /// Delivers the message to every listener of i_messageType in the active scene (the sender too
-        /// if it listens to it).
+        /// Delivers the message to every other listener of i_messageType in the active scene (the paddle
+        /// sends HideBalls when its child beam starts, and listens to it to stop other states).
         /// </summary>
         public void SendMessageAll(int i_messageType, MessageExtraInfo i_param)
         {
@@ -80,7 +80,7 @@ namespace Syriren.Engine
 
             foreach (MessageLink link in receivers)
             {
-                if (ms_messageLinks.Contains(link))
+                if (link.m_listener != this && ms_messageLinks.Contains(link))
                 {
                     link.m_listener.ProcessMessage(this, i_messageType, i_param);
                 }
