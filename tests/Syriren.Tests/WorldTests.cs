@@ -261,6 +261,37 @@ namespace Syriren.Tests
             }
         }
 
+        [Theory]
+        [InlineData(1, 3, "Slime")]
+        [InlineData(1, 6, "WolfKid")]
+        [InlineData(3, 10, "EyeBall")]
+        [InlineData(4, 0, "Knight")]
+        [InlineData(4, 1, "Ghost")]
+        public void AnEnemyHitByTheBallFlashesLosesItsHeartsAndDies(int i_iWorld, int i_iLevel, string i_sEnemy)
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                LevelTests.StartLevel(l_runner, i_iWorld, i_iLevel);
+                Ball l_ball = LevelTests.Throw(l_runner);
+                AI l_enemy = LevelTests.Objects<AI>().First(a => a.GetType().Name == i_sEnemy);
+                int l_iHP = l_enemy.HP;
+                bool l_bFlashed = false;
+                int l_iFrame = 0;
+                l_runner.Until(() =>
+                {
+                    l_bFlashed |= l_enemy.Flashing;
+                    if (++l_iFrame % 20 == 0 && !l_enemy.Dead)
+                    {
+                        // from just below it, straight up at it
+                        l_ball.Position = l_enemy.Position + new Vector3(0, 20, 0);
+                        l_ball.BodyComponent.LinearVelocity = new Vector2(0, -l_ball.CurrentSpeed);
+                    }
+                    return l_enemy.Dead;
+                }, 60f, "the " + i_sEnemy + " to die");
+                Assert.True(l_bFlashed || l_iHP == 1, "a hit that does not kill makes it flash");
+            }
+        }
+
         [Fact]
         public void TheDevilKingCanBeBeaten()
         {
