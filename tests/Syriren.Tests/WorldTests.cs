@@ -293,6 +293,26 @@ namespace Syriren.Tests
         }
 
         [Fact]
+        public void AFairyReleasedByItsBrickFliesDownDroppingPickupsThenLeaves()
+        {
+            using (GameRunner l_runner = new GameRunner())
+            {
+                LevelTests.StartLevel(l_runner, 2, 10);     // FairyHideout
+                LevelTests.Throw(l_runner);
+                int l_iPickups = LevelTests.Objects<Pickup>().Count;
+                LevelTests.Objects<Block>().First(b => b.DropType == (int)Syriren.Game.Actor.Pickups.PickupTypes.PickupType.Fairy && b.DropChance == 100)
+                    .ProcessMessage(null, (int)MessageType.Destroyed, null);
+                l_runner.Until(() => LevelTests.Objects<Fairy>().Count == 1, 3f, "the fairy");
+                Fairy l_fairy = LevelTests.Objects<Fairy>()[0];
+                float l_fY = l_fairy.Position.Y;
+                l_runner.Seconds(3f);
+                Assert.True(l_fairy.Position.Y > l_fY, "the fairy drifts down");
+                Assert.True(LevelTests.Objects<Pickup>().Count > l_iPickups, "the fairy drops pickups");
+                l_runner.Until(() => !l_fairy.Active || l_fairy.MarkForRemove, 30f, "the fairy to leave the field");
+            }
+        }
+
+        [Fact]
         public void TheDevilKingCanBeBeaten()
         {
             using (GameRunner l_runner = new GameRunner())
