@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -22,16 +21,6 @@ namespace Syriren.Tests
 {
     public class EndingTests
     {
-        static SaveGame ReadSave(GameRunner i_runner)
-        {
-            SaveGame l_save = new SaveGame();
-            using (BinaryReader l_reader = new BinaryReader(File.OpenRead(i_runner.SavePath)))
-            {
-                l_save.Read(l_reader);
-            }
-            return l_save;
-        }
-
         static Achievement AchievementOf(AchievementsData.AchievementID i_id)
         {
             return AchievementManager.Singleton.Achievements[(int)i_id];
@@ -101,7 +90,7 @@ namespace Syriren.Tests
                 AcceptUntil(l_runner, () => l_runner.ActiveContext is CongratulationsScreen, 15f, "the congratulations");
                 AcceptUntil(l_runner, () => l_runner.ActiveContext is EndCredits, 20f, "the credits");
 
-                SaveGame l_save = ReadSave(l_runner);
+                SaveGame l_save = l_runner.ReadSave();
                 Assert.True(l_save.m_bBigStar);
                 Assert.Equal(1777, l_save.m_iScores[5]);
                 Assert.Equal(50000f, l_save.m_fCoins);

@@ -64,6 +64,17 @@ namespace Syriren.Tests
 
         public string SavePath => Path.Combine(ConfigFolder, "Example Studio", "Wizorb", "GameSave.sav");
 
+        /// <summary>The save as the game wrote it to disk.</summary>
+        public Syriren.Game.SaveGame ReadSave()
+        {
+            Syriren.Game.SaveGame l_save = new Syriren.Game.SaveGame();
+            using (BinaryReader l_reader = new BinaryReader(File.OpenRead(SavePath)))
+            {
+                l_save.Read(l_reader);
+            }
+            return l_save;
+        }
+
         /// <summary>The context on top of the ContextManager's stack (what the player sees).</summary>
         public Context ActiveContext
         {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -174,12 +173,7 @@ namespace Syriren.Tests
                 l_runner.Press(Keys.Enter);
                 l_runner.Until(() => GameInfo.Singleton.CurrentLevel == 1 && HudState(l_runner) == "StateIdle", 15f, "the next level");
 
-                SaveGame l_save = new SaveGame();
-                using (BinaryReader l_reader = new BinaryReader(File.OpenRead(l_runner.SavePath)))
-                {
-                    l_save.Read(l_reader);
-                }
-                Assert.Equal(1, l_save.m_iCurrentLevel);
+                Assert.Equal(1, l_runner.ReadSave().m_iCurrentLevel);
             }
         }
 

@@ -1,4 +1,3 @@
-using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Syriren.Engine.Save;
@@ -12,16 +11,6 @@ namespace Syriren.Tests
 {
     public class QuestTests
     {
-        static SaveGame ReadSave(GameRunner i_runner)
-        {
-            SaveGame l_save = new SaveGame();
-            using (BinaryReader l_reader = new BinaryReader(File.OpenRead(i_runner.SavePath)))
-            {
-                l_save.Read(l_reader);
-            }
-            return l_save;
-        }
-
         static void PickDifficulty(GameRunner i_runner, Keys i_key)
         {
             i_runner.Until(() => MainMenuTests.MenuState(i_runner) == "DifficultyIdle", 5f, "the difficulty choice");
@@ -44,7 +33,7 @@ namespace Syriren.Tests
                 Assert.True(GameInfo.Singleton.OnIntroLevel);
                 Assert.EndsWith("Intro", ((Scene2d)l_runner.ActiveContext).PlayfieldPath);
                 Assert.Equal(5, GameInfo.Singleton.Lives);
-                Assert.Equal((int)GameInfo.DifficultyLevels.Easy, ReadSave(l_runner).m_difficulty);
+                Assert.Equal((int)GameInfo.DifficultyLevels.Easy, l_runner.ReadSave().m_difficulty);
             }
 
             using (GameRunner l_runner = new GameRunner(l_sFolder))
@@ -54,7 +43,7 @@ namespace Syriren.Tests
                 Assert.True(Syriren.Engine.Context.ContextManager.Singleton().Popup.Visible);
                 l_runner.Press(Keys.K);                     // cancel the question: nothing is lost
                 Assert.Equal("MainMenuIdle", MainMenuTests.MenuState(l_runner));
-                Assert.Equal((int)GameInfo.DifficultyLevels.Easy, ReadSave(l_runner).m_difficulty);
+                Assert.Equal((int)GameInfo.DifficultyLevels.Easy, l_runner.ReadSave().m_difficulty);
 
                 l_runner.Press(Keys.Enter);                 // New Quest again
                 l_runner.Press(Keys.Left);                  // Yes
@@ -62,7 +51,7 @@ namespace Syriren.Tests
                 PickDifficulty(l_runner, Keys.Right);       // Hard
 
                 Assert.Equal(2, GameInfo.Singleton.Lives);
-                Assert.Equal((int)GameInfo.DifficultyLevels.Hard, ReadSave(l_runner).m_difficulty);
+                Assert.Equal((int)GameInfo.DifficultyLevels.Hard, l_runner.ReadSave().m_difficulty);
             }
         }
 

@@ -128,16 +128,6 @@ namespace Syriren.Tests
             return l_texts;
         }
 
-        static SaveGame ReadSave(GameRunner i_runner)
-        {
-            SaveGame l_save = new SaveGame();
-            using (BinaryReader l_reader = new BinaryReader(File.OpenRead(i_runner.SavePath)))
-            {
-                l_save.Read(l_reader);
-            }
-            return l_save;
-        }
-
         static string Loc(int i_id, params object[] i_args)
         {
             return string.Format(Syriren.Engine.System.Localisation.LocManager.Singleton.GetString(i_id), i_args);
@@ -157,7 +147,7 @@ namespace Syriren.Tests
                 l_runner.Until(() => DialogBox.IsPlaying, 3f, "the mayor");
                 Assert.Equal(Loc(59), DialogText());
                 TalkThrough(l_runner);
-                SaveGame l_save = ReadSave(l_runner);
+                SaveGame l_save = l_runner.ReadSave();
                 Assert.True(l_save.m_bSeenMayorIntro);
                 Assert.Equal(1, l_save.m_iUnlockedWorld);
 
@@ -178,7 +168,7 @@ namespace Syriren.Tests
                 PlaceOn(31, 55);
                 Walk(l_runner, Keys.Down, 3);
                 l_runner.Until(() => l_runner.ActiveContext is WorldMap, 5f, "the world map");
-                l_save = ReadSave(l_runner);
+                l_save = l_runner.ReadSave();
                 Assert.True(l_save.m_repairStates[(int)VillageData.VillageSections.Mayor]);
                 Assert.Equal(3, l_save.m_iRampartHP);
                 Assert.Equal(201f, l_save.m_fCoins);

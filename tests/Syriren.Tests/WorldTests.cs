@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -16,16 +15,6 @@ namespace Syriren.Tests
 {
     public class WorldTests
     {
-        static SaveGame ReadSave(GameRunner i_runner)
-        {
-            SaveGame l_save = new SaveGame();
-            using (BinaryReader l_reader = new BinaryReader(File.OpenRead(i_runner.SavePath)))
-            {
-                l_save.Read(l_reader);
-            }
-            return l_save;
-        }
-
         /// <summary>Holds the ball in front of a door, moving into it, until the condition holds.</summary>
         static void BallInto(GameRunner i_runner, Ball i_ball, Door i_door, global::System.Func<bool> i_condition, string i_sWhat)
         {
@@ -113,7 +102,7 @@ namespace Syriren.Tests
                 }
                 Assert.IsType<WorldMap>(l_runner.ActiveContext);
 
-                SaveGame l_save = ReadSave(l_runner);
+                SaveGame l_save = l_runner.ReadSave();
                 Assert.Equal(i_iWorld + 1, l_save.m_iUnlockedWorld);
                 Assert.True(l_save.m_iScores[i_iWorld] >= LevelInfoData.Worlds[i_iWorld].GoodScore, "the world's star");
                 LeaderboardBase l_board = LeaderboardManagerBase.Singleton.Leaderboards[i_iWorld - 1];
@@ -226,7 +215,7 @@ namespace Syriren.Tests
 
                 l_runner.Until(() => GameInfo.Singleton.CurrentWorld == 0 && !GameInfo.Singleton.OnSacredChildPath && Scene2d.Active != null
                     && NPCDialogData.JustSavedASacredChild() == Rune.Colors.Count, 40f, "the village and the mayor's thanks");
-                Assert.True(ReadSave(l_runner).m_sacredChildSaved[0]);
+                Assert.True(l_runner.ReadSave().m_sacredChildSaved[0]);
             }
         }
 
