@@ -2,6 +2,7 @@ using System.IO;
 using Microsoft.Xna.Framework.Input;
 using Syriren.Engine.Audio;
 using Syriren.Engine.Context;
+using Syriren.Engine.Graphics;
 using Syriren.Engine.System.Leaderboards;
 using Syriren.Engine.System.Localisation;
 using Syriren.Game;
@@ -47,6 +48,7 @@ namespace Syriren.Tests
                 PressStart(l_runner);
 
                 Assert.Equal(InputManager.InputType.Keyboard1, GameInfo.Singleton.Players[0].m_controller.GetControllerType());
+                Assert.False(Renderer.Singleton.HasNoMouse, "the keyboard-and-mouse player sees the pointer");
                 // the keyboard player moves the menu's cursor
                 SelectionMenuControl l_items = (SelectionMenuControl)Private.Get(l_runner.ActiveContext, "m_mainMenuSelectionControl");
                 int l_iBefore = l_items.Selection;

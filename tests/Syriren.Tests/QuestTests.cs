@@ -1,5 +1,11 @@
+using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Syriren.Engine.Context;
+using Syriren.Engine.Graphics;
+using Syriren.Engine.System.Popup;
 using Syriren.Engine.Save;
 using Syriren.Engine.Scene;
 using Syriren.Engine.System.Leaderboards;
@@ -17,6 +23,16 @@ namespace Syriren.Tests
             i_runner.Press(i_key);
             i_runner.Press(Keys.Enter);
             i_runner.Until(() => i_runner.ActiveContext is Scene2d, 5f, "the first level");
+        }
+
+        /// <summary>Which pixels of the popup's box are bright in the last frame drawn (its text and frames).</summary>
+        static bool[] PopupBrightPixels()
+        {
+            Popup l_popup = ContextManager.Singleton().Popup;
+            Rectangle l_box = (Rectangle)typeof(Popup).GetMethod("GetBox", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(l_popup, null);
+            Color[] l_pixels = new Color[l_box.Width * l_box.Height];
+            ((RenderTarget2D)Private.Get(Renderer.Singleton, "m_renderTarget")).GetData(0, l_box, l_pixels, 0, l_pixels.Length);
+            return l_pixels.Select(c => c.R + c.G + c.B > 384).ToArray();
         }
 
         [Fact]
@@ -46,7 +62,9 @@ namespace Syriren.Tests
                 Assert.Equal((int)GameInfo.DifficultyLevels.Easy, l_runner.ReadSave().m_difficulty);
 
                 l_runner.Press(Keys.Enter);                 // New Quest again
-                l_runner.Press(Keys.Left);                  // Yes
+                bool[] l_noSelected = PopupBrightPixels();
+                l_runner.Press(Keys.Left);                  // Yes: the player sees the other answer selected
+                Assert.NotEqual(l_noSelected, PopupBrightPixels());
                 l_runner.Press(Keys.Enter);
                 PickDifficulty(l_runner, Keys.Right);       // Hard
 

@@ -424,7 +424,7 @@ namespace Syriren.Game.Menu
 
             if (InputManager.Singleton.IsKeyJustPressed(Keys.Enter) == true || InputManager.Singleton.IsMouseLeftJustClicked() == true)
             {
-                return InputManager.InputType.Keyboard;
+                return InputManager.InputType.Mouse;
             }
 
             return InputManager.InputType.Unknown;

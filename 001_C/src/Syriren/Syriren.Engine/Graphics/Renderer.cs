@@ -467,13 +467,14 @@ namespace Syriren.Engine.Graphics
         #region Text
 
         /// <summary>
-        /// Draws with a MonoGame SpriteFont (used by the fonts of the font list).
+        /// Draws with a MonoGame SpriteFont (used by the fonts of the font list), at whole virtual pixels:
+        /// point sampling would drop glyph columns at a fractional position.
         /// </summary>
         public void DrawString(SpriteFont i_font, string i_sText, Vector2 i_vPos, Color i_color, float i_fScale, float i_fDepth)
         {
             EnsureBatch();
 
-            m_spriteBatch.DrawString(i_font, i_sText, i_vPos + m_vOffset, i_color, 0.0f, Vector2.Zero, i_fScale, SpriteEffects.None, i_fDepth);
+            m_spriteBatch.DrawString(i_font, i_sText, Vector2.Floor(i_vPos + m_vOffset), i_color, 0.0f, Vector2.Zero, i_fScale, SpriteEffects.None, i_fDepth);
         }
 
         /// <summary>

@@ -18,12 +18,13 @@ namespace Syriren.System.Input
             Joystick3 = 2,
             Joystick4 = 3,
             Keyboard1 = 4,
-            Mouse,
-            Touch,
+            Mouse = Keyboard1,  // the keyboard-and-mouse player that Enter or a click at the title starts
+            Touch = 5,
             Console,
             RAZER,
             Unknown,
             None,
+            Keyboard,           // a keyboard without the pointer
 
             // Other spellings of the same inputs
             Gamepad1 = Joystick1,
@@ -32,7 +33,6 @@ namespace Syriren.System.Input
             Controller2 = Joystick2,
             Controller3 = Joystick3,
             Controller4 = Joystick4,
-            Keyboard = Keyboard1,
             KeyboardMouse = Keyboard1,
         }
 

@@ -180,6 +180,12 @@ namespace Syriren.Engine.System.Popup
             Vector2 pos = new Vector2((int)(zone.Center.X - size.X * 0.5f), zone.Y);
             Color color = (i_bYes == m_bYesSelected) ? POPUP_SELECTED_COLOR : POPUP_UNSELECTED_COLOR;
             i_renderer.DrawText(m_iFontType, pos, sLabel, color);
+
+            // the popup's font draws in its own colours: the selected answer is framed too
+            if (i_bYes == m_bYesSelected)
+            {
+                i_renderer.DrawRectangle(new Rectangle((int)pos.X - 3, zone.Y - 2, (int)size.X + 6, zone.Height + 2), POPUP_FRAME_COLOR);
+            }
         }
 
         private string GetChoiceLabel(bool i_bYes)
