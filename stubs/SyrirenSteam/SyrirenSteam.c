@@ -4,15 +4,17 @@
  * This is NOT Steamworks and talks to nothing: no network, no files. It plays a local Steam
  * client so that Engine/Steam/SteamWorks.cs (which P/Invokes "SyrirenSteam.dll" and is not
  * changed) runs on Linux:
- *   - Steam is running, Init succeeds, the app id is $SteamAppId or 480 (Valve's test app id).
+ *   - Steam is running and Init succeeds.
  *   - The persona name is the user's login name ($USER, else getlogin(), else getpwuid()).
- *   - Stats are ready as soon as Init succeeded; achievements are kept in memory. Their names
- *     and descriptions are not known here, so both echo the achievement id.
+ *   - Achievements are kept in memory.
  *   - Leaderboards are found/created by name (FindLeaderboard binds the game's slot id to it).
  *     Every posted score is kept (the API has no upload method, so there is no keep-best rule).
  *     DownloadScores ranks the entries by score descending (ties: earlier post first), ranks
- *     1..n. Every entry carries the persona name.
- *   - Steam Cloud is an in-memory file table: it lasts only as long as the process.
+ *     1..n; only the Global fetch type is served. Every entry carries the persona name.
+ *   - SteamWorks.cs declares a few functions whose managed wrappers nothing calls
+ *     (SyrirenSteamUtils_GetAppID, SyrirenSteamStats_StatsReady,
+ *     SyrirenSteamStat_GetAchievementName/Description, the SyrirenSteamCS_* Steam Cloud functions): they are not exported here, and .NET resolves an
+ *     export only when it is first called.
  *   - Asynchronous Steam results (find leaderboard, download scores, request stats) complete
  *     immediately, so RunCallbacks has nothing to do.
  * State survives Shutdown/Init (like a Steam client that keeps running). Returned strings point
@@ -31,7 +33,6 @@
  */
 
 #include <stdbool.h>
-#include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
 #include <unistd.h>
@@ -41,8 +42,6 @@
 
 /* ------------------------------------------------------------------ client state */
 
-static bool s_initialized;
-static bool s_statsReady;
 static char s_persona[256];
 
 static char *dup_str(const char *s)
@@ -78,7 +77,7 @@ static const char *persona_name(void)
 
 typedef struct
 {
-    char *id;      /* never freed: handed out as the name/description string */
+    char *id;
     bool achieved;
 } Achievement;
 
@@ -258,46 +257,18 @@ static bool download_ranks(const Board *b, int first, int last)
     return true;
 }
 
-/* ------------------------------------------------------------------ cloud */
-
-typedef struct
-{
-    char *name;
-    unsigned char *data;
-    int size;
-} CloudFile;
-
-static CloudFile *s_files;
-static int s_fileCount;
-static int s_fileCapacity;
-
-static CloudFile *find_file(const char *name)
-{
-    int i;
-    if (name == NULL)
-        return NULL;
-    for (i = 0; i < s_fileCount; i++)
-        if (strcmp(s_files[i].name, name) == 0)
-            return &s_files[i];
-    return NULL;
-}
-
 /* ================================================================== exports */
 
 /* bool [I1] */
 EXPORT bool SyrirenSteam_Init(void)
 {
     persona_name();
-    s_initialized = true;
-    s_statsReady = true;   /* the local client has its stats at hand */
     return true;
 }
 
 EXPORT void SyrirenSteam_Shutdown(void)
 {
-    /* The client keeps running: achievements, boards and cloud files stay for a later Init. */
-    s_initialized = false;
-    s_statsReady = false;
+    /* The client keeps running: achievements and boards stay for a later Init. */
 }
 
 /* bool [I1] */
@@ -317,31 +288,11 @@ EXPORT const char *SyrirenSteamFriend_GetPersonaName(void)
     return persona_name();
 }
 
-/* UInt32 */
-EXPORT uint32_t SyrirenSteamUtils_GetAppID(void)
-{
-    const char *env = getenv("SteamAppId");
-    if (env != NULL && env[0] != '\0')
-    {
-        char *end;
-        unsigned long v = strtoul(env, &end, 10);
-        if (*end == '\0' && v > 0 && v <= 0xFFFFFFFFul)
-            return (uint32_t)v;
-    }
-    return 480u;
-}
-
 /* ---- stats / achievements */
-
-/* bool [I1] */
-EXPORT bool SyrirenSteamStats_StatsReady(void)
-{
-    return s_statsReady;
-}
 
 EXPORT void SyrirenSteamStats_RequestStats(void)
 {
-    s_statsReady = true;   /* UserStatsReceived, delivered at once */
+    /* UserStatsReceived, delivered at once */
 }
 
 /* bool WITHOUT MarshalAs: 4-byte BOOL. Sets and "stores" the achievement. */
@@ -362,22 +313,6 @@ EXPORT bool SyrirenSteamStats_AchievementDone(const char *l_achievementName)
 {
     Achievement *a = find_achievement(l_achievementName, false);
     return a != NULL && a->achieved;
-}
-
-/* IntPtr: the display name is not known here, so the id is echoed. */
-EXPORT const char *SyrirenSteamStat_GetAchievementName(const char *l_achievementName)
-{
-    Achievement *a;
-    if (l_achievementName == NULL || l_achievementName[0] == '\0')
-        return "";
-    a = find_achievement(l_achievementName, true);
-    return a != NULL ? a->id : "";
-}
-
-/* IntPtr: the description is not known here, so the id is echoed. */
-EXPORT const char *SyrirenSteamStat_GetAchievementDescription(const char *l_achievementName)
-{
-    return SyrirenSteamStat_GetAchievementName(l_achievementName);
 }
 
 /* ---- leaderboards */
@@ -402,11 +337,9 @@ EXPORT void ParsiSteamStats_FindLeaderboard(int i_leaderboardID, const char *l_l
 }
 
 /* bool [I1]: false for a slot no FindLeaderboard has bound (the managed side traces
- * "Invalid leaderboard") or an unknown fetch type. The result replaces the previous download.
- *   0 Global:      ranks i_minRange..i_maxRange (1-based, inclusive).
- *   1 AroundUsers: offsets i_minRange..i_maxRange around the user's best entry (rank 1 here,
- *                  since every entry is the user's), shifted to stay inside the board as Steam does.
- *   2 Friends:     every entry (the only friend is the user); the range is ignored. */
+ * "Invalid leaderboard") or a fetch type other than Global (the only one the game asks for).
+ * The result replaces the previous download.
+ *   0 Global:      ranks i_minRange..i_maxRange (1-based, inclusive). */
 EXPORT bool SyrirenSteamStats_DownloadScores(int i_leaderboardID, int i_fetchType, int i_minRange, int i_maxRange)
 {
     const Board *b = board_for_slot(i_leaderboardID);
@@ -416,36 +349,6 @@ EXPORT bool SyrirenSteamStats_DownloadScores(int i_leaderboardID, int i_fetchTyp
     {
     case 0:
         return download_ranks(b, i_minRange, i_maxRange);
-    case 1:
-    {
-        long long first, last, size;
-        if (b->count == 0)
-            return download_ranks(b, 1, 0);
-        if (i_maxRange < i_minRange)
-        {
-            int t = i_minRange;
-            i_minRange = i_maxRange;
-            i_maxRange = t;
-        }
-        size = (long long)i_maxRange - i_minRange + 1;
-        first = 1 + (long long)i_minRange;   /* the user's entry is rank 1 */
-        last = 1 + (long long)i_maxRange;
-        if (first < 1)
-        {
-            first = 1;
-            last = size;
-        }
-        if (last > b->count)
-        {
-            last = b->count;
-            first = last - size + 1;
-            if (first < 1)
-                first = 1;
-        }
-        return download_ranks(b, (int)first, (int)last);
-    }
-    case 2:
-        return download_ranks(b, 1, b->count);
     default:
         s_downloadedCount = 0;
         return false;
@@ -486,76 +389,4 @@ EXPORT const char *SyrirenSteamStats_GetScorerName(int i_iScoreID)
     if (i_iScoreID < 0 || i_iScoreID >= s_downloadedCount)
         return "";
     return persona_name();
-}
-
-/* ---- cloud (in memory only) */
-
-/* bool [I1]: stores (or replaces) the file. */
-EXPORT bool SyrirenSteamCS_Write(const char *i_filename, const void *i_data, int l_dataSize)
-{
-    CloudFile *f;
-    unsigned char *copy;
-    if (i_filename == NULL || i_filename[0] == '\0' || l_dataSize < 0 || (i_data == NULL && l_dataSize > 0))
-        return false;
-    copy = (unsigned char *)malloc(l_dataSize > 0 ? (size_t)l_dataSize : 1u);
-    if (copy == NULL)
-        return false;
-    if (l_dataSize > 0)
-        memcpy(copy, i_data, (size_t)l_dataSize);
-    f = find_file(i_filename);
-    if (f == NULL)
-    {
-        char *name;
-        if (s_fileCount == s_fileCapacity)
-        {
-            int cap = s_fileCapacity ? s_fileCapacity * 2 : 8;
-            CloudFile *grown = (CloudFile *)realloc(s_files, (size_t)cap * sizeof(CloudFile));
-            if (grown == NULL)
-            {
-                free(copy);
-                return false;
-            }
-            s_files = grown;
-            s_fileCapacity = cap;
-        }
-        name = dup_str(i_filename);
-        if (name == NULL)
-        {
-            free(copy);
-            return false;
-        }
-        f = &s_files[s_fileCount++];
-        f->name = name;
-        f->data = NULL;
-    }
-    free(f->data);
-    f->data = copy;
-    f->size = l_dataSize;
-    return true;
-}
-
-/* int: bytes copied into i_data (at most l_dataSize); 0 for a missing file. */
-EXPORT int SyrirenSteamCS_Read(const char *i_filename, void *i_data, int l_dataSize)
-{
-    const CloudFile *f = find_file(i_filename);
-    int n;
-    if (f == NULL || i_data == NULL || l_dataSize <= 0)
-        return 0;
-    n = f->size < l_dataSize ? f->size : l_dataSize;
-    if (n > 0)
-        memcpy(i_data, f->data, (size_t)n);
-    return n;
-}
-
-/* int: 0 for a missing file. */
-EXPORT int SyrirenSteamCS_FileSize(const char *i_filename)
-{
-    const CloudFile *f = find_file(i_filename);
-    return f != NULL ? f->size : 0;
-}
-
-/* bool [I1] */
-EXPORT bool SyrirenSteamCS_FileExists(const char *i_filename)
-{
-    return find_file(i_filename) != NULL;
 }

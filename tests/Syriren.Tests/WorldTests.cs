@@ -265,10 +265,12 @@ namespace Syriren.Tests
                 AI l_enemy = LevelTests.Objects<AI>().First(a => a.GetType().Name == i_sEnemy);
                 int l_iHP = l_enemy.HP;
                 bool l_bFlashed = false;
+                bool l_bLostAHeart = false;
                 int l_iFrame = 0;
                 l_runner.Until(() =>
                 {
                     l_bFlashed |= l_enemy.Flashing;
+                    l_bLostAHeart |= !l_enemy.Dead && l_enemy.HP == l_iHP - 1;
                     if (++l_iFrame % 20 == 0 && !l_enemy.Dead)
                     {
                         // from just below it, straight up at it
@@ -277,7 +279,11 @@ namespace Syriren.Tests
                     }
                     return l_enemy.Dead;
                 }, 60f, "the " + i_sEnemy + " to die");
-                Assert.True(l_bFlashed || l_iHP == 1, "a hit that does not kill makes it flash");
+                if (l_iHP > 1)
+                {
+                    Assert.True(l_bLostAHeart, "a hit that does not kill takes one heart");
+                    Assert.True(l_bFlashed, "a hit that does not kill makes it flash");
+                }
             }
         }
 

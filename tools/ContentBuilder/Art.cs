@@ -245,19 +245,15 @@ static class Synth
         int n = Math.Max(1, (int)(RATE * seconds));
         var s = new short[n];
         double phase = 0;
-        uint lcg = Rgba.Hash(wave) | 1;
         for (int i = 0; i < n; i++)
         {
             double t = (double)i / n;
-            lcg = lcg * 1664525u + 1013904223u;
             double f = freq * (1 + sweep * t);
             phase += f / RATE;
             double p = phase % 1.0;
             double v = wave switch
             {
                 "sine" => Math.Sin(2 * Math.PI * p),
-                "triangle" => 4 * Math.Abs(p - 0.5) - 1,
-                "noise" => ((lcg >> 16) / 32767.5) - 1,
                 _ => p < 0.5 ? 0.6 : -0.6,
             };
             double env = Math.Exp(-4 * t) * Math.Min(1, i / (RATE * 0.003)) * Math.Min(1, (n - i) / (RATE * 0.005));

@@ -60,13 +60,11 @@
  *  *.gamefont.json  engine GameFont (GameFontReader) + its glyph texture (chars 32..255, proportional rects).
  *                       {"texture": "Fonts\\OutlineWhite", "color": "#ffffff", "outline": "#202020",
  *                        "baseline": 0, "spacing": 1, "spaceSize": 4}
- *  *.sfx.json       SoundEffect: short 16-bit mono 22050 Hz tone; all fields optional (pitch from the name hash).
- *                       {"freq": 880, "duration": 0.1, "wave": "square", "volume": 0.3, "sweep": 0.5}
- *  *.sfxlist        many of them, one per line, relative to the list:  Menu\Click [freq] [duration]
+ *  *.sfxlist        SoundEffects: short 16-bit mono 22050 Hz tones (pitch from the name hash unless given), one per
+ *                   line, relative to the list:  Menu\Click [freq] [duration]
  *  *.music.json     music: <name>.wav (PCM 16-bit mono 22050 Hz, 44-byte header, whole seconds, quiet arpeggio).
  *                       {"seconds": 4, "tempo": 4, "volume": 0.08}
  *  *.musiclist      many of them:  BGM_Title [seconds]
- *  *.wav            copied as is.      *.md: ignored.
  */
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -214,7 +212,7 @@ sealed partial class Builder
     static readonly string[] KINDS =
     {
         ".scene.json", ".playfield.json", ".template.json", ".anim.json", ".spritefont.json", ".gamefont.json",
-        ".tex.json", ".sfx.json", ".music.json", ".texlist", ".sfxlist", ".musiclist", ".txt", ".wav", ".md",
+        ".tex.json", ".music.json", ".texlist", ".sfxlist", ".musiclist", ".txt",
     };
 
     void Compile(string rel)
@@ -227,7 +225,7 @@ sealed partial class Builder
         }
         string baseRel = rel.Substring(0, rel.Length - kind.Length);   // Content-relative, '/' separators, no suffix
         string asset = baseRel.Replace('/', '\\');
-        string text = kind is ".wav" or ".md" ? null : File.ReadAllText(Path.Combine(Src, rel));
+        string text = File.ReadAllText(Path.Combine(Src, rel));
         switch (kind.ToLowerInvariant())
         {
             case ".txt": StringTable(rel, asset, text); break;
@@ -238,13 +236,10 @@ sealed partial class Builder
             case ".spritefont.json": SpriteFont(rel, asset, Json(text)); break;
             case ".gamefont.json": GameFont(rel, asset, Json(text)); break;
             case ".tex.json": TextureDesc(rel, asset, Json(text)); break;
-            case ".sfx.json": Sfx(rel, asset, Json(text)); break;
             case ".music.json": Music(rel, baseRel, Json(text)); break;
             case ".texlist": ForEachListLine(rel, text, (a, t, line) => TexFromList(rel, a, t, line)); break;
             case ".sfxlist": ForEachListLine(rel, text, (a, t, line) => SfxFromList(rel, a, t, line)); break;
             case ".musiclist": ForEachListLine(rel, text, (a, t, line) => MusicFromList(rel, a, t, line)); break;
-            case ".wav": Put(rel, rel, File.ReadAllBytes(Path.Combine(Src, rel))); break;
-            case ".md": break;
         }
     }
 

@@ -691,18 +691,6 @@ sealed partial class Builder
     // =============================================================================================
     // Audio
 
-    void Sfx(string rel, string asset, JsonElement j)
-    {
-        Known(j, rel, "freq", "duration", "wave", "volume", "sweep");
-        uint h = Rgba.Hash(Norm(asset));
-        float freq = Float(j, "freq", (float)(440 * Math.Pow(2, (h % 25) / 12.0)));
-        float dur = Float(j, "duration", 0.1f);
-        if (dur <= 0 || dur > 10) throw new SourceError("duration must be in (0, 10] s");
-        string wave = Str(j, "wave", (h >> 8) % 3 == 0 ? "sine" : "square");
-        float sweep = Float(j, "sweep", ((int)((h >> 12) % 5) - 2) * 0.25f);
-        Emit(rel, asset, Synth.SoundEffectXnb(Synth.Tone(freq, dur, Float(j, "volume", 0.3f), wave, sweep)));
-    }
-
     void SfxFromList(string rel, string asset, string[] t, int line)
     {
         uint h = Rgba.Hash(Norm(asset));

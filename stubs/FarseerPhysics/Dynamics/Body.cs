@@ -72,7 +72,7 @@ namespace FarseerPhysics.Dynamics
             get { return World != null && Enabled; }
         }
 
-        /// <summary>Density times area of the solid fixtures (1 if there are none).</summary>
+        /// <summary>Density times area of the fixtures (1 if there are none).</summary>
         internal float Mass
         {
             get
@@ -80,10 +80,7 @@ namespace FarseerPhysics.Dynamics
                 float mass = 0f;
                 foreach (Fixture fixture in m_fixtures)
                 {
-                    if (!fixture.IsSensor)
-                    {
-                        mass += fixture.Shape.Density * fixture.Shape.Area;
-                    }
+                    mass += fixture.Shape.Density * fixture.Shape.Area;
                 }
                 return mass > 0f ? mass : 1f;
             }

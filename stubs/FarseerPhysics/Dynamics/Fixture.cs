@@ -47,10 +47,6 @@ namespace FarseerPhysics.Dynamics
         /// <summary>Bounciness, 0..1; a contact uses the larger of its two fixtures' values.</summary>
         public float Restitution { get; set; }
 
-        /// <summary>A sensor reports contacts (OnCollision, the step's contacts) but is never pushed
-        /// and pushes nothing.</summary>
-        public bool IsSensor { get; set; }
-
         public object UserData { get; set; }
 
         /// <summary>Called when a contact of this fixture begins (see OnCollisionEventHandler).</summary>

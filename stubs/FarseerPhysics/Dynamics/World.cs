@@ -39,20 +39,12 @@ namespace FarseerPhysics.Dynamics
             get { return m_bodies; }
         }
 
-        public List<Joint> JointList
-        {
-            get { return m_joints; }
-        }
-
         /// <summary>The contacts touched during the last Step, each once, in the order they began.
         /// A contact vetoed by an OnCollision handler is here with Enabled false.</summary>
         public List<Contact> ContactList
         {
             get { return m_contacts; }
         }
-
-        /// <summary>True while Step runs (OnCollision handlers are called then).</summary>
-        public bool IsLocked { get; private set; }
 
         public Body CreateBody(Vector2 position, BodyType bodyType, object userData)
         {
@@ -105,17 +97,9 @@ namespace FarseerPhysics.Dynamics
             int subSteps = (int)Math.Ceiling(farthest / Settings.MaxSubStepDistance);
             subSteps = Math.Clamp(subSteps, 1, Settings.MaxSubSteps);
 
-            IsLocked = true;
-            try
+            for (int i = 0; i < subSteps; ++i)
             {
-                for (int i = 0; i < subSteps; ++i)
-                {
-                    SubStep(dt / subSteps, i);
-                }
-            }
-            finally
-            {
-                IsLocked = false;
+                SubStep(dt / subSteps, i);
             }
 
             m_touching.Clear();
@@ -275,10 +259,6 @@ namespace FarseerPhysics.Dynamics
         {
             Fixture a = contact.FixtureA;
             Fixture b = contact.FixtureB;
-            if (a.IsSensor || b.IsSensor)
-            {
-                return;
-            }
             Body ba = a.Body;
             Body bb = b.Body;
             float invA = InverseMass(ba, bb);

@@ -412,7 +412,7 @@ namespace Syriren.Game.Actor
                     save.m_justSavedSacredChild[Color] = true;
                     if (NPCDialogData.AllChildrenSaved())
                     {
-                        Syriren.Engine.System.Achievements.AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.PrivateDetective);
+                        Syriren.Engine.System.Achievements.AchievementManager.Singleton.UnlockAchievement(11);
                     }
                     HP = 0;
                     break;

@@ -25,11 +25,5 @@ namespace FarseerPhysics.Dynamics.Contacts
 
         /// <summary>False when an OnCollision handler vetoed the contact this step: no response.</summary>
         public bool Enabled { get; set; }
-
-        /// <summary>The other fixture of the pair.</summary>
-        public Fixture GetOther(Fixture fixture)
-        {
-            return fixture == FixtureA ? FixtureB : FixtureA;
-        }
     }
 }

@@ -26,6 +26,14 @@ namespace Syriren.Engine.Effects
         private bool m_bDisposed;
         private bool m_bFollowing;
 
+        /// <summary>
+        /// A one-shot effect where its owner stands: plays once, then disposes itself.
+        /// </summary>
+        public FX(GameObject2d i_owner, string i_sAnimation)
+            : this(i_owner, i_sAnimation, Vector3.Zero, false, true, true)
+        {
+        }
+
         public FX(GameObject2d i_owner, string i_sAnimation, Vector3 i_vOffset, bool i_bLinked, bool i_bStopOnLastFrame, bool i_bAutoDispose)
         {
             m_owner = i_owner;

@@ -84,7 +84,7 @@ namespace Syriren.Game.Actor
         {
             for (int i = 0; i < PICKUP_SPARKLE_POOL_SIZE; i++)
             {
-                m_sparkles[i] = new FX(this, PICKUP_SPARKLE_FX, Vector3.Zero, false, true, true);
+                m_sparkles[i] = new FX(this, PICKUP_SPARKLE_FX);
                 m_sparkles[i].ClassPriority = 7;
                 m_sparkles[i].Active = false;
             }

@@ -21,8 +21,6 @@ namespace Syriren.Game.Actor
         public const Category Brick = Category.Cat5;
         /// <summary>Cat6: pickups (they collide with the paddle only).</summary>
         public const Category Pickup = Category.Cat6;
-        /// <summary>Cat7: the village player (TileActorPlayer).</summary>
-        public const Category VillagePlayer = Category.Cat7;
         /// <summary>Cat8: bumpers (a ball bouncing on one is bumped).</summary>
         public const Category Bumper = Category.Cat8;
         /// <summary>Cat9: the player's projectiles (fireballs).</summary>

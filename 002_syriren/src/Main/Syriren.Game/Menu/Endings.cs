@@ -97,7 +97,7 @@ namespace Syriren.Game.Menu
             // Unlock Crown unlock achievement if Crown ending
             if (Ending == EndingType.Crown)
             {
-                AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.MyPreciousss);
+                AchievementManager.Singleton.UnlockAchievement(2);
             }
 
             m_fsm.SetState(StateShowPage);

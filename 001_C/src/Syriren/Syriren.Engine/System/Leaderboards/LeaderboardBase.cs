@@ -20,11 +20,6 @@ namespace Syriren.Engine.System.Leaderboards
             m_sKey = i_sKey;
         }
 
-        public int NameStringId
-        {
-            get { return m_iNameStringId; }
-        }
-
         /// <summary>
         /// The title in the current language.
         /// </summary>

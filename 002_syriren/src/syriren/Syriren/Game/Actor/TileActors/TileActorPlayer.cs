@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -21,6 +22,7 @@ using Syriren.Engine.System.Localisation;
 using Syriren.Game.Controller;
 using Syriren.Game.Data;
 using Syriren.Game.Menu;
+using Rune = Syriren.Game.Actor.Objects.Rune;   // not System.Text.Rune (.NET Core)
 
 namespace Syriren.Game.Actor
 {
