@@ -104,6 +104,13 @@ namespace Syriren.Tests
                 l_runner.Frames(20);
                 Assert.True(l_ball.BodyComponent.LinearVelocity.Y < 0, "the ball goes back up from the paddle");
                 Assert.Equal(l_fPaddleY, l_paddle.Position.Y);
+
+                // just left of the paddle's centre (a falling ball keeps 5 degrees off the vertical, here
+                // to the right: it lands 1 px left of the centre): back up to the left
+                l_ball.Position = l_paddle.Position - new Vector3(3, 30, 0);
+                l_ball.BodyComponent.LinearVelocity = new Vector2(0, l_ball.CurrentSpeed);
+                l_runner.Frames(20);
+                Assert.True(l_ball.BodyComponent.LinearVelocity.X < 0, "the ball goes back up to the left");
             }
         }
 

@@ -54,6 +54,17 @@ namespace Syriren.Tests
                 int l_iBefore = l_items.Selection;
                 l_runner.Press(Keys.Down);
                 Assert.Equal(l_iBefore + 1, l_items.Selection);
+
+                // a menu with nothing to select, or no items, stays where it is
+                foreach (SelectionItem l_item in l_items.Items)
+                {
+                    l_item.Disabled = true;
+                }
+                l_runner.Press(Keys.Down);
+                Assert.InRange(l_items.Selection, 0, l_items.Items.Count - 1);
+                l_items.Clear();
+                l_items.MoveUp();
+                l_items.Reset();
             }
         }
 

@@ -295,15 +295,25 @@ namespace Syriren.Tests
                 LevelTests.StartLevel(l_runner, 2, 10);     // FairyHideout
                 LevelTests.Throw(l_runner);
                 int l_iPickups = LevelTests.Objects<Pickup>().Count;
-                LevelTests.Objects<Block>().First(b => b.DropType == (int)Syriren.Game.Actor.Pickups.PickupTypes.PickupType.Fairy && b.DropChance == 100)
-                    .ProcessMessage(null, (int)MessageType.Destroyed, null);
-                l_runner.Until(() => LevelTests.Objects<Fairy>().Count == 1, 3f, "the fairy");
-                Fairy l_fairy = LevelTests.Objects<Fairy>()[0];
-                float l_fY = l_fairy.Position.Y;
+                int l_iFairy = (int)Syriren.Game.Actor.Pickups.PickupTypes.PickupType.Fairy;
+                Block l_fairyBrick = LevelTests.Objects<Block>().First(b => b.DropType == l_iFairy && b.DropChance == 100);
+                // and a fairy in a brick against the left wall
+                Block l_wallBrick = LevelTests.Objects<Block>().Where(b => b.Breakable).OrderBy(b => b.Position.X).First();
+                l_wallBrick.DropType = l_iFairy;
+                l_wallBrick.DropChance = 100;
+                l_fairyBrick.ProcessMessage(null, (int)MessageType.Destroyed, null);
+                l_wallBrick.ProcessMessage(null, (int)MessageType.Destroyed, null);
+                l_runner.Until(() => LevelTests.Objects<Fairy>().Count == 2, 3f, "the fairies");
+                Fairy[] l_fairies = LevelTests.Objects<Fairy>().ToArray();
+                float[] l_fY = l_fairies.Select(f => f.Position.Y).ToArray();
                 l_runner.Seconds(3f);
-                Assert.True(l_fairy.Position.Y > l_fY, "the fairy drifts down");
+                for (int i = 0; i < l_fairies.Length; ++i)
+                {
+                    Assert.True(l_fairies[i].Position.Y > l_fY[i], "the fairy drifts down");
+                    Assert.InRange(l_fairies[i].Position.X, 16f, 304f);
+                }
                 Assert.True(LevelTests.Objects<Pickup>().Count > l_iPickups, "the fairy drops pickups");
-                l_runner.Until(() => !l_fairy.Active || l_fairy.MarkForRemove, 30f, "the fairy to leave the field");
+                l_runner.Until(() => l_fairies.All(f => !f.Active || f.MarkForRemove), 30f, "the fairies to leave the field");
             }
         }
 

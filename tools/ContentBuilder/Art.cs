@@ -279,7 +279,7 @@ static class Synth
         {
             int note = i / noteLen, inNote = i % noteLen;
             double f = root * Math.Pow(2, pattern[note % 8] / 12.0);
-            double fb = root / 2 * Math.Pow(2, pattern[(note / 8 * 8) % 8] / 12.0);
+            double fb = root / 2 * Math.Pow(2, pattern[(note / 8) % 8] / 12.0);
             phase += f / RATE;
             bassPhase += fb / RATE;
             double env = Math.Min(1, inNote / (RATE * 0.01)) * Math.Exp(-3.0 * inNote / noteLen);

@@ -378,7 +378,7 @@ sealed partial class Builder
         {
             string w = $"{where}.tiles[{y++}]";
             if (r.ValueKind == JsonValueKind.Array)
-                rows.Add(r.EnumerateArray().Select(v => v.TryGetInt32(out int i) && i >= 0 ? i : throw new SourceError($"{w}: tile ids are integers >= 0 (0 = empty)")).ToArray());
+                rows.Add(r.EnumerateArray().Select(v => v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) && i >= 0 ? i : throw new SourceError($"{w}: tile ids are integers >= 0 (0 = empty)")).ToArray());
             else if (r.ValueKind == JsonValueKind.String)
             {
                 string s = r.GetString();
@@ -780,7 +780,7 @@ sealed partial class Builder
         o.TryGetProperty(key, out var v) && v.ValueKind != JsonValueKind.Null ? AsString(v, key) : def;
 
     static int Int(JsonElement o, string key, int def) =>
-        o.TryGetProperty(key, out var v) ? (v.TryGetInt32(out int i) ? i : throw new SourceError($"{key}: expected an integer")) : def;
+        o.TryGetProperty(key, out var v) ? (v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : throw new SourceError($"{key}: expected an integer")) : def;
 
     static float Float(JsonElement o, string key, float def) =>
         o.TryGetProperty(key, out var v) ? (v.ValueKind == JsonValueKind.Number ? v.GetSingle() : throw new SourceError($"{key}: expected a number")) : def;
@@ -799,7 +799,7 @@ sealed partial class Builder
     static int[] Ints(JsonElement e, int n, string where)
     {
         if (e.ValueKind != JsonValueKind.Array) throw new SourceError($"{where}: expected an array of {n} integers");
-        var f = e.EnumerateArray().Select(v => v.TryGetInt32(out int i) ? i : throw new SourceError($"{where}: expected integers")).ToArray();
+        var f = e.EnumerateArray().Select(v => v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : throw new SourceError($"{where}: expected integers")).ToArray();
         if (f.Length != n) throw new SourceError($"{where}: expected {n} integers");
         return f;
     }
@@ -809,7 +809,7 @@ sealed partial class Builder
         if (e.ValueKind == JsonValueKind.String && Rgba.TryParse(e.GetString(), out var c)) return new[] { c.R, c.G, c.B, c.A };
         if (e.ValueKind == JsonValueKind.Array)
         {
-            var v = e.EnumerateArray().Select(x => x.TryGetInt32(out int i) && i is >= 0 and <= 255 ? (byte)i : throw new SourceError($"{where}: colour components are 0..255")).ToArray();
+            var v = e.EnumerateArray().Select(x => x.ValueKind == JsonValueKind.Number && x.TryGetInt32(out int i) && i is >= 0 and <= 255 ? (byte)i : throw new SourceError($"{where}: colour components are 0..255")).ToArray();
             if (v.Length == 3) return new[] { v[0], v[1], v[2], (byte)255 };
             if (v.Length == 4) return v;
         }

@@ -253,7 +253,7 @@ namespace Syriren.Game.Actor
                     if ((fixture.CollisionCategories & CollisionCategory.Level) != 0)
                     {
                         m_iLeftSide = (int)(point.X + (CollisionBox.Width / 2) + 4);
-                        return 1.0f;
+                        return fraction;
                     }
                     return -1.0f;
                 }, pos, end);
@@ -265,7 +265,7 @@ namespace Syriren.Game.Actor
                     if ((fixture.CollisionCategories & CollisionCategory.Level) != 0)
                     {
                         m_iRightSide = (int)(point.X - ((CollisionBox.Width / 2) + 4));
-                        return 1.0f;
+                        return fraction;
                     }
                     return -1.0f;
                 }, pos, end);

@@ -29,7 +29,7 @@ namespace Syriren
                 else if (args[i].ToLower().StartsWith("-scale="))
                 {
                     string numStr = args[i].Substring("-scale=".Length);
-                    int num = Convert.ToInt32(numStr);
+                    int.TryParse(numStr, out int num);
                     if (num > 0)
                     {
                         Renderer.ForcedScale = (float)num;

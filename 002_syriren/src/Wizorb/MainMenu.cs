@@ -414,7 +414,7 @@ namespace Syriren.Game.Menu
 
         private InputManager.InputType SomeonePressedStart()
         {
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 4; i++)
             {
                 if (InputManager.Singleton.IsButtonJustPressed(i, Microsoft.Xna.Framework.Input.Buttons.Start) == true)
                 {

@@ -347,8 +347,10 @@ namespace Syriren.Engine.Steam
                 int iFileSize =  CloudFileSize(i_sFilename);
                 byte[] dataBlock = new byte[iFileSize];
                 IntPtr ptrSave = Marshal.AllocHGlobal(iFileSize);
-                SyrirenSteamCS_Read(i_sFilename, ptrSave, iFileSize);
-                Marshal.Copy(ptrSave, dataBlock, 0, iFileSize);
+                if (SyrirenSteamCS_Read(i_sFilename, ptrSave, iFileSize) == iFileSize)
+                    Marshal.Copy(ptrSave, dataBlock, 0, iFileSize);
+                else
+                    dataBlock = null;
                 Marshal.FreeHGlobal(ptrSave);
                 return (dataBlock);
             }

@@ -384,7 +384,7 @@ namespace Syriren.Engine
             {
                 if (i_value is string)
                 {
-                    o_value = Enum.Parse(i_targetType, (string)i_value, true);
+                    return Enum.TryParse(i_targetType, (string)i_value, true, out o_value);
                 }
                 else
                 {

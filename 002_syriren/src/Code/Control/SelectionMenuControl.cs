@@ -167,7 +167,7 @@ namespace Syriren.Game.Menu.Control
                     m_iSelectedItem = 0;
                 }
 
-                if (Items[m_iSelectedItem].Hidden || Items[m_iSelectedItem].Disabled)
+                if (Items.Exists(item => !item.Hidden && !item.Disabled) && (Items[m_iSelectedItem].Hidden || Items[m_iSelectedItem].Disabled))
                 {
                     Selection += oldSelection;
                 }

@@ -290,7 +290,7 @@ namespace Syriren.Game.Actor
                 if ((collisionGroup & (Category)CollisionCategory.Level) != 0)
                 {
                     m_iLeftWall = (int)point.X;
-                    return 1f;
+                    return fraction;
                 }
 
                 return -1f;
@@ -302,7 +302,7 @@ namespace Syriren.Game.Actor
                 if ((collisionGroup & (Category)CollisionCategory.Level) != 0)
                 {
                     m_iRightWall = (int)point.X;
-                    return 1f;
+                    return fraction;
                 }
 
                 return -1f;

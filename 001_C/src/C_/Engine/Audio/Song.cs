@@ -58,13 +58,13 @@ namespace Syriren.Engine.Audio
 			reader.ReadInt16();
 
 			// signal null header
-			reader.ReadChars(format_chunk_size - 16);
+			reader.ReadBytes(format_chunk_size - 16);
 
 			//DATA header
 			string data_signature = new string(reader.ReadChars(4));
 			while (data_signature.ToLower() != "data")
 			{
-				reader.ReadChars(reader.ReadInt32());
+				reader.ReadBytes(reader.ReadInt32());
 				data_signature = new string(reader.ReadChars(4));
 			}
 			m_iDataSize = reader.ReadInt32();
@@ -131,7 +131,7 @@ namespace Syriren.Engine.Audio
 
 			set
 			{
-				m_fDimFadeIncrement = (m_fCurrentDimVolume - value) / SONG_DIM_DURATION;
+				m_fDimFadeIncrement = (value - m_fCurrentDimVolume) / SONG_DIM_DURATION;
 				m_fDimVolume = value;
 			}
 		}
@@ -170,6 +170,7 @@ namespace Syriren.Engine.Audio
 			m_bLoop = i_bLoop;
 			if (m_soundEffect.State != SoundState.Paused && !m_bStopping)
 			{
+				m_fillBufferThread?.Join();
 				m_iCurrentPos = 0;
 				m_iBufferFillSize = 0;
 			}
@@ -196,6 +197,7 @@ namespace Syriren.Engine.Audio
 					if (Volume <= 0)
 					{
 						m_soundEffect.Stop();
+						m_fillBufferThread?.Join();
 						m_iCurrentPos = 0;
 						m_iBufferFillSize = 0;
 					}

@@ -32,7 +32,7 @@ namespace Syriren.System.Helper
 
         public DirectoryStructure(string i_sRoot)
         {
-            m_sRoot = PathManager.ToAbsolutePath(i_sRoot);
+            m_sRoot = Path.TrimEndingDirectorySeparator(PathManager.ToAbsolutePath(i_sRoot));
             m_sCurrent = m_sRoot;
             Refresh();
         }

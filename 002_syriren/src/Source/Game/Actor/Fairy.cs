@@ -166,7 +166,7 @@ namespace Syriren.Game.Actor
                     if ((fixture.CollisionCategories & Category.Cat1) != 0)
                     {
                         l_leftSide = (int)(point.X + FAIRY_PATH_ACCEPTANCE);
-                        return 1;
+                        return fraction;
                     }
                     else
                     {
@@ -183,7 +183,7 @@ namespace Syriren.Game.Actor
                     if ((fixture.CollisionCategories & Category.Cat1) != 0)
                     {
                         l_rightSide = (int)(point.X - FAIRY_PATH_ACCEPTANCE);
-                        return 1;
+                        return fraction;
                     }
                     else
                     {
@@ -203,7 +203,7 @@ namespace Syriren.Game.Actor
 
         void CalculateInitialTime()
         {
-            m_fCurrentTime = (float)(((Math.Acos((double)((Position.X - m_vInitialPos.X) / m_fAmplitude))) / 2) / (float)(Math.PI / 180));
+            m_fCurrentTime = (float)(((Math.Acos((double)MathHelper.Clamp((Position.X - m_vInitialPos.X) / m_fAmplitude, -1f, 1f))) / 2) / (float)(Math.PI / 180));
 
             m_fCurrentTime = Math.Max(0, m_fCurrentTime);
 

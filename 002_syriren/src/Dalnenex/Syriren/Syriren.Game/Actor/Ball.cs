@@ -433,7 +433,7 @@ namespace Syriren.Game.Actor
                 xDiff = MathHelper.Clamp(xDiff, -halfWidth, halfWidth);
                 float niceRatio = xDiff / halfWidth;
                 float maxDeflection = Ball.BALL_MAX_BOUNCE_ANGLE - Ball.BALL_MIN_BOUNCE_ANGLE;
-                float newAngle = (maxDeflection * niceRatio) + Ball.BALL_MIN_BOUNCE_ANGLE;
+                float newAngle = (maxDeflection * niceRatio) + (niceRatio < 0 ? -Ball.BALL_MIN_BOUNCE_ANGLE : Ball.BALL_MIN_BOUNCE_ANGLE);
                 float radian = MathHelper.ToRadians(newAngle);
                 Vector2 newDir = SyrirenMath.Vector2FromAngle(radian);
                 if(m_body.LinearVelocity.Y > 0.0f)
@@ -639,6 +639,7 @@ namespace Syriren.Game.Actor
                 BounceTop(((Actor2d)this.Link).BodyComponent.FixtureList[0], this.Link);
                 i_vDirection = this.BodyComponent.LinearVelocity;
                 i_vDirection.Y = -Math.Abs(i_vDirection.Y);
+                i_vDirection.Normalize();
             }
 
             if (m_fCurrentSpeed < GetMinSpeed())

@@ -388,7 +388,7 @@ namespace Syriren.Game.Menu.Control
 
 			if (iNewValue != Value)
 			{
-				if (iNewValue > Value)
+				if (i_iDiff > 0)
 				{
 					PressRight();
 				}

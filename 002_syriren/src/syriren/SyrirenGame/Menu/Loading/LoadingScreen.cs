@@ -74,7 +74,7 @@ namespace Syriren.Game.Menu
                 m_loadingAnim.SetPosition(LOADINGSCREEN_ANIM_START_POS + shift);
             }
 
-            if (ms_loadingThread.ThreadState == ThreadState.Stopped)
+            if (ms_loadingThread == null || ms_loadingThread.ThreadState == ThreadState.Stopped)
             {
                 ms_loadingThread = null;
                 ContextManager.Singleton().SwitchToContext(typeof(MainMenu).AssemblyQualifiedName, 1, Color.Black);

@@ -181,7 +181,7 @@ namespace Syriren.Game.Actor
                     {
                         if ( m_fCurrentSpeed < EYEOFBEHOLDER_FLY_SPEED )
                         {
-                            m_fCurrentSpeed += (float)( i_gameTime.ElapsedGameTime.TotalSeconds ) * EYEOFBEHOLDER_FLY_SPEED;
+                            m_fCurrentSpeed += (float)( i_gameTime.ElapsedGameTime.TotalSeconds ) * EYEOFBEHOLDER_FLY_ACCEL;
                             if ( m_fCurrentSpeed > EYEOFBEHOLDER_FLY_SPEED )
                             {
                                 m_fCurrentSpeed = EYEOFBEHOLDER_FLY_SPEED;

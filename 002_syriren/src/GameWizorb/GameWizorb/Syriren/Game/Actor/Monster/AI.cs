@@ -262,7 +262,7 @@ namespace Syriren.Game.Actor
 
             for (int i = 0; i < l_iTotalNumberOfCells; i++)
             {
-                int yIndex = l_iCurrentIndex % i_arrayX;
+                int yIndex = l_iCurrentIndex % i_arrayY;
                 int xIndex = (l_iCurrentIndex - yIndex) / i_arrayY;
 
                 Vector2 l_vGunNest = new Vector2(i_zone.X + xIndex * l_vSpotSize.X, i_zone.Y + yIndex * l_vSpotSize.Y);
