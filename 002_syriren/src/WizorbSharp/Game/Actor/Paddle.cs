@@ -303,7 +303,7 @@ namespace Syriren.Game.Actor
                 if ((fixture.CollisionCategories & CollisionCategory.Block) != 0)
                 {
                     m_iLeftSide = (int)point.X + 1;
-                    return 1;
+                    return fraction;
                 }
 
                 return -1;
@@ -316,7 +316,7 @@ namespace Syriren.Game.Actor
                 if ((fixture.CollisionCategories & CollisionCategory.Block) != 0)
                 {
                     m_iRightSide = (int)point.X;
-                    return 1;
+                    return fraction;
                 }
 
                 return -1;
