@@ -55,7 +55,7 @@ namespace Syriren.Tests
                 l_runner.Press(Keys.Down);
                 Assert.Equal(l_iBefore + 1, l_items.Selection);
 
-                // a menu with nothing to select, or no items, stays where it is
+                // a menu with nothing to select, or no items, still moves and resets without looking for an item forever
                 foreach (SelectionItem l_item in l_items.Items)
                 {
                     l_item.Disabled = true;
