@@ -136,9 +136,9 @@ namespace Syriren.Engine.Graphics.Animations
             get
             {
                 float fDuration = 0.0f;
-                for (int iB = 0; iB < this.CurrentAnimationFrameCount; ++iB)
+                for (int i = 0; i < this.CurrentAnimationFrameCount; ++i)
                 {
-                    fDuration += m_animationData.AnimationList[this.CurrentAnimation].frame[iB].frameDuration;
+                    fDuration += m_animationData.AnimationList[this.CurrentAnimation].frame[i].frameDuration;
                 }
 
                 return (fDuration);
@@ -149,8 +149,7 @@ namespace Syriren.Engine.Graphics.Animations
         {
             get
             {
-                int iD = m_animationData.AnimationList[m_currentAnimation].frame.Count;
-                return iD;
+                return m_animationData.AnimationList[m_currentAnimation].frame.Count;
             }
         }
 
@@ -231,7 +230,7 @@ namespace Syriren.Engine.Graphics.Animations
 
             if ((m_bPaused == false) && (m_animationData != null))
             {
-                bool bPausedPreviously = m_bFinished;
+                bool bFinishedPreviously = m_bFinished;
                 m_bFinished = false;
 
                 m_delay -= gameTime.ElapsedGameTime.TotalSeconds;
@@ -249,7 +248,7 @@ namespace Syriren.Engine.Graphics.Animations
                         }
                         else
                         {
-                            if (bPausedPreviously == true)
+                            if (bFinishedPreviously == true)
                             {
                                 m_bChangedFrames = true;
                                 m_currentFrame = 0;
@@ -279,19 +278,19 @@ namespace Syriren.Engine.Graphics.Animations
 
         public Rectangle GetCurrentFrameRect()
         {
-            Vector2 fPos = m_position;
+            Vector2 vPos = m_position;
             if (m_animationData != null)
             {
                 AnimatedObject2dData.Animation currentAnimation = m_animationData.AnimationList[m_currentAnimation];
-                Rectangle fRect = currentAnimation.frame[m_currentFrame].rect;
-                Vector2 vTempPos = fPos + currentAnimation.frame[m_currentFrame].pos;
-                fRect.X = (int)vTempPos.X;
-                fRect.Y = (int)vTempPos.Y;
-                return fRect;
+                Rectangle frameRect = currentAnimation.frame[m_currentFrame].rect;
+                Vector2 vTempPos = vPos + currentAnimation.frame[m_currentFrame].pos;
+                frameRect.X = (int)vTempPos.X;
+                frameRect.Y = (int)vTempPos.Y;
+                return frameRect;
             }
             else
             {
-                return (new Rectangle((int)fPos.X, (int)fPos.Y, 20, 20));
+                return (new Rectangle((int)vPos.X, (int)vPos.Y, 20, 20));
             }
         }
         public void Render()
@@ -304,16 +303,16 @@ namespace Syriren.Engine.Graphics.Animations
         {
             if (Visible == true)
             {
-                Vector2 fPos = m_position;
+                Vector2 vPos = m_position;
                 if (m_animationData != null)
                 {
-                    m_animationData.Render(fPos, m_currentAnimation, m_currentFrame, this.CurrentAnimationTexture, m_bHorizontalFlipped, i_fPriority);
+                    m_animationData.Render(vPos, m_currentAnimation, m_currentFrame, this.CurrentAnimationTexture, m_bHorizontalFlipped, i_fPriority);
                 }
                 else
                 {
                     Rectangle rect = new Rectangle(-10, -10, 20, 20);
-                    rect.X = (int)fPos.X;
-                    rect.Y = (int)fPos.Y;
+                    rect.X = (int)vPos.X;
+                    rect.Y = (int)vPos.Y;
                     Renderer.Singleton.DrawBox(rect, Color.Purple);
                 }
             }
@@ -323,8 +322,8 @@ namespace Syriren.Engine.Graphics.Animations
         public float GetAnimationDuration(int i_animID)
         {
             float fReturn = 0.0f;
-            for (int iB = 0; iB < m_animationData.AnimationList[i_animID].frame.Count; ++iB)
-                fReturn += m_animationData.AnimationList[i_animID].frame[iB].frameDuration;
+            for (int i = 0; i < m_animationData.AnimationList[i_animID].frame.Count; ++i)
+                fReturn += m_animationData.AnimationList[i_animID].frame[i].frameDuration;
             return fReturn;
         }
         #endregion
