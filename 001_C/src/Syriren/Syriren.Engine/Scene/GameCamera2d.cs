@@ -45,8 +45,8 @@ namespace Syriren.Engine.Scene
 					Vector2 screenSize = Constants.GAME_SCREENSIZE;
 					screenSize.X -= Scene2d.Active.Offset.X * 2;
 
-					Graphics.Playfield.TileLayer playfield = Scene2d.Active.Playfield.CollisionLayer;
-					Vector2 playfieldSize = (playfield.Size * playfield.TileScale);
+					Graphics.Playfield.TileLayer collisionLayer = Scene2d.Active.Playfield.CollisionLayer;
+					Vector2 playfieldSize = (collisionLayer.Size * collisionLayer.TileScale);
 
 					Vector2 maxPos;
 					HUD.GameHUD HUD = Scene2d.Active.HUD;

@@ -510,8 +510,7 @@ namespace Syriren.Engine.Scene
 			}
 			else
 			{
-				ContextManager str = ContextManager.Singleton();
-				Playfield = str.LoadContent<Playfield>(m_sPlayfieldPath);
+				Playfield = ContextManager.Singleton().LoadContent<Playfield>(m_sPlayfieldPath);
 			}
             
 
