@@ -301,7 +301,7 @@ static class Synth
     /// <summary>SoundEffectReader payload: int32 18 · WAVEFORMATEX · int32 dataLen · PCM · int32 loopStart · int32 loopLength · int32 durationMs.</summary>
     public static byte[] SoundEffectXnb(short[] samples)
     {
-        var x = new XnbWriter(R.SoundEffect);
+        var x = new XnbWriter(ReaderNames.SoundEffect);
         var w = x.W;
         w.Write(18);
         w.Write((short)1);          // wFormatTag PCM

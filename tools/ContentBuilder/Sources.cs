@@ -31,11 +31,11 @@ sealed partial class Builder
             if (LooksLikeAssetPath(value)) Ref(value, $"string {id}", rel, soft: true);
         }
         int count = table.Count == 0 ? 0 : table.Keys.Max() + 1;
-        var x = new XnbWriter(R.ListString);
+        var x = new XnbWriter(ReaderNames.ListString);
         x.I32(count);
         for (int i = 0; i < count; i++)
         {
-            x.Elem(R.String);
+            x.Elem(ReaderNames.String);
             x.Str(table.TryGetValue(i, out var s) ? s : "");
         }
         Emit(rel, asset, x.ToArray());
@@ -141,21 +141,21 @@ sealed partial class Builder
             if (template.Contains('\\') || template.Contains('/')) Ref(template, name != null ? $"object {name.S}" : "objects", rel);
         }
 
-        var x = new XnbWriter(R.Scene);
+        var x = new XnbWriter(ReaderNames.Scene);
         x.Str(playfield);
         x.I32(levelType);
         x.F32(offset[0]);
         x.F32(offset[1]);
-        x.Obj(R.Color);
+        x.Obj(ReaderNames.Color);
         x.W.Write(bg);
         x.Str(Str(j, "hud", ""));
         x.Str(music);
         x.Bool(Bool(j, "useEarclip", true));
-        x.Obj(R.ListGameObjectData);
+        x.Obj(ReaderNames.ListGameObjectData);
         x.I32(entries.Count);
         foreach (var (template, props) in entries)
         {
-            x.Elem(R.GameObjectData);
+            x.Elem(ReaderNames.GameObjectData);
             x.Str(template);
             x.PropertyList(props);
         }
@@ -206,7 +206,7 @@ sealed partial class Builder
     {
         Known(j, rel, "class", "properties");
         string cls = Str(j, "class", null) ?? throw new SourceError("needs \"class\" (the GameObject2d type name)");
-        var x = new XnbWriter(R.EditorObject);
+        var x = new XnbWriter(ReaderNames.EditorObject);
         x.Str(cls);
         x.PropertyList(Props(j, "properties", rel));
         Emit(rel, asset, x.ToArray());
@@ -306,9 +306,9 @@ sealed partial class Builder
     {
         Known(j, rel, "layers");
         var layers = j.TryGetProperty("layers", out var le) ? le.EnumerateArray().ToList() : new List<JsonElement>();
-        var x = new XnbWriter(R.Playfield);
-        x.Obj(R.ListLayer);
-        x.Reg(R.Layer);
+        var x = new XnbWriter(ReaderNames.Playfield);
+        x.Obj(ReaderNames.ListLayer);
+        x.Reg(ReaderNames.Layer);
         x.I32(layers.Count);
         int n = 0;
         foreach (var l in layers)
@@ -320,7 +320,7 @@ sealed partial class Builder
             if (type == "GameObjectLayer")
             {
                 Known(l, rel, "type", "name", "hidden");
-                x.Elem(R.GameObjectLayer);
+                x.Elem(ReaderNames.GameObjectLayer);
                 x.Str(name);
                 x.Bool(hidden);
             }
@@ -338,7 +338,7 @@ sealed partial class Builder
                     if (s[0] < w || s[1] < h) throw new SourceError($"{where}: tiles ({w}x{h}) do not fit in size ({s[0]}x{s[1]})");
                     (w, h) = (s[0], s[1]);
                 }
-                x.Elem(R.TileLayer);
+                x.Elem(ReaderNames.TileLayer);
                 x.Str(name);
                 x.Bool(hidden);
                 x.Str(tileset);
@@ -418,10 +418,10 @@ sealed partial class Builder
             : throw new SourceError("needs \"animations\"");
         var allFrames = new List<int[]>();
 
-        var x = new XnbWriter(R.AnimData);
-        x.Obj(R.ListString);
+        var x = new XnbWriter(ReaderNames.AnimData);
+        x.Obj(ReaderNames.ListString);
         x.I32(textures.Count);
-        foreach (var t in textures) { x.Elem(R.String); x.Str(t); }
+        foreach (var t in textures) { x.Elem(ReaderNames.String); x.Str(t); }
         x.I32(anims.Count);
         int ai = 0;
         foreach (var a in anims)
@@ -635,24 +635,24 @@ sealed partial class Builder
         int spaceWidth = Int(j, "spaceWidth", 3);
         var (canvas, rects) = GlyphSheet(chars, Rgba.White, null, spaceWidth);
         string def = Str(j, "defaultChar", "?");
-        var x = new XnbWriter(R.SpriteFont);
-        x.Obj(R.Texture2D);
+        var x = new XnbWriter(ReaderNames.SpriteFont);
+        x.Obj(ReaderNames.Texture2D);
         XnbWriter.TexturePayload(x.W, canvas);
-        x.Obj(R.ListRectangle);
-        x.Reg(R.Rectangle);
+        x.Obj(ReaderNames.ListRectangle);
+        x.Reg(ReaderNames.Rectangle);
         x.I32(chars.Count);
         foreach (var ch in chars) x.Rect(rects[ch]);
-        x.Obj(R.ListRectangle);
+        x.Obj(ReaderNames.ListRectangle);
         x.I32(chars.Count);
         foreach (var ch in chars) x.Rect(new[] { 0, 0, rects[ch][2], rects[ch][3] });
-        x.Obj(R.ListChar);
-        x.Reg(R.Char);
+        x.Obj(ReaderNames.ListChar);
+        x.Reg(ReaderNames.Char);
         x.I32(chars.Count);
         foreach (var ch in chars) x.W.Write(ch);
         x.I32(Int(j, "lineSpacing", PixelFont.H + 2));
         x.F32(Float(j, "spacing", 1));
-        x.Obj(R.ListVector3);
-        x.Reg(R.Vector3);
+        x.Obj(ReaderNames.ListVector3);
+        x.Reg(ReaderNames.Vector3);
         x.I32(chars.Count);
         foreach (var ch in chars) { x.F32(0); x.F32(rects[ch][2]); x.F32(0); }
         x.Bool(def.Length == 1);
@@ -672,15 +672,15 @@ sealed partial class Builder
         int spaceSize = Int(j, "spaceSize", 4);
         var (canvas, rects) = GlyphSheet(chars, ink, outline, spaceSize);
         int o = outline.HasValue ? 1 : 0;
-        var x = new XnbWriter(R.GameFont);
+        var x = new XnbWriter(ReaderNames.GameFont);
         x.Str(texture);
         x.I32(Int(j, "baseline", 0));
         x.I32(Int(j, "spacing", outline.HasValue ? 0 : 1));
         x.I32(5 + 2 * o);
         x.I32(PixelFont.H + 2 * o);
         x.I32(spaceSize);
-        x.Obj(R.ListRectangle);
-        x.Reg(R.Rectangle);
+        x.Obj(ReaderNames.ListRectangle);
+        x.Reg(ReaderNames.Rectangle);
         x.I32(chars.Count);
         foreach (var ch in chars) x.Rect(rects[ch]);
         Emit(rel, asset, x.ToArray());

@@ -4,7 +4,7 @@ namespace ContentBuilder;
 
 /// <summary>Reader type names written into the .xnb reader table (MonoGame 3.8.3 resolves them with
 /// Type.GetType from MonoGame.Framework, so the game's readers carry ", Syriren").</summary>
-static class R
+static class ReaderNames
 {
     const string NS = "Microsoft.Xna.Framework.Content.";
     const string LIST = NS + "ListReader`1";
@@ -28,20 +28,20 @@ static class R
     public const string ListVector3 = LIST + "[[Microsoft.Xna.Framework.Vector3, MonoGame.Framework]]";
 
     // the game's readers (assembly "Syriren")
-    const string A = ", Syriren";
-    public const string Scene = "Syriren.Engine.Scene.SceneReader" + A;
-    public const string GameObjectData = "Syriren.Engine.Graphics.Playfield.GameObjectDataReader" + A;
-    public const string PropertyData = "Syriren.Engine.PropertyDataReader" + A;
-    public const string EditorObject = "Syriren.Engine.EditorObjectReader" + A;
-    public const string GameFont = "Syriren.Engine.Graphics.Font.GameFontReader" + A;
-    public const string GameObjectLayer = "Syriren.Engine.Graphics.Playfield.GameObjectLayer+GameObjectLayerReader" + A;
-    public const string Layer = "Syriren.Engine.Graphics.Playfield.LayerReader" + A;
-    public const string TileLayer = "Syriren.Engine.Graphics.Playfield.TileLayerReader" + A;
-    public const string Playfield = "Syriren.Engine.Graphics.Playfield.PlayfieldReader" + A;
-    public const string AnimData = "Syriren.Engine.Graphics.Animations.AnimatedObject2dDataReader" + A;
-    public const string ListPropertyData = LIST + "[[Syriren.Engine.PropertyData" + A + "]]";
-    public const string ListGameObjectData = LIST + "[[Syriren.Engine.Graphics.Playfield.GameObjectLayer+GameObjectData" + A + "]]";
-    public const string ListLayer = LIST + "[[Syriren.Engine.Graphics.Playfield.Layer" + A + "]]";
+    const string GAME_ASSEMBLY = ", Syriren";
+    public const string Scene = "Syriren.Engine.Scene.SceneReader" + GAME_ASSEMBLY;
+    public const string GameObjectData = "Syriren.Engine.Graphics.Playfield.GameObjectDataReader" + GAME_ASSEMBLY;
+    public const string PropertyData = "Syriren.Engine.PropertyDataReader" + GAME_ASSEMBLY;
+    public const string EditorObject = "Syriren.Engine.EditorObjectReader" + GAME_ASSEMBLY;
+    public const string GameFont = "Syriren.Engine.Graphics.Font.GameFontReader" + GAME_ASSEMBLY;
+    public const string GameObjectLayer = "Syriren.Engine.Graphics.Playfield.GameObjectLayer+GameObjectLayerReader" + GAME_ASSEMBLY;
+    public const string Layer = "Syriren.Engine.Graphics.Playfield.LayerReader" + GAME_ASSEMBLY;
+    public const string TileLayer = "Syriren.Engine.Graphics.Playfield.TileLayerReader" + GAME_ASSEMBLY;
+    public const string Playfield = "Syriren.Engine.Graphics.Playfield.PlayfieldReader" + GAME_ASSEMBLY;
+    public const string AnimData = "Syriren.Engine.Graphics.Animations.AnimatedObject2dDataReader" + GAME_ASSEMBLY;
+    public const string ListPropertyData = LIST + "[[Syriren.Engine.PropertyData" + GAME_ASSEMBLY + "]]";
+    public const string ListGameObjectData = LIST + "[[Syriren.Engine.Graphics.Playfield.GameObjectLayer+GameObjectData" + GAME_ASSEMBLY + "]]";
+    public const string ListLayer = LIST + "[[Syriren.Engine.Graphics.Playfield.Layer" + GAME_ASSEMBLY + "]]";
 }
 
 /// <summary>
@@ -129,7 +129,7 @@ sealed class XnbWriter
 
     public static byte[] Texture(Canvas c)
     {
-        var x = new XnbWriter(R.Texture2D);
+        var x = new XnbWriter(ReaderNames.Texture2D);
         TexturePayload(x.W, c);
         return x.ToArray();
     }
@@ -138,8 +138,8 @@ sealed class XnbWriter
     /// (str Name, obj&lt;object&gt; value).</summary>
     public void PropertyList(List<Prop> props)
     {
-        Obj(R.ListPropertyData);
-        Reg(R.PropertyData);
+        Obj(ReaderNames.ListPropertyData);
+        Reg(ReaderNames.PropertyData);
         I32(props.Count);
         foreach (var p in props)
         {
@@ -154,14 +154,14 @@ sealed class XnbWriter
         switch (p.Kind)
         {
             case "Null": W.Write7BitEncodedInt(0); break;
-            case "Int32": Obj(R.Int32); I32(p.I); break;
-            case "Single": Obj(R.Single); F32(p.F[0]); break;
-            case "Boolean": Obj(R.Boolean); Bool(p.B); break;
-            case "String": Obj(R.String); Str(p.S); break;
-            case "Vector2": Obj(R.Vector2); F32(p.F[0]); F32(p.F[1]); break;
-            case "Vector3": Obj(R.Vector3); F32(p.F[0]); F32(p.F[1]); F32(p.F[2]); break;
-            case "Rectangle": Obj(R.Rectangle); Rect(p.R); break;
-            case "Color": Obj(R.Color); W.Write(p.C); break;
+            case "Int32": Obj(ReaderNames.Int32); I32(p.I); break;
+            case "Single": Obj(ReaderNames.Single); F32(p.F[0]); break;
+            case "Boolean": Obj(ReaderNames.Boolean); Bool(p.B); break;
+            case "String": Obj(ReaderNames.String); Str(p.S); break;
+            case "Vector2": Obj(ReaderNames.Vector2); F32(p.F[0]); F32(p.F[1]); break;
+            case "Vector3": Obj(ReaderNames.Vector3); F32(p.F[0]); F32(p.F[1]); F32(p.F[2]); break;
+            case "Rectangle": Obj(ReaderNames.Rectangle); Rect(p.R); break;
+            case "Color": Obj(ReaderNames.Color); W.Write(p.C); break;
             default: throw new InvalidOperationException("kind " + p.Kind);
         }
     }
