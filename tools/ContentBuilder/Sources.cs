@@ -4,7 +4,7 @@ using System.Text.Json;
 
 namespace ContentBuilder;
 
-/// <summary>One method per source kind; each writes exactly the layout its reader reads (engine.md §C).</summary>
+/// <summary>One method per source kind; each writes exactly the layout its reader reads.</summary>
 sealed partial class Builder
 {
     // =============================================================================================
