@@ -302,7 +302,7 @@ static class Synth
     public static byte[] SoundEffectXnb(short[] samples)
     {
         var x = new XnbWriter(ReaderNames.SoundEffect);
-        var w = x.W;
+        var w = x.Writer;
         w.Write(18);
         w.Write((short)1);          // wFormatTag PCM
         w.Write((short)1);          // nChannels

@@ -147,7 +147,7 @@ sealed partial class Builder
         x.F32(offset[0]);
         x.F32(offset[1]);
         x.Obj(ReaderNames.Color);
-        x.W.Write(bg);
+        x.Writer.Write(bg);
         x.Str(Str(j, "hud", ""));
         x.Str(music);
         x.Bool(Bool(j, "useEarclip", true));
@@ -637,7 +637,7 @@ sealed partial class Builder
         string def = Str(j, "defaultChar", "?");
         var x = new XnbWriter(ReaderNames.SpriteFont);
         x.Obj(ReaderNames.Texture2D);
-        XnbWriter.TexturePayload(x.W, canvas);
+        XnbWriter.TexturePayload(x.Writer, canvas);
         x.Obj(ReaderNames.ListRectangle);
         x.Reg(ReaderNames.Rectangle);
         x.I32(chars.Count);
@@ -648,7 +648,7 @@ sealed partial class Builder
         x.Obj(ReaderNames.ListChar);
         x.Reg(ReaderNames.Char);
         x.I32(chars.Count);
-        foreach (var ch in chars) x.W.Write(ch);
+        foreach (var ch in chars) x.Writer.Write(ch);
         x.I32(Int(j, "lineSpacing", PixelFont.H + 2));
         x.F32(Float(j, "spacing", 1));
         x.Obj(ReaderNames.ListVector3);
@@ -656,7 +656,7 @@ sealed partial class Builder
         x.I32(chars.Count);
         foreach (var ch in chars) { x.F32(0); x.F32(rects[ch][2]); x.F32(0); }
         x.Bool(def.Length == 1);
-        if (def.Length == 1) x.W.Write(def[0]);
+        if (def.Length == 1) x.Writer.Write(def[0]);
         Emit(rel, asset, x.ToArray());
     }
 

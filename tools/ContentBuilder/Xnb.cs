@@ -55,11 +55,11 @@ sealed class XnbWriter
     readonly Dictionary<string, int> m_index = new();
     readonly MemoryStream m_body = new();
     readonly int m_primary;
-    public readonly BinaryWriter W;
+    public readonly BinaryWriter Writer;
 
     public XnbWriter(string primaryReader)
     {
-        W = new BinaryWriter(m_body, new UTF8Encoding(false));
+        Writer = new BinaryWriter(m_body, new UTF8Encoding(false));
         m_primary = Reg(primaryReader);
     }
 
@@ -76,25 +76,25 @@ sealed class XnbWriter
     }
 
     /// <summary>ReadObject&lt;T&gt;() prefix: 7-bit reader index (also for value types).</summary>
-    public void Obj(string reader) => W.Write7BitEncodedInt(Reg(reader));
+    public void Obj(string reader) => Writer.Write7BitEncodedInt(Reg(reader));
 
     /// <summary>ListReader element prefix for reference-type elements: one byte reader index.</summary>
     public void Elem(string reader)
     {
         int i = Reg(reader);
         if (i > 127) throw new InvalidOperationException("too many readers");
-        W.Write((byte)i);
+        Writer.Write((byte)i);
     }
 
-    public void Str(string s) => W.Write(s ?? "");
-    public void I32(int v) => W.Write(v);
-    public void F32(float v) => W.Write(v);
-    public void Bool(bool v) => W.Write(v);
-    public void Rect(int[] r) { W.Write(r[0]); W.Write(r[1]); W.Write(r[2]); W.Write(r[3]); }
+    public void Str(string s) => Writer.Write(s ?? "");
+    public void I32(int v) => Writer.Write(v);
+    public void F32(float v) => Writer.Write(v);
+    public void Bool(bool v) => Writer.Write(v);
+    public void Rect(int[] r) { Writer.Write(r[0]); Writer.Write(r[1]); Writer.Write(r[2]); Writer.Write(r[3]); }
 
     public byte[] ToArray()
     {
-        W.Flush();
+        Writer.Flush();
         var head = new MemoryStream();
         var h = new BinaryWriter(head, new UTF8Encoding(false));
         h.Write((byte)'X'); h.Write((byte)'N'); h.Write((byte)'B'); h.Write((byte)'d');
@@ -130,7 +130,7 @@ sealed class XnbWriter
     public static byte[] Texture(Canvas c)
     {
         var x = new XnbWriter(ReaderNames.Texture2D);
-        TexturePayload(x.W, c);
+        TexturePayload(x.Writer, c);
         return x.ToArray();
     }
 
@@ -153,7 +153,7 @@ sealed class XnbWriter
     {
         switch (p.Kind)
         {
-            case "Null": W.Write7BitEncodedInt(0); break;
+            case "Null": Writer.Write7BitEncodedInt(0); break;
             case "Int32": Obj(ReaderNames.Int32); I32(p.I); break;
             case "Single": Obj(ReaderNames.Single); F32(p.F[0]); break;
             case "Boolean": Obj(ReaderNames.Boolean); Bool(p.B); break;
@@ -161,7 +161,7 @@ sealed class XnbWriter
             case "Vector2": Obj(ReaderNames.Vector2); F32(p.F[0]); F32(p.F[1]); break;
             case "Vector3": Obj(ReaderNames.Vector3); F32(p.F[0]); F32(p.F[1]); F32(p.F[2]); break;
             case "Rectangle": Obj(ReaderNames.Rectangle); Rect(p.R); break;
-            case "Color": Obj(ReaderNames.Color); W.Write(p.C); break;
+            case "Color": Obj(ReaderNames.Color); Writer.Write(p.C); break;
             default: throw new InvalidOperationException("kind " + p.Kind);
         }
     }
