@@ -2,8 +2,8 @@
  * SyrirenSteam.c -- STAND-IN for the studio's native Steam wrapper (SyrirenSteam.dll).
  *
  * This is NOT Steamworks and talks to nothing: no network, no files. It plays a local Steam
- * client so that Engine/Steam/SteamWorks.cs (which P/Invokes "SyrirenSteam.dll" and is not
- * changed) runs on Linux:
+ * client so that SteamWorks.cs (001_C/src/Syriren/Syriren.Engine/Steam/, which P/Invokes
+ * "SyrirenSteam.dll") runs on Linux:
  *   - Steam is running and Init succeeds.
  *   - The persona name is the user's login name ($USER, else getlogin(), else getpwuid()).
  *   - Achievements are kept in memory.
