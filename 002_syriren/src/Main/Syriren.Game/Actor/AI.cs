@@ -327,7 +327,7 @@ namespace Syriren.Game.Actor
                 case FSM.StateStep.ENTER: 
                     m_fLocalTimer = AI_PUSHBACK_DURATION;
                     m_bPushedBack = true;
-					AudioManager.Singleton.PlaySound(16);
+					AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyPushBack);
                     break;
 
                 case FSM.StateStep.TICK:

@@ -569,7 +569,7 @@ namespace Syriren.Game.Actor
                 {
                     this.NBHitsWithoutHurting = 0; //Magic refill
                     this.m_iFragileBounceNb = 0; //Fragile achievement, reset nb of bounce as soon as ball touches an enemy
-                    AudioManager.Singleton.PlaySound(39);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.HitEnemy);
                     this.m_bPlayedHitSpark = true;
 
                     for (int i = 0; i < BALL_HITSPARK_POOL_SIZE; i++)
@@ -584,7 +584,7 @@ namespace Syriren.Game.Actor
                 }
                 else if (i_objectBouncedOn == null || !(i_objectBouncedOn is Paddle))
                 {
-                    AudioManager.Singleton.PlaySound(41);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.HitSpark);
                     this.m_bPlayedHitSpark = true;
 
                     for (int i = 0; i < BALL_HITSPARK_POOL_SIZE; i++)
@@ -605,7 +605,7 @@ namespace Syriren.Game.Actor
             if ((i_categorieBits & Category.Cat8) != Category.None)
             {
                 Bump();
-                AudioManager.Singleton.PlaySound(38);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.Bumper);
             }
             this.m_bBounced = true;
         }
@@ -979,7 +979,7 @@ namespace Syriren.Game.Actor
                         this.NBHitsWithoutHurting = 0;
                         this.m_iFragileBounceNb = 0;
 
-                        AudioManager.Singleton.PlaySound(6);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.BallLost);
                     }
                     break;
             }
@@ -998,7 +998,7 @@ namespace Syriren.Game.Actor
                         SlowBall = false;
                         Cannonball = false;
                         m_bDisappeared = true;
-                        AudioManager.Singleton.PlaySound(7);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.BallVanish);
                         Animator.CurrentAnimation = 4;
                     }
                     break;

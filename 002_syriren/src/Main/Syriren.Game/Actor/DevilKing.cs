@@ -355,7 +355,7 @@ namespace Syriren.Game.Actor
                 case FSM.FSM.StateStep.Init:
                     Animator.CurrentAnimation = 1;
                     Animator.CycleOnLastFrame = true;
-                    AudioManager.Singleton.PlaySound(27);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossShoot);
                     break;
                 case FSM.FSM.StateStep.Running:
                     if (Animator.Finished)
@@ -388,7 +388,7 @@ namespace Syriren.Game.Actor
             {
                 case FSM.FSM.StateStep.Init:
                     Animator.CurrentAnimation = 2;
-                    AudioManager.Singleton.PlaySound(29);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossSummon);
                     break;
                 case FSM.FSM.StateStep.Running:
                     if (Animator.JustChangedFrames)
@@ -419,7 +419,7 @@ namespace Syriren.Game.Actor
                 case FSM.FSM.StateStep.Init:
                     Animator.CurrentAnimation = 3;
                     Animator.CycleOnLastFrame = true;
-                    AudioManager.Singleton.PlaySound(28);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossSlash);
                     break;
                 case FSM.FSM.StateStep.Running:
                     if (Animator.CurrentFrameID >= DEVILKING_FIRST_SLASH_DMG_FRAME && Animator.CurrentFrameID <= DEVILKING_LAST_SLASH_DMG_FRAME)
@@ -444,7 +444,7 @@ namespace Syriren.Game.Actor
                     Animator.CurrentAnimation = 5;
                     Animator.CycleOnLastFrame = true;
                     BodyComponent.Enabled = false;
-                    AudioManager.Singleton.PlaySound(31);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossTeleportOut);
                     break;
                 case FSM.FSM.StateStep.Running:
                     if (Animator.CurrentAnimation == 5)
@@ -454,7 +454,7 @@ namespace Syriren.Game.Actor
                             Position2D = m_vTeleportTo;
                             Animator.CurrentAnimation = 4;
                             Animator.CycleOnLastFrame = true;
-                            AudioManager.Singleton.PlaySound(30);
+                            AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossTeleportIn);
                         }
                         else if (Animator.JustChangedFrames)
                         {
@@ -493,7 +493,7 @@ namespace Syriren.Game.Actor
                 case FSM.FSM.StateStep.Init:
                     Animator.CurrentAnimation = 6;
                     Animator.CycleOnLastFrame = true;
-                    AudioManager.Singleton.PlaySound(26);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossBlowUp);
                     break;
                 case FSM.FSM.StateStep.Running:
                     ApplyFlash(DEVILKING_FLASH);

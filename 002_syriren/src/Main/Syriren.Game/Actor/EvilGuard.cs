@@ -378,7 +378,7 @@ namespace Syriren.Game.Actor
                 case FSM.StateStep.Start:
                     Animator.CurrentAnimation = (int)EnumAnim2D.ATTACK;
                     m_bPushing = true;
-                    AudioManager.Singleton.PlaySound(37);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.EvilGuardPush);
                     break;
 
                 case FSM.StateStep.Update:
@@ -405,7 +405,7 @@ namespace Syriren.Game.Actor
                     m_helpFX.Stop();
                     m_helpFX = null;
                     Animator.CurrentAnimation = (int)EnumAnim2D.DEAD;
-                    AudioManager.Singleton.PlaySound(36);
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.EvilGuardDeath);
                     BodyComponent.Enabled = false;
                     SaveGame save = GameInfo.Singleton.Save;
                     save.m_sacredChildSaved[Color] = true;

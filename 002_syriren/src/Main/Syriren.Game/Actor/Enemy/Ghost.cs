@@ -142,7 +142,7 @@ namespace Syriren.Game.Actor.Enemy
 				base.SetMoveSpeed(Vector2.Zero);
 				base.BodyComponent.Enabled = false;
 				this.ShowShadow = false;
-				AudioManager.Singleton.PlaySound(35);
+				AudioManager.Singleton.PlaySound((int)SoundIDs.GhostTeleport);
 				return;
 			case global::Syriren.System.FSM.FSM.StateStep.Update:
 				base.SetMoveSpeed(Vector2.Zero);
@@ -179,7 +179,7 @@ namespace Syriren.Game.Actor.Enemy
 				base.Animator.CurrentAnimation = 0;
 				base.Animator.CycleOnLastFrame = true;
 				base.SetMoveSpeed(Vector2.Zero);
-				AudioManager.Singleton.PlaySound(34);
+				AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyDeath);
 				return;
 			case global::Syriren.System.FSM.FSM.StateStep.Update:
 			case global::Syriren.System.FSM.FSM.StateStep.End:

@@ -158,7 +158,7 @@ namespace Syriren.Game.Actor.Enemy
                 case FSM.StateStep.INIT:
                     Animator.CurrentAnimation = (int)SlimeAnimations.DEATH;
                     Animator.CycleOnLastFrame = true;
-                    AudioManager.Singleton.PlaySound(34); // Slime death
+                    AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyDeath); // Slime death
                     SendMessageAll((int)MessageType.SlimeDeath, null);
                     break;
             }

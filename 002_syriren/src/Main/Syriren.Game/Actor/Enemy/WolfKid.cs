@@ -127,7 +127,7 @@ namespace Syriren.Game.Actor.Enemy
                         Animator.CurrentAnimation = (int)AnimationType.Finish; 
                         Animator.CycleOnLastFrame = true;
                         SetMoveSpeed(Vector2.Zero);
-                        AudioManager.Singleton.PlaySound(34);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyDeath);
                         break;
                     }
             }
