@@ -132,7 +132,7 @@ namespace Syriren.Game.Actor
 			base.ProcessMessage(i_sender, i_messageType, i_param);
 			switch( i_messageType )
 			{
-				case 1:
+				case (int)MessageType.Destroyed:
 					// cannon ball hit?
 					if (!ImmuneToCannonball)
 					{

@@ -5,8 +5,8 @@ namespace Syriren.Game.Actor
     /// </summary>
     public enum MessageType
     {
-        Trigger = 0,            // Trigger.cs sends 0 to the actor entering it
-        Destroyed = 1,          // AI.cs: "case 1" cannon ball hit
+        Trigger = 0,            // sent to the actor entering a trigger
+        Destroyed = 1,          // a cannonball hit
         HideBalls,
         LoseBall,
         SlimeDeath,

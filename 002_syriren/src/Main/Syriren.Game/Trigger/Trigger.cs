@@ -99,7 +99,7 @@ namespace Syriren.Game.Trigger
         {
             foreach (GameObject2d actor in m_actorsToTrigger)
             {
-                SendMessage(actor, 0, null);
+                SendMessage(actor, (int)Syriren.Game.Actor.MessageType.Trigger, null);
             }
             m_actorsToTrigger.Clear();
         }
