@@ -3,9 +3,8 @@ using FarseerPhysics.Dynamics;
 namespace Syriren.Game.Actor
 {
     /// <summary>
-    /// The collision categories (Farseer Category bits) of the game's fixtures, worked out from the
-    /// fixtures the code creates and the categories it tests. Fixture code that writes raw
-    /// Category.CatN uses these same bits.
+    /// The collision categories (Farseer Category bits) of the game's fixtures. Fixture code that
+    /// writes raw Category.CatN uses these same bits.
     /// </summary>
     public static class CollisionCategory
     {
@@ -45,7 +44,7 @@ namespace Syriren.Game.Actor
         /// <summary>An enemy that plays as a paddle (Evil Guard): balls bounce on it going up and hurt it.</summary>
         public const Category EnemyPaddle = Paddle | Enemy;
 
-        // Paddle.cs names
+        // names the paddle uses
         /// <summary>What blocks the paddle: the level walls (its limits are found by ray casts on them).</summary>
         public const Category Block = Level;
         /// <summary>The level walls: the paddle does not collide with them (it is clamped to its limits).</summary>
