@@ -208,8 +208,7 @@ namespace Syriren.Game.Actor
             LinkMessage((int)MessageType.SlimeDeath);
             LinkMessage((int)MessageType.HideBalls);
             Position = PADDLE_DEFAULT_POS;
-            GameInfo _gameInfo = GameInfo.Singleton;
-            m_controller = _gameInfo.Players[0].m_controller;
+            m_controller = GameInfo.Singleton.Players[0].m_controller;
             m_ballDirection.AnimationSetPath = PADDLE_BALL_DIRECTION;
             m_ballDirection.Visible = false;
             GetLimits();
@@ -476,7 +475,7 @@ namespace Syriren.Game.Actor
                     break;
                 case PickupTypes.PickupType.Potion:
                     {
-                        GameInfo.Singleton.Magic += PADDLE_RANGE_TO_IGNORE_EPIC_MAGIC;
+                        GameInfo.Singleton.Magic += 20;
                     }
                     break;
                 case PickupTypes.PickupType.Shrink:
@@ -521,7 +520,7 @@ namespace Syriren.Game.Actor
                     break;
                 case PickupTypes.PickupType.DrainMagic:
                     {
-                        GameInfo.Singleton.Magic -= PADDLE_RANGE_TO_IGNORE_EPIC_MAGIC;
+                        GameInfo.Singleton.Magic -= 20;
                         m_drainMagicFX.Active = true;
                     }
                     break;
@@ -545,7 +544,7 @@ namespace Syriren.Game.Actor
                 case PickupTypes.PickupType.AmuletRed:
                 case PickupTypes.PickupType.AmuletYellow:
                     {
-                        GameInfo.Singleton.Save.m_amuletPickedUp[(int)l_pickupType - 13] = true;
+                        GameInfo.Singleton.Save.m_amuletPickedUp[(int)l_pickupType - (int)PickupTypes.PickupType.AmuletBlue] = true;
                     }
                     break;
                 default:
@@ -1122,9 +1121,9 @@ namespace Syriren.Game.Actor
             {
                 if (m_bMagicTypeA)
                 {
-                    if ((_gameInfo.Magic >= PADDLE_LONG_SIZE) && (!m_lastBallBounced.Cannonball))
+                    if ((_gameInfo.Magic >= 40) && (!m_lastBallBounced.Cannonball))
                     {
-                        _gameInfo.Magic -= PADDLE_LONG_SIZE;
+                        _gameInfo.Magic -= 40;
                         m_cannonballFX.Animator.CurrentAnimation = 0;
                         m_cannonballFX.Animator.SetPosition(Position);
                         m_lastBallBounced.Cannonball = true;
