@@ -141,8 +141,8 @@ namespace Syriren.Game.Actor
             Fixture fixture = m_body.CreateFixture(m_dynamicSquareShape, this);
             fixture.Friction = 0f;
             fixture.Restitution = 0f;
-            fixture.CollisionCategories = (Category)CollisionCategory.EnemyPaddle;
-            fixture.CollidesWith &= ~((Category)CollisionCategory.Paddle);
+            fixture.CollisionCategories = CollisionCategory.EnemyPaddle;
+            fixture.CollidesWith &= ~CollisionCategory.Paddle;
 
             m_joint = new FixedLineJoint(m_body, m_body.Position, new Vector2(1f, 0f) );
             Scene2d.Active.CollisionManager.AddJoint( m_joint );
@@ -156,7 +156,7 @@ namespace Syriren.Game.Actor
             // i_fixtureB is the collided fixture
 
             Category category = i_fixtureB.CollisionCategories;
-            if((category & (Category)CollisionCategory.Ball) != 0) 
+            if((category & CollisionCategory.Ball) != 0) 
             {
                 if(m_bPushing) 
                 {
@@ -287,7 +287,7 @@ namespace Syriren.Game.Actor
             Scene2d.Active.CollisionManager.CollisionWorld.RayCast((fixture, point, normal, fraction) =>
             {
                 var collisionGroup = fixture.CollisionCategories;
-                if ((collisionGroup & (Category)CollisionCategory.Level) != 0)
+                if ((collisionGroup & CollisionCategory.Level) != 0)
                 {
                     m_iLeftWall = (int)point.X;
                     return fraction;
@@ -299,7 +299,7 @@ namespace Syriren.Game.Actor
             Scene2d.Active.CollisionManager.CollisionWorld.RayCast((fixture, point, normal, fraction) =>
             {
                 var collisionGroup = fixture.CollisionCategories;
-                if ((collisionGroup & (Category)CollisionCategory.Level) != 0)
+                if ((collisionGroup & CollisionCategory.Level) != 0)
                 {
                     m_iRightWall = (int)point.X;
                     return fraction;
