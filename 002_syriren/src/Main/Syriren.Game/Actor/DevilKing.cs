@@ -218,7 +218,7 @@ namespace Syriren.Game.Actor
                 }
             }
 
-            AchievementManager.Singleton.UnlockAchievement(13);
+            AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.WorldOfRuin);
         }
 
         public override void Render()
@@ -499,12 +499,12 @@ namespace Syriren.Game.Actor
                     ApplyFlash(DEVILKING_FLASH);
                     if (Animator.Finished)
                     {
-                        AchievementManager.Singleton.UnlockAchievement(10);
+                        AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.KingdomSavior);
                         AchievementTestWorldOfRuin();
                         GameInfo info = GameInfo.Singleton;
                         if (info.Save.m_difficulty == (int)GameInfo.DifficultyLevels.Hard)
                         { 
-                            AchievementManager.Singleton.UnlockAchievement(14);
+                            AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.Hardcore);
                         }
                         m_fsm.ChangeState(new FSM.FSM.State(StateDead));
                     }

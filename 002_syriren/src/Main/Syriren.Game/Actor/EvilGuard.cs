@@ -412,7 +412,7 @@ namespace Syriren.Game.Actor
                     save.m_justSavedSacredChild[Color] = true;
                     if (NPCDialogData.AllChildrenSaved())
                     {
-                        Syriren.Engine.System.Achievements.AchievementManager.Singleton.UnlockAchievement(11);
+                        Syriren.Engine.System.Achievements.AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.PrivateDetective);
                     }
                     HP = 0;
                     break;

@@ -348,7 +348,7 @@ namespace Syriren.Game.Actor
                     ApplyFlash(GRIMREAPER_FLASH);
                     if (Animator.Finished)
                     {
-                        AchievementManager.Singleton.UnlockAchievement(16);
+                        AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.CheatDeath);
                         m_fsm.ChangeState((FSM.State)StateDead);
                     }
                     break;
