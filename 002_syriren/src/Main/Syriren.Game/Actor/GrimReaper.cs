@@ -113,7 +113,7 @@ namespace Syriren.Game.Actor
             m_projectile.Active = false;
 
             //pickup template
-            m_pickup = (Pickup)GameObjectSpawner.Spawn(PickupTypes.m_pickupTemplates[6], Vector3.Zero);
+            m_pickup = (Pickup)GameObjectSpawner.Spawn(PickupTypes.m_pickupTemplates[(int)PickupTypes.PickupType.Shrink], Vector3.Zero);
             m_pickup.Active = false;
         }
 
@@ -178,10 +178,10 @@ namespace Syriren.Game.Actor
 
             float MathPIFix = MathHelper.TwoPi / 180.0f;
 
-            float tmp = MathPIFix * degrees;
+            float angle = MathPIFix * degrees;
 
-            position.X = DisplacementZone.X * (float)Math.Sin(2.0f * tmp / 4.0f);
-            position.Y = DisplacementZone.Y * (float)Math.Sin(tmp);
+            position.X = DisplacementZone.X * (float)Math.Sin(2.0f * angle / 4.0f);
+            position.Y = DisplacementZone.Y * (float)Math.Sin(angle);
 
             return position + m_vCenterPos;
         }
