@@ -201,7 +201,7 @@ namespace Syriren.Game.Actor
         private void SpawnCrushShadow()
         {
             m_crushShadow = new FX(this, DADDYSLIME_CRUSH_SHADOW_FX, Vector3.Zero, true, false, false);
-            m_crushShadow.InstancePriority = 3;
+            m_crushShadow.InstancePriority = (int)PrioritySettings.Priority.Bottom;
             m_crushShadow.Visible = false;
         }
 

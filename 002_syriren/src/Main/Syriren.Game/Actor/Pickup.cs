@@ -85,7 +85,7 @@ namespace Syriren.Game.Actor
             for (int i = 0; i < PICKUP_SPARKLE_POOL_SIZE; i++)
             {
                 m_sparkles[i] = new FX(this, PICKUP_SPARKLE_FX);
-                m_sparkles[i].ClassPriority = 7;
+                m_sparkles[i].ClassPriority = (int)PrioritySettings.Priority.OverPlayfield;
                 m_sparkles[i].Active = false;
             }
         }
@@ -145,8 +145,8 @@ namespace Syriren.Game.Actor
 
         public virtual void DoPickup()
         {
-            Paddle gameInfo = (Paddle)GameInfo.Singleton.Player;
-            gameInfo.DoPickup(m_pickupType);
+            Paddle paddle = (Paddle)GameInfo.Singleton.Player;
+            paddle.DoPickup(m_pickupType);
 
             //Play the sound
             PlaySound();
@@ -275,7 +275,7 @@ namespace Syriren.Game.Actor
 
                     if (PaddleDead() == false &&
                         PickupType >= (int)PickupTypes.PickupType.Shrink &&
-                        PickupType <= PICKUP_SPARKLE_POOL_SIZE &&
+                        PickupType <= (int)PickupTypes.PickupType.AmuletYellow &&
                         Position.Y >= Paddle.PADDLE_DEFAULT_POS.Y)
                     {
                         m_body.Awake = true;
