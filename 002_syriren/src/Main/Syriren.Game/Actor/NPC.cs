@@ -244,7 +244,7 @@ namespace Syriren.Game.Actor
         void BuildRampartCallback(int i_choiceSelected)
         {
             string szMessage = string.Format(LocManager.Singleton.GetString(52),
-                150);
+                VillageData.RAMPART_PRICE);
 
             Scene2d.Active.DialogBox.Play(szMessage, m_controller,
                 NPCDialogData.GetYesNoChoices(), new Dialog.DialogChoiceCallback(PayRampartCallback));
@@ -254,7 +254,7 @@ namespace Syriren.Game.Actor
         {
             if (i_choiceSelected == 0) // yes
             {
-                int coinsNeeded = 150;
+                int coinsNeeded = VillageData.RAMPART_PRICE;
 
                 if (GameInfo.Singleton.Coins < coinsNeeded)
                 {
