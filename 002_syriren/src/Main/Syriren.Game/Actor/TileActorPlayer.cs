@@ -314,10 +314,10 @@ namespace Syriren.Game.Actor
 		{
 			SaveGame save = GameInfo.Singleton.Save;
 
-			bool val = !save.m_repairStates[0];
+			bool bRepaired = !save.m_repairStates[0];
 			for (int index = 0; index < save.m_repairStates.Length; index++)
 			{
-				save.m_repairStates[index] = val;
+				save.m_repairStates[index] = bRepaired;
 			}
 
 			for (int index = 0; index < save.m_sacredChildSaved.Length; index++)
@@ -493,10 +493,10 @@ namespace Syriren.Game.Actor
 
 							GameInfo gameInfo = GameInfo.Singleton;
 
-							Rune.Colors numJustSaved = NPCDialogData.JustSavedASacredChild();
-							if (numJustSaved != Rune.Colors.Count)
+							Rune.Colors justSavedColor = NPCDialogData.JustSavedASacredChild();
+							if (justSavedColor != Rune.Colors.Count)
 							{
-								for (int index = 0; index < 4; index++)
+								for (int index = 0; index < (int)Rune.Colors.Count; index++)
 								{
 									gameInfo.Save.m_justSavedSacredChild[index] = false;
 								}
