@@ -25,7 +25,7 @@ namespace Syriren.Game.Actor.Enemy
 		public override void Reset()
 		{
 			base.Reset();
-			this.m_fTeleportTimer = (float)global::Syriren.SyrirenMath.GetRandom(2, 5);
+			this.m_fTeleportTimer = (float)global::Syriren.SyrirenMath.GetRandom(GHOST_TELEPORT_DELAY_MIN, GHOST_TELEPORT_DELAY_MAX);
 			base.m_fsm.SetState(new global::Syriren.System.FSM.FSM.State(this.StateIdle));
 		}
 
@@ -53,25 +53,24 @@ namespace Syriren.Game.Actor.Enemy
 			base.RenderEditor();
 			if (base.Selected)
 			{
-				global::Syriren.Engine.Graphics.Renderer singleton = global::Syriren.Engine.Graphics.Renderer.Singleton;
+				global::Syriren.Engine.Graphics.Renderer renderer = global::Syriren.Engine.Graphics.Renderer.Singleton;
 				global::Microsoft.Xna.Framework.Rectangle teleportZone = this.TeleportZone;
-				global::Microsoft.Xna.Framework.Vector3 position = ((GameObject2d)global::Syriren.Engine.Scene.Scene2d.Active.GameCamera).Position;
+				global::Microsoft.Xna.Framework.Vector3 position = global::Syriren.Engine.Scene.Scene2d.Active.GameCamera.Position;
 				teleportZone.X -= (int)position.X;
 				teleportZone.Y -= (int)position.Y;
-				singleton.DrawRectangle(teleportZone, global::Microsoft.Xna.Framework.Color.Brown);
+				renderer.DrawRectangle(teleportZone, global::Microsoft.Xna.Framework.Color.Brown);
 			}
 		}
 
 		public void StateIdle(global::Syriren.System.FSM.FSM.StateStep i_stateStep, global::Microsoft.Xna.Framework.GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
 			case global::Syriren.System.FSM.FSM.StateStep.Start:
 				base.Animator.CurrentAnimation = 1;
-				this.m_fLocalTimer = 2f;
+				this.m_fLocalTimer = GHOST_IDLE_DURATION;
 				return;
 			case global::Syriren.System.FSM.FSM.StateStep.Update:
 				this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
@@ -94,31 +93,30 @@ namespace Syriren.Game.Actor.Enemy
 
 		public void StateFly(global::Syriren.System.FSM.FSM.StateStep i_stateStep, global::Microsoft.Xna.Framework.GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
 			case global::Syriren.System.FSM.FSM.StateStep.Start:
 			{
 				base.Animator.CurrentAnimation = 1;
-				this.m_fLocalTimer = 2f;
-				float num = 0f;
+				this.m_fLocalTimer = GHOST_FLY_DURATION;
+				float degrees = 0f;
 				if (base.Position.Y >= 160f)
 				{
-					num = (float)global::Syriren.SyrirenMath.GetRandom(225, 315);
+					degrees = (float)global::Syriren.SyrirenMath.GetRandom(225, 315);
 				}
 				else
 				{
-					num = (float)global::Syriren.SyrirenMath.GetRandom(0, 360);
+					degrees = (float)global::Syriren.SyrirenMath.GetRandom(0, 360);
 				}
-				float radians = MathHelper.ToRadians(num);
-				base.SetMoveSpeed(global::Syriren.SyrirenMath.Vector2FromAngle(radians) * 15f);
+				float radians = MathHelper.ToRadians(degrees);
+				base.SetMoveSpeed(global::Syriren.SyrirenMath.Vector2FromAngle(radians) * GHOST_FLY_SPEED);
 				return;
 			}
 			case global::Syriren.System.FSM.FSM.StateStep.Update:
 				this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
-				if (this.m_fLocalTimer <= 0f || ((double)base.BodyComponent.LinearVelocity.Y > 0.0 && base.Position.Y >= 160f))
+				if (this.m_fLocalTimer <= 0f || (base.BodyComponent.LinearVelocity.Y > 0f && base.Position.Y >= 160f))
 				{
 					base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateIdle));
 					return;
@@ -131,8 +129,7 @@ namespace Syriren.Game.Actor.Enemy
 
 		public void StateTeleport(global::Syriren.System.FSM.FSM.StateStep i_stateStep, global::Microsoft.Xna.Framework.GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
@@ -150,7 +147,7 @@ namespace Syriren.Game.Actor.Enemy
 				{
 					if (base.Animator.CurrentAnimation == 3)
 					{
-						base.Position2D = this.FindSpot(6, 6, this.m_teleportZone, base.BoxUpSphereCollision(), 30f);
+						base.Position2D = this.FindSpot(GHOST_TELEPORT_SPLITS, GHOST_TELEPORT_SPLITS, this.m_teleportZone, base.BoxUpSphereCollision(), GHOST_MIN_TELEPORT_DIST);
 						base.Animator.CurrentAnimation = 2;
 						base.Animator.CycleOnLastFrame = true;
 						return;
@@ -160,7 +157,7 @@ namespace Syriren.Game.Actor.Enemy
 				}
 				break;
 			case global::Syriren.System.FSM.FSM.StateStep.End:
-				this.m_fTeleportTimer = (float)global::Syriren.SyrirenMath.GetRandom(2, 5);
+				this.m_fTeleportTimer = (float)global::Syriren.SyrirenMath.GetRandom(GHOST_TELEPORT_DELAY_MIN, GHOST_TELEPORT_DELAY_MAX);
 				base.BodyComponent.Enabled = true;
 				this.ShowShadow = true;
 				break;
@@ -170,8 +167,7 @@ namespace Syriren.Game.Actor.Enemy
 		public override void StateDead(global::Syriren.System.FSM.FSM.StateStep i_stateStep, global::Microsoft.Xna.Framework.GameTime i_gameTime)
 		{
 			base.StateDead(i_stateStep, i_gameTime);
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
