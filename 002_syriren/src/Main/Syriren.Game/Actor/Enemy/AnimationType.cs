@@ -5,9 +5,9 @@ namespace Syriren.Game.Actor.Enemy
     /// </summary>
     public enum AnimationType
     {
+        WalkUp,
+        WalkDown,
         Death,
-        Drop,
-        Finish,
-        Walk,
+        WalkSide,
     }
 }

@@ -59,7 +59,7 @@ namespace Syriren.Game.Actor.Enemy
             {
                 case FSM.StateStep.ENTER:
                     {
-                        Animator.CurrentAnimation = (int)AnimationType.Death;
+                        Animator.CurrentAnimation = (int)AnimationType.WalkUp;
                         SetDirection();
                         break;
                     }
@@ -75,24 +75,24 @@ namespace Syriren.Game.Actor.Enemy
 
                         if (BodyComponent.LinearVelocity.X != 0)
                         {
-                            if (Animator.CurrentAnimation != (int)AnimationType.Walk)
+                            if (Animator.CurrentAnimation != (int)AnimationType.WalkSide)
                             {
-                                Animator.CurrentAnimation = (int)AnimationType.Walk;
+                                Animator.CurrentAnimation = (int)AnimationType.WalkSide;
                             }
                             Animator.HorizontalFlipped = (BodyComponent.LinearVelocity.X > 0) ? false : true;
                         }
                         else if (BodyComponent.LinearVelocity.Y >= 0)
                         {
-                            if (Animator.CurrentAnimation != (int)AnimationType.Drop)
+                            if (Animator.CurrentAnimation != (int)AnimationType.WalkDown)
                             {
-                                Animator.CurrentAnimation = (int)AnimationType.Drop;
+                                Animator.CurrentAnimation = (int)AnimationType.WalkDown;
                             }
                         }
                         else
                         {
-                            if (Animator.CurrentAnimation != (int)AnimationType.Death)
+                            if (Animator.CurrentAnimation != (int)AnimationType.WalkUp)
                             {
-                                Animator.CurrentAnimation = (int)AnimationType.Death;
+                                Animator.CurrentAnimation = (int)AnimationType.WalkUp;
                             }
                         }
 
@@ -109,7 +109,7 @@ namespace Syriren.Game.Actor.Enemy
             {
                 case FSM.StateStep.ENTER:
                     {
-                        Animator.CurrentAnimation = (int)AnimationType.Drop;
+                        Animator.CurrentAnimation = (int)AnimationType.WalkDown;
                         Animator.Paused = true;
                         break;
                     }
@@ -124,7 +124,7 @@ namespace Syriren.Game.Actor.Enemy
             {
                 case FSM.StateStep.ENTER:
                     {
-                        Animator.CurrentAnimation = (int)AnimationType.Finish; 
+                        Animator.CurrentAnimation = (int)AnimationType.Death; 
                         Animator.CycleOnLastFrame = true;
                         SetMoveSpeed(Vector2.Zero);
                         AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyDeath);
