@@ -25,7 +25,7 @@ namespace Syriren.Game.Actor.Objects
         private const int BLOCK_ANIM_IDLE = 0;
         private const int BLOCK_ANIM_BREAK = 1;
         private const int BLOCK_ANIM_DAMAGED = 2;
-        private const int BLOCK_SFX_BREAK = 40;
+        private const int BLOCK_SFX_BREAK = (int)SoundIDs.BlockBreak;
 
         private bool m_bBreakable = true;
         private bool m_bShieldBlock = false;

@@ -18,7 +18,7 @@ namespace Syriren.Game.Actor.Objects
     {
         private const int BUBBLE_ANIM_IDLE = 0;
         private const int BUBBLE_ANIM_POP = 1;
-        private const int BUBBLE_SFX_POP = 24;
+        private const int BUBBLE_SFX_POP = (int)SoundIDs.BubblePop;
 
         private bool m_bPopped = false;
 

@@ -28,7 +28,7 @@ namespace Syriren.Game.Actor.Objects
 
         private const int RUNE_ANIM_DARK = 0;
         private const int RUNE_ANIM_LIT = 1;
-        private const int RUNE_SFX_ACTIVATE = 25;
+        private const int RUNE_SFX_ACTIVATE = (int)SoundIDs.RuneActivate;
 
         private Colors m_color = Colors.Blue;
         private bool m_bLit = false;

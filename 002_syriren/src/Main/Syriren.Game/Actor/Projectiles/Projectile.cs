@@ -14,7 +14,7 @@ namespace Syriren.Game.Actor.Projectiles
 	{
 		private const int PROJECTILE_ANIM_EXPLODE	= 0;
 		private const int PROJECTILE_ANIM_TURNING	= 1;
-		private const int PROJECTILE_SFX_HIT		= 39;
+		private const int PROJECTILE_SFX_HIT		= (int)SoundIDs.HitEnemy;
 
 		public enum ProjectileTypes
 		{
