@@ -54,7 +54,7 @@ namespace Syriren.Game.Spawner
 
             for (int i = 0; i < NPCSPAWNER_MAX_NPCS; i++)
             {
-                GameObjectLayer.GameObjectData ctrlGo = new GameObjectLayer.GameObjectData("2d\\Actor2d\\NPC\\NPC1", false);
+                GameObjectLayer.GameObjectData npcData = new GameObjectLayer.GameObjectData("2d\\Actor2d\\NPC\\NPC1", false);
 
                 // on free tiles: the villager stands on two of them
                 Vector2 position;
@@ -64,13 +64,13 @@ namespace Syriren.Game.Spawner
                 }
                 while (!IsFreeTile(collisions, position) || !IsFreeTile(collisions, position + new Vector2(collisions.TileScale, 0)));
 
-                ctrlGo.m_gameObject.Position2D = position;
-                m_spawnNPCs.Add(ctrlGo.m_gameObject);
-                scene2d.Playfield.GOLayer.AddGameObject(ctrlGo.m_gameObject);
+                npcData.m_gameObject.Position2D = position;
+                m_spawnNPCs.Add(npcData.m_gameObject);
+                scene2d.Playfield.GOLayer.AddGameObject(npcData.m_gameObject);
 
                 // the layer would only initialize it: it starts like the scene's own objects
-                ctrlGo.m_gameObject.Init();
-                ctrlGo.m_gameObject.Reset();
+                npcData.m_gameObject.Init();
+                npcData.m_gameObject.Reset();
             }
         }
 

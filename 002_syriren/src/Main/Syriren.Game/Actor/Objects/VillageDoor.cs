@@ -76,11 +76,11 @@ namespace Syriren.Game.Actor.Objects
         {
             if (GoToLevel != "")
             {
-                GameObject2d obj = (GameObject2d)(i_fixtureB.UserData);
+                GameObject2d gameObject = (GameObject2d)(i_fixtureB.UserData);
 
-                if (obj != null && obj is TileActorPlayer)
+                if (gameObject != null && gameObject is TileActorPlayer)
                 {
-                    TileActorPlayer player = (TileActorPlayer)obj;
+                    TileActorPlayer player = (TileActorPlayer)gameObject;
 
                     if (player.Direction == TileActor.PlayerDirection.Up)
                     {
