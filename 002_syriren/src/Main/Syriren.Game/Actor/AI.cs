@@ -132,7 +132,7 @@ namespace Syriren.Game.Actor
 			base.ProcessMessage(i_sender, i_messageType, i_param);
 			switch( i_messageType )
 			{
-				case 1:
+				case (int)MessageType.Destroyed:
 					// cannon ball hit?
 					if (!ImmuneToCannonball)
 					{
@@ -327,7 +327,7 @@ namespace Syriren.Game.Actor
                 case FSM.StateStep.ENTER: 
                     m_fLocalTimer = AI_PUSHBACK_DURATION;
                     m_bPushedBack = true;
-					AudioManager.Singleton.PlaySound(16);
+					AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyPushBack);
                     break;
 
                 case FSM.StateStep.TICK:
