@@ -9,31 +9,22 @@ using Syriren.Engine.System;
 using Syriren.System.Input;
 namespace Syriren.Game.Menu
 {
-	// Token: 0x020007F4 RID: 2036
 	public class TitleScreen : Context
 	{
-		// Token: 0x06006677 RID: 26231
 		private readonly Vector2 TITLESCREEN_PRESSSTART_POS = new Vector2(192f, 151f);
 
-		// Token: 0x0400572E RID: 22318
 		private const string TITLESCREEN_LOGO = "Menu\\MainMenu\\wizorb_titlescreen";
 
-		// Token: 0x0400572F RID: 22319
 		private const string TITLESCREEN_PRESSSTART_TXT = "PRESS START";
 
-		// Token: 0x04005730 RID: 22320
 		private const float TITLESCREEN_FADE_DURACTION = 1f;
 
-		// Token: 0x04005731 RID: 22321
 		private Texture2D m_logoTxt;
 
-		// Token: 0x04005732 RID: 22322
 		private float m_fLocalTimer = 1f;
 
-		// Token: 0x04005733 RID: 22323
 		private bool m_bBlinkedOut;
 
-		// Token: 0x04005734 RID: 22324
 		private bool m_bRequestStart;
 
 		public TitleScreen()

@@ -12,34 +12,24 @@ using Syriren.Game.Data;
 using Syriren.System.Input;
 namespace Syriren.Game.Menu
 {
-	// Token: 0x0200074E RID: 1870
 	public class WorldMap : MenuBase
 	{
-		// Token: 0x06006304 RID: 25348
 		private static readonly Vector2 WORLDMAP_HIGHSCORE_STAR_POS = new Vector2(146f, 75f);
 
-		// Token: 0x06006305 RID: 25349
 		private static readonly Vector2 WORLDMAP_TOTAL_STAR_POS = new Vector2(146f, 55f);
 
-		// Token: 0x06006306 RID: 25350
 		private static readonly Color WORLDMAP_VALUE_COLOR = new Color(102, 0, 0);
 
-		// Token: 0x06006307 RID: 25351
 		private static readonly Vector2 WORLDMAP_SCORE_POS = new Vector2(91f, 35f);
 
-		// Token: 0x06006308 RID: 25352
 		private static readonly Vector2 WORLDMAP_TOTAL_POS = new Vector2(69f, 44f);
 
-		// Token: 0x06006309 RID: 25353
 		private static readonly Vector2 WORLDMAP_TOTAL_SCORE_POS = new Vector2(69f, 53f);
 
-		// Token: 0x0600630A RID: 25354
 		private static readonly Vector2 WORLDMAP_LOCALTION_NAME_POS = new Vector2(69f, 64f);
 
-		// Token: 0x0600630B RID: 25355
 		private static readonly Vector2 WORLDMAP_LOCALTION_SCORE_POS = new Vector2(69f, 73f);
 
-		// Token: 0x0600630C RID: 25356
 		private static readonly WorldMap.WorldMapInfo[] WORLDMAP_INFO = new WorldMap.WorldMapInfo[]
 		{
 			new WorldMap.WorldMapInfo(new Vector2(112f, 171f), "2d\\Animations\\Menus\\WorldMap\\Tarot\\Tarot", new Vector2(91f, 147f), "", Vector2.Zero),
@@ -50,52 +40,36 @@ namespace Syriren.Game.Menu
 			new WorldMap.WorldMapInfo(new Vector2(235f, 60f), "2d\\Animations\\Menus\\WorldMap\\Netherworld\\Netherworld", new Vector2(204f, 14f), "2d\\Animations\\Menus\\WorldMap\\Castle2Netherworld\\Castle2netherworld", new Vector2(201f, 52f))
 		};
 
-		// Token: 0x04004E8D RID: 20109
 		private const string WORLDMAP_CYRUS = "2d\\Animations\\Menus\\WorldMap\\Cyrus\\Cyrus";
 
-		// Token: 0x04004E8E RID: 20110
 		private const string WORLDMAP_WORLDMAP_MUSIC = "Audio\\Music\\BGM_WorldMap";
 
-		// Token: 0x04004E8F RID: 20111
 		private const string WORLDMAP_STAR = "2d\\Animations\\Menus\\WorldMap\\Star\\Star";
 
-		// Token: 0x04004E90 RID: 20112
 		private const float WORLDMAP_CYRUS_SPEED = 80f;
 
-		// Token: 0x04004E91 RID: 20113
 		private const float WORLDMAP_PATH_ACCEPTANCE_DOT = 0.25f;
 
-		// Token: 0x04004E92 RID: 20114
 		private List<AnimatedObject2d> m_worldIcons = new List<AnimatedObject2d>();
 
-		// Token: 0x04004E93 RID: 20115
 		private List<AnimatedObject2d> m_worldPaths = new List<AnimatedObject2d>();
 
-		// Token: 0x04004E94 RID: 20116
 		private AnimatedObject2d m_cyrus = new AnimatedObject2d();
 
-		// Token: 0x04004E95 RID: 20117
 		private AnimatedObject2d m_highScoreStar = new AnimatedObject2d();
 
-		// Token: 0x04004E96 RID: 20118
 		private AnimatedObject2d m_totalStar = new AnimatedObject2d();
 
-		// Token: 0x04004E97 RID: 20119
 		private int m_iCyrusWorldPos;
 
-		// Token: 0x04004E98 RID: 20120
 		private int m_iPreviousPos;
 
-		// Token: 0x04004E99 RID: 20121
 		private int m_iTotalScore;
 
-		// Token: 0x04004E9A RID: 20122
 		private string m_totalScoreString = "";
 
-		// Token: 0x04004E9B RID: 20123
 		private string m_highScoreString = "";
 
-		// Token: 0x04004E9C RID: 20124
 		private string m_levelNameString = "";
 
 		public WorldMap() : base(MenuBase.Buttons.None, LocManager.Singleton.GetString(264))
@@ -402,10 +376,8 @@ namespace Syriren.Game.Menu
 			save.m_bJustUnlockedWorld = false;
 		}
 
-		// Token: 0x02000BFB RID: 3067
 		private struct WorldMapInfo
 		{
-			// Token: 0x06006820 RID: 26656
 			public WorldMapInfo(Vector2 i_cyrusPos, string i_icon, Vector2 i_vIconPos, string i_path, Vector2 i_vPathPos)
 			{
 				this.CyrusPos = i_cyrusPos;
@@ -415,19 +387,14 @@ namespace Syriren.Game.Menu
 				this.PathPos = i_vPathPos;
 			}
 
-			// Token: 0x04004E9D RID: 20125
 			public Vector2 CyrusPos;
 
-			// Token: 0x04004E9E RID: 20126
 			public string Icon;
 
-			// Token: 0x04004E9F RID: 20127
 			public Vector2 IconPos;
 
-			// Token: 0x04004EA0 RID: 20128
 			public string Path;
 
-			// Token: 0x04004EA1 RID: 20129
 			public Vector2 PathPos;
 		}
 	}
