@@ -158,7 +158,7 @@ namespace Syriren.Game.HUD
                     {
                         m_fLocalTimer = ENDTHRONE_SPARKLE_DURATION;
                         m_iAppearance = 1;
-                        AudioManager.Singleton.PlaySound(68);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSparkle);
                         break;
                     }
                 case FSM.StateStep.UPDATE:
@@ -168,7 +168,7 @@ namespace Syriren.Game.HUD
                             m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
                             if (m_fLocalTimer <= 0.0f)
                             {
-                                AudioManager.Singleton.PlaySound(65);
+                                AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneAppear);
                                 m_gatekeepers[0].Active = true;
                                 m_gatekeepers[0].Animator.CurrentAnimation = ENDTHRONE_GK_APPEAR;
                                 m_gatekeepers[1].Active = true;
@@ -203,7 +203,7 @@ namespace Syriren.Game.HUD
                     {
                         m_fLocalTimer = ENDTHRONE_SPARKLE_DURATION;
                         m_iAppearance++;
-                        AudioManager.Singleton.PlaySound(68);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSparkle);
                         break;
                     }
                 case FSM.StateStep.UPDATE:
@@ -213,7 +213,7 @@ namespace Syriren.Game.HUD
                             m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
                             if (m_fLocalTimer <= 0.0f)
                             {
-                                AudioManager.Singleton.PlaySound(65);
+                                AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneAppear);
                                 m_gatekeepers[2].Active = true;
                                 m_gatekeepers[2].Animator.CurrentAnimation = ENDTHRONE_GK_APPEAR;
                                 m_gatekeepers[3].Active = true;
@@ -248,7 +248,7 @@ namespace Syriren.Game.HUD
                     {
                         m_fLocalTimer = ENDTHRONE_SPARKLE_DURATION;
                         m_iAppearance++;
-                        AudioManager.Singleton.PlaySound(68);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSparkle);
                         break;
                     }
                 case FSM.StateStep.UPDATE:
@@ -258,7 +258,7 @@ namespace Syriren.Game.HUD
                             m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
                             if (m_fLocalTimer <= 0.0f)
                             {
-                                AudioManager.Singleton.PlaySound(65);
+                                AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneAppear);
                                 m_king.Active = true;
                                 m_king.Animator.CurrentAnimation = 0;
 
@@ -292,7 +292,7 @@ namespace Syriren.Game.HUD
                     {
                         m_exclamation = new FX(m_king, ENDTHRONE_EXCLAMATION_FX, ENDTHRONE_EXCLAMATION_OFFSET, false, true, false);
                         m_exclamation.ClassPriority = 7;
-                        AudioManager.Singleton.PlaySound(66);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneExclaim);
                         break;
                     }
                 case FSM.StateStep.UPDATE:
@@ -324,7 +324,7 @@ namespace Syriren.Game.HUD
                         {
                             m_gatekeepers[t_i].Animator.CurrentAnimation = ENDTHRONE_GK_SPEAR;
                         }
-                        AudioManager.Singleton.PlaySound(67);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSpearHit);
                         break;
                     }
                 case FSM.StateStep.UPDATE:

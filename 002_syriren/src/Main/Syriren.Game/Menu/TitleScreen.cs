@@ -96,7 +96,7 @@ namespace Syriren.Game.Menu
 		{
 			GameInfo.Singleton.Players[0] = new GameInfo.PlayerInfo(i_inputType);
 			this.m_bBlinkedOut = false;
-			AudioManager.Singleton.PlaySound(50);
+			AudioManager.Singleton.PlaySound((int)SoundIDs.MenuAccept);
 			PlayerIndex playerIndex = GameInfo.Singleton.Players[0].m_controller.GetPlayerIndex();
 			if (!SaveSystemBase.Singleton.LoadedSave(playerIndex))
 			{

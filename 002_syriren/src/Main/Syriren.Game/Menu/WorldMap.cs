@@ -149,7 +149,7 @@ namespace Syriren.Game.Menu
 						this.m_worldIcons[i].Visible = true;
 						if (i == 5)
 						{
-							AudioManager.Singleton.PlaySound(0);
+							AudioManager.Singleton.PlaySound((int)SoundIDs.WorldMapNewWorld);
 						}
 					}
 				}
@@ -263,7 +263,7 @@ namespace Syriren.Game.Menu
 				if (delta.Length() < fDistance)
 				{
 					this.m_iPreviousPos += step;
-					AudioManager.Singleton.PlaySound(48);
+					AudioManager.Singleton.PlaySound((int)SoundIDs.WorldMapStep);
 					this.m_cyrus.SetPosition(targetPos);
 					return;
 				}
@@ -306,7 +306,7 @@ namespace Syriren.Game.Menu
 				if (!i_bMouseClick || this.MouseOverWorld() != -1)
 				{
 					GameInfo gameInfo = GameInfo.Singleton;
-					AudioManager.Singleton.PlaySound(50);
+					AudioManager.Singleton.PlaySound((int)SoundIDs.MenuAccept);
 					gameInfo.CurrentWorld = this.m_iCyrusWorldPos;
 					gameInfo.CurrentLevel = 0;
 					if (gameInfo.CurrentWorld != 0)

@@ -107,7 +107,7 @@ namespace Syriren.Game.Menu.Control
             m_selectionControl.Position2D = GAMEOVER_SELECTION_POS;
             m_selectionControl.Offset = GAMEOVER_BOX_OFFSET;
             m_selectionControl.CursorAnim = GAMEOVER_CURSOR;
-            m_selectionControl.MoveSound = 51;
+            m_selectionControl.MoveSound = (int)SoundIDs.MenuMove;
 
             m_bOpenDoors = false;
 
@@ -162,7 +162,7 @@ namespace Syriren.Game.Menu.Control
         {
             if (Enabled && m_bAcceptInput && (!i_bMouseClick || m_selectionControl.IsMouseOverAnItem()))
             {
-                AudioManager.Singleton.PlaySound(50);
+                AudioManager.Singleton.PlaySound((int)SoundIDs.MenuAccept);
 
                 switch ((MenuSelection)m_selectionControl.Selection)
                 {
