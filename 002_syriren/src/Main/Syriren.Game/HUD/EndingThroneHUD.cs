@@ -25,7 +25,7 @@ namespace Syriren.Game.HUD
         private const float ENDTHRONE_SPARKLE_TIMER_MS = 100.0f;
         private const float ENDTHRONE_SPARKLE_OFFSET_MAX = -200.0f;
         private const int ENDTHRONE_SPARKLE_POOL_SIZE = 30;
-        private FX[] m_sparkleFX = new FX[30];
+        private FX[] m_sparkleFX = new FX[ENDTHRONE_SPARKLE_POOL_SIZE];
         private BasicAnimatedGameObject m_king;
         private float m_fLocalTimer;
         private float m_fSparkleDelay;
