@@ -49,7 +49,7 @@ namespace Syriren
 			this.m_contextManager.GlobalContentManager = this.m_content;
 			this.m_contextManager.Init();
 			this.m_contextManager.LoadDrapes("Global\\DoorLeft", "Global\\DoorRight", 33, 32);
-			this.m_contextManager.Popup.FontType = 1;
+			this.m_contextManager.Popup.FontType = (int)FontData.FontType.FontType_Menu;
 			LocManager.Singleton.Init(LocData.LANGUAGES);
 			Stats.Init(this.m_content);
 			this.m_renderer.Init();

@@ -91,13 +91,13 @@ namespace Syriren.Game.Menu
             if (m_iShownReward >= 1)
             {
                 Renderer rend = Renderer.Singleton;
-                rend.DrawTextAligned(0, CONGRATS_REWARD_1_POS + CONGRATS_DROPSHADOW_OFFSET, LocManager.Singleton.GetString(184), Color.Black, Renderer.Alignement.Center);
-                rend.DrawTextAligned(0, CONGRATS_REWARD_1_POS, LocManager.Singleton.GetString(184), Color.White, Renderer.Alignement.Center);
+                rend.DrawTextAligned((int)FontData.FontType.FontType_Default, CONGRATS_REWARD_1_POS + CONGRATS_DROPSHADOW_OFFSET, LocManager.Singleton.GetString(184), Color.Black, Renderer.Alignement.Center);
+                rend.DrawTextAligned((int)FontData.FontType.FontType_Default, CONGRATS_REWARD_1_POS, LocManager.Singleton.GetString(184), Color.White, Renderer.Alignement.Center);
 
                 if (m_iShownReward >= 2)
                 {
-                    rend.DrawTextAligned(0, CONGRATS_REWARD_2_POS + CONGRATS_DROPSHADOW_OFFSET, LocManager.Singleton.GetString(185), Color.Black, Renderer.Alignement.Center);
-                    rend.DrawTextAligned(0, CONGRATS_REWARD_2_POS, LocManager.Singleton.GetString(185), Color.White, Renderer.Alignement.Center);
+                    rend.DrawTextAligned((int)FontData.FontType.FontType_Default, CONGRATS_REWARD_2_POS + CONGRATS_DROPSHADOW_OFFSET, LocManager.Singleton.GetString(185), Color.Black, Renderer.Alignement.Center);
+                    rend.DrawTextAligned((int)FontData.FontType.FontType_Default, CONGRATS_REWARD_2_POS, LocManager.Singleton.GetString(185), Color.White, Renderer.Alignement.Center);
                 }
             }
         }

@@ -100,7 +100,7 @@ namespace Syriren.Game.Menu
 					{
 						color = CreditData.CREDITS_NAME_COLOR;
 					}
-					singleton.DrawTextAligned(0, vector, LocManager.Singleton.GetString(CreditData.CREDITS_NAMES[this.m_iCurrentCreditLine][i].m_iName), color, Renderer.Alignement.Center);
+					singleton.DrawTextAligned((int)FontData.FontType.FontType_Default, vector, LocManager.Singleton.GetString(CreditData.CREDITS_NAMES[this.m_iCurrentCreditLine][i].m_iName), color, Renderer.Alignement.Center);
 					vector += CreditData.CREDITS_OFFSET;
 				}
 			}

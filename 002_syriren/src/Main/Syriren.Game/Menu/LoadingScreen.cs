@@ -88,7 +88,7 @@ namespace Syriren.Game.Menu
             Renderer.Singleton.DrawBox(new Rectangle(0, 0, (int)Constants.GAME_SCREENSIZE.X, (int)Constants.GAME_SCREENSIZE.Y), Color.Black);
 
             m_loadingAnim.Render();
-            Renderer.Singleton.DrawText(0, LOADINGSCREEN_LOADING_TEXT_POS, LocManager.Singleton.GetString(194), Color.White);
+            Renderer.Singleton.DrawText((int)FontData.FontType.FontType_Default, LOADINGSCREEN_LOADING_TEXT_POS, LocManager.Singleton.GetString(194), Color.White);
         }
 
         public static void StartLoad()

@@ -177,7 +177,7 @@ namespace Syriren.Game.Menu
             m_difficultySetting.Choices = values;
             m_difficultySetting.Visible = false;
             m_difficultySetting.TextOffsetY = returnFont.Font.Baseline - 2;
-            m_difficultySetting.FontType = 1;
+            m_difficultySetting.FontType = (int)FontData.FontType.FontType_Menu;
 
             m_bBlinkedOut = true;
             m_currentState = MainMenuState.Unhandled;
@@ -347,7 +347,7 @@ namespace Syriren.Game.Menu
             //if not blinkedout display press start
             if (m_bBlinkedOut == false)
             {
-                const int letterSymbolFontID = 1;
+                const int letterSymbolFontID = (int)FontData.FontType.FontType_Menu;
                 if (InputManager.Singleton.HasPluggedInController() == true)
                 {
                     renderer.DrawTextAligned(letterSymbolFontID, MAINMENU_PRESSSTART_POS, LocManager.Singleton.GetString((int)BackgroundChat.BkgChatStringDef.BKGCHAT_MAINMENU_PRESSSTART), Color.White, Renderer.Alignement.Center);

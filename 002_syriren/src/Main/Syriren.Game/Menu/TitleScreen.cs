@@ -85,7 +85,7 @@ namespace Syriren.Game.Menu
 			renderer.DrawTexture(this.m_logoTxt, Vector2.Zero, Vector2.Zero, Vector2.Zero, Vector2.Zero, Color.White);
 			if (!this.m_bBlinkedOut)
 			{
-				int font = 1;
+				int font = (int)FontData.FontType.FontType_Menu;
 				Vector2 textPos = this.TITLESCREEN_PRESSSTART_POS;
 				textPos.X = textPos.X - renderer.MeasureString(font, TITLESCREEN_PRESSSTART_TXT).X / 2f;
 				renderer.DrawText(font, textPos, TITLESCREEN_PRESSSTART_TXT);
