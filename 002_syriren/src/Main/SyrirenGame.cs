@@ -119,7 +119,7 @@ namespace Syriren
 			{
 				AchievementManager.Singleton.Add((int)achievementInfo.m_name, (int)achievementInfo.m_description, achievementInfo.m_iPoints, achievementInfo.m_sIcon);
 			}
-			AchievementManager.Singleton.Achievements[8].Test = new global::Syriren.Engine.System.Achievements.Achievement.TestAchivementCallback(GameInfo.Singleton.AchievementReachedFilthyRich);
+			AchievementManager.Singleton.Achievements[(int)AchievementsData.AchievementID.FilthyRich].Test = new global::Syriren.Engine.System.Achievements.Achievement.TestAchivementCallback(GameInfo.Singleton.AchievementReachedFilthyRich);
 		}
 
 		private void InitLeaderboards()

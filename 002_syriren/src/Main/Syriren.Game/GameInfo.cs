@@ -475,7 +475,7 @@ namespace Syriren.Game
 
         public bool AchievementReachedFilthyRich()
         {
-            return (Coins >= 50000);
+            return (Coins >= AchievementsData.ACHIEVEMENT_FILTHYRICH_AMOUNT);
         }
 
         private static GameInfo ms_singleton = null;
