@@ -319,7 +319,7 @@ namespace Syriren.Game.HUD
             }
 
             m_portraitAni.AnimationSetPath = WIZORBHUD_PORTRAIT;
-            m_portraitAni.CurrentAnimation = 0;
+            m_portraitAni.CurrentAnimation = (int)WizorbHUDAnimations.Idle;
             m_portraitAni.AlignScreen = true;
             m_portraitAni.SetPosition(WIZORBHUD_PORTRAIT_POS - offset);
             
@@ -450,7 +450,7 @@ namespace Syriren.Game.HUD
 
 		public void ShowPlaceBallBubble()
 		{
-			if (GameInfo.Singleton.Magic >= 30.0f)
+			if (GameInfo.Singleton.Magic >= GlobalGameSettings.MAGIC_PLACEBALL_COST)
 			{
 				m_fPlaceBallTimer = WIZORBHUD_BUBBLE_SHOW_DURATION;
 				m_bBubbleBlinkedOut = false;
