@@ -6,6 +6,7 @@ using Syriren.Engine.Context;
 using Syriren.Engine.Graphics;
 using Syriren.Engine.Scene;
 using Syriren.Game.Controller;
+using Syriren.Game.Data;
 
 namespace Syriren.Game.Menu.Control
 {
@@ -171,17 +172,17 @@ namespace Syriren.Game.Menu.Control
                     {
                         bCanPlace = paddle.ShouldShowPlaceBall;
                     }
-                    m_bBDisabled = (game.Magic >= 30f && bCanPlace) ? false : true;
+                    m_bBDisabled = (game.Magic >= GlobalGameSettings.MAGIC_PLACEBALL_COST && bCanPlace) ? false : true;
                     break;
 
                 case MagicType.CloseRange:
-                    m_bADisabled = (game.Magic < 40f) ? true : false;
+                    m_bADisabled = (game.Magic < GlobalGameSettings.MAGIC_CANNONBALL_COST) ? true : false;
                     m_bBDisabled = (game.Magic < 30f) ? true : false;
                     break;
 
                 case MagicType.QuickCast:
-                    m_bADisabled = (game.Magic < 10f) ? true : false;
-                    m_bBDisabled = (game.Magic < 10f) ? true : false;
+                    m_bADisabled = (game.Magic < GlobalGameSettings.MAGIC_FIREBALL_COST) ? true : false;
+                    m_bBDisabled = (game.Magic < GlobalGameSettings.MAGIC_DEFLECT_COST) ? true : false;
                     break;
             }
         }
