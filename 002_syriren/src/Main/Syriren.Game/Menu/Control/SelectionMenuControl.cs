@@ -148,12 +148,12 @@ namespace Syriren.Game.Menu.Control
             }
             set
             {
-                int oldSelection = value - m_iSelectedItem;
+                int step = value - m_iSelectedItem;
 
                 // If we change by more than 1 or we are returning to the same item when we change direction, we want to skip in the same direction of the last step
-                if (Math.Abs(oldSelection) > 1 || oldSelection == 0)
+                if (Math.Abs(step) > 1 || step == 0)
                 {
-                    oldSelection = 1;
+                    step = 1;
                 }
 
                 m_iSelectedItem = value;
@@ -169,7 +169,7 @@ namespace Syriren.Game.Menu.Control
 
                 if (Items.Exists(item => !item.Hidden && !item.Disabled) && (Items[m_iSelectedItem].Hidden || Items[m_iSelectedItem].Disabled))
                 {
-                    Selection += oldSelection;
+                    Selection += step;
                 }
             }
         }
