@@ -79,8 +79,7 @@ namespace Syriren.Game.Menu
                 if (InputManager.Singleton.IsMouseLeftJustReleased())
                 {
                     Vector2 l_mousePos = InputManager.Singleton.GetMousePosition();
-                    Rectangle l_normalizedZone = HOWTOPLAY_LEFT_ARROW_ZONE;
-                    if (l_normalizedZone.Contains((int)l_mousePos.X, (int)l_mousePos.Y))
+                    if (HOWTOPLAY_LEFT_ARROW_ZONE.Contains((int)l_mousePos.X, (int)l_mousePos.Y))
                     {
                         MoveLeft();
                     }
