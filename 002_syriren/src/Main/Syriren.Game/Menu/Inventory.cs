@@ -341,11 +341,11 @@ namespace Syriren.Game.Menu
             GameInfo l_gameInfo = GameInfo.Singleton;
             bool l_bShowExitWithoutSave = l_gameInfo.Save.m_bSeenMayorIntro == false || SaveSystemBase.Singleton.PlayerWontSave;
 
-            m_selectionControl.Items[2].Disabled = l_gameInfo.Save.m_bSeenMayorIntro == false;
-            m_selectionControl.Items[1].Disabled = CanUseAmulets() == false;
+            m_selectionControl.Items[(int)MenuOptions.BackWorldMap].Disabled = l_gameInfo.Save.m_bSeenMayorIntro == false;
+            m_selectionControl.Items[(int)MenuOptions.UseAmulets].Disabled = CanUseAmulets() == false;
 
-            m_selectionControl.Items[3].Hidden = l_bShowExitWithoutSave;
-            m_selectionControl.Items[4].Hidden = l_bShowExitWithoutSave == false;
+            m_selectionControl.Items[(int)MenuOptions.SaveQuit].Hidden = l_bShowExitWithoutSave;
+            m_selectionControl.Items[(int)MenuOptions.Quit].Hidden = l_bShowExitWithoutSave == false;
 
             m_selectionControl.MoveSound = (int)SoundIDs.MenuMove;
             m_selectionControl.RefreshPositioning();
