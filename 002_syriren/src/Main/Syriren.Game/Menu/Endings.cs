@@ -72,7 +72,7 @@ namespace Syriren.Game.Menu
         #endregion
         #region Public
         public Endings()
-            : base(0, "")
+            : base(Buttons.None, "")
         {
         }
 
@@ -97,7 +97,7 @@ namespace Syriren.Game.Menu
             // Unlock Crown unlock achievement if Crown ending
             if (Ending == EndingType.Crown)
             {
-                AchievementManager.Singleton.UnlockAchievement(2);
+                AchievementManager.Singleton.UnlockAchievement((int)AchievementsData.AchievementID.MyPreciousss);
             }
 
             m_fsm.SetState(StateShowPage);
