@@ -21,17 +21,16 @@ namespace Syriren.Game.Menu
 		public override void Init()
 		{
 			base.Init();
-			this.m_cyrus.AnimationSetPath = "2d\\Animations\\Menus\\Ending\\Ending";
+			this.m_cyrus.AnimationSetPath = ENDCREDITS_CYRUS_ANIM;
 			this.m_cyrus.SetPosition(CreditData.CREDITS_CYRUS_POS);
-			float num = (float)(CreditData.CREDITS_NAMES.Length * 3.9f);
-			this.m_fImageDuration = num / (float)EndCredits.ENDCREDITS_IMAGE.Length;
+			this.m_fImageDuration = CreditData.CREDITS_NAMES.Length * 3.9f / (float)EndCredits.ENDCREDITS_IMAGE.Length;
 			ContextManager contextManager = ContextManager.Singleton();
 			this.m_images = new Texture2D[EndCredits.ENDCREDITS_IMAGE.Length];
 			for (int i = 0; i < EndCredits.ENDCREDITS_IMAGE.Length; i++)
 			{
 				this.m_images[i] = contextManager.LoadContent<Texture2D>(EndCredits.ENDCREDITS_IMAGE[i]);
 			}
-			AudioManager.Singleton.PlayMusic("Audio\\Music\\BGM_EndCredits", true);
+			AudioManager.Singleton.PlayMusic(ENDCREDITS_MUSIC, true);
 		}
 
 		public override void Load()
@@ -123,7 +122,7 @@ namespace Syriren.Game.Menu
 			case EndCredits.CyrusAnimState.Wait:
 				if (this.m_fCyrusTimer <= 0f)
 				{
-					this.m_fCyrusTimer = 1f;
+					this.m_fCyrusTimer = ENDCREDITS_CYRUS_BLINKOUT_DURATION;
 					this.m_cyrusAnimState = (EndCredits.CyrusAnimState)((int)this.m_cyrusAnimState + 1);
 				}
 				break;
@@ -131,13 +130,13 @@ namespace Syriren.Game.Menu
 				this.m_fBlinkTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 				if (this.m_fBlinkTimer <= 0f)
 				{
-					this.m_fBlinkTimer = 0.0334f;
+					this.m_fBlinkTimer = ENDCREDITS_CYRUS_BLINK_DURATION;
 					this.m_cyrus.CurrentAnimation = ((this.m_cyrus.CurrentAnimation == 0) ? 1 : 0);
 				}
 				if (this.m_fCyrusTimer <= 0f)
 				{
 					this.m_cyrus.CurrentAnimation = 1;
-					this.m_fCyrusTimer = 10f;
+					this.m_fCyrusTimer = ENDCREDITS_CYRUS_DEAD_DURATION;
 					this.m_cyrusAnimState = (EndCredits.CyrusAnimState)((int)this.m_cyrusAnimState + 1);
 				}
 				break;
@@ -168,8 +167,7 @@ namespace Syriren.Game.Menu
 
 		public void StateShowCredits(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
@@ -178,7 +176,7 @@ namespace Syriren.Game.Menu
 				this.m_iCurrentCreditLine++;
 				if (this.m_iCurrentCreditLine == CreditData.CREDITS_NAMES.Length - 1)
 				{
-					this.m_fCyrusTimer = 1f;
+					this.m_fCyrusTimer = ENDCREDITS_CYRUS_WAIT_DURATION;
 					this.m_cyrusAnimState = (EndCredits.CyrusAnimState)((int)this.m_cyrusAnimState + 1);
 				}
 				this.m_bTransition = true;
@@ -198,8 +196,7 @@ namespace Syriren.Game.Menu
 
 		public void StateIdle(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
@@ -223,8 +220,7 @@ namespace Syriren.Game.Menu
 
 		public void StateHideCredits(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
@@ -247,8 +243,7 @@ namespace Syriren.Game.Menu
 
 		public void StateHidden(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
