@@ -43,7 +43,7 @@ namespace Syriren.Game.Menu
 			this.m_bHidden = false;
 			this.m_fBlinkTimer = 0f;
 			this.m_cyrusAnimState = EndCredits.CyrusAnimState.Idle;
-			base.m_fsm.SetState(new global::Syriren.System.FSM.FSM.State(this.StateWaitToStart));
+			base.m_fsm.SetState(new FSM.State(this.StateWaitToStart));
 		}
 
 		public override void Uninit()
@@ -71,12 +71,12 @@ namespace Syriren.Game.Menu
 		public override void Render()
 		{
 			base.Render();
-			Renderer singleton = Renderer.Singleton;
+			Renderer renderer = Renderer.Singleton;
 			this.m_cyrus.Render();
-			singleton.DrawTexture(this.m_images[this.m_iCurrentImage], Vector2.Zero, Vector2.Zero, CreditData.CREDITS_IMAGE_POS, Vector2.Zero, Color.White);
+			renderer.DrawTexture(this.m_images[this.m_iCurrentImage], Vector2.Zero, Vector2.Zero, CreditData.CREDITS_IMAGE_POS, Vector2.Zero, Color.White);
 			if (!this.m_bHidden && this.m_iCurrentCreditLine >= 0 && this.m_iCurrentCreditLine < CreditData.CREDITS_NAMES.Length)
 			{
-				Vector2 vector = CreditData.CREDITS_HEADER_POS;
+				Vector2 pos = CreditData.CREDITS_HEADER_POS;
 				for (int i = 0; i < CreditData.CREDITS_NAMES[this.m_iCurrentCreditLine].Length; i++)
 				{
 					Color color = Color.White;
@@ -99,8 +99,8 @@ namespace Syriren.Game.Menu
 					{
 						color = CreditData.CREDITS_NAME_COLOR;
 					}
-					singleton.DrawTextAligned((int)FontData.FontType.FontType_Default, vector, LocManager.Singleton.GetString(CreditData.CREDITS_NAMES[this.m_iCurrentCreditLine][i].m_iName), color, Renderer.Alignement.Center);
-					vector += CreditData.CREDITS_OFFSET;
+					renderer.DrawTextAligned((int)FontData.FontType.FontType_Default, pos, LocManager.Singleton.GetString(CreditData.CREDITS_NAMES[this.m_iCurrentCreditLine][i].m_iName), color, Renderer.Alignement.Center);
+					pos += CreditData.CREDITS_OFFSET;
 				}
 			}
 		}
@@ -144,34 +144,34 @@ namespace Syriren.Game.Menu
 				if (this.m_fCyrusTimer <= 0f)
 				{
 					this.m_cyrusAnimState = (EndCredits.CyrusAnimState)((int)this.m_cyrusAnimState + 1);
-					base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateHideCredits));
+					base.m_fsm.ChangeState(new FSM.State(this.StateHideCredits));
 				}
 				break;
 			}
 		}
 
-		public void StateWaitToStart(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateWaitToStart(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
 			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
-				base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateShowCredits));
+			case FSM.StateStep.Update:
+				base.m_fsm.ChangeState(new FSM.State(this.StateShowCredits));
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.Start:
+			case FSM.StateStep.End:
 				return;
 			}
 		}
 
-		public void StateShowCredits(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateShowCredits(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
 			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case FSM.StateStep.Start:
 				this.m_fLocalTimer = 0.3f;
 				this.m_iCurrentCreditLine++;
 				if (this.m_iCurrentCreditLine == CreditData.CREDITS_NAMES.Length - 1)
@@ -181,83 +181,83 @@ namespace Syriren.Game.Menu
 				}
 				this.m_bTransition = true;
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
+			case FSM.StateStep.Update:
 				this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 				if (this.m_fLocalTimer <= 0f)
 				{
-					base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateIdle));
+					base.m_fsm.ChangeState(new FSM.State(this.StateIdle));
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.End:
 				this.m_bTransition = false;
 				break;
 			}
 		}
 
-		public void StateIdle(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateIdle(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
 			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case FSM.StateStep.Start:
 				this.m_fLocalTimer = 3f;
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
+			case FSM.StateStep.Update:
 				if (this.m_iCurrentCreditLine < CreditData.CREDITS_NAMES.Length - 1)
 				{
 					this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 					if (this.m_fLocalTimer <= 0f)
 					{
-						base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateHideCredits));
+						base.m_fsm.ChangeState(new FSM.State(this.StateHideCredits));
 					}
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.End:
 				break;
 			}
 		}
 
-		public void StateHideCredits(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateHideCredits(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
 			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case FSM.StateStep.Start:
 				this.m_fLocalTimer = 0.3f;
 				this.m_bTransition = true;
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
+			case FSM.StateStep.Update:
 				this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 				if (this.m_fLocalTimer <= 0f)
 				{
-					base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateHidden));
+					base.m_fsm.ChangeState(new FSM.State(this.StateHidden));
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.End:
 				this.m_bTransition = false;
 				break;
 			}
 		}
 
-		public void StateHidden(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateHidden(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
 			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case FSM.StateStep.Start:
 				this.m_fLocalTimer = 0.3f;
 				this.m_bHidden = true;
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
+			case FSM.StateStep.Update:
 				this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 				if (this.m_fLocalTimer <= 0f)
 				{
 					if (this.m_iCurrentCreditLine + 1 < CreditData.CREDITS_NAMES.Length)
 					{
-						base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateShowCredits));
+						base.m_fsm.ChangeState(new FSM.State(this.StateShowCredits));
 					}
 					else
 					{
@@ -265,7 +265,7 @@ namespace Syriren.Game.Menu
 					}
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.End:
 				this.m_bHidden = false;
 				break;
 			}
