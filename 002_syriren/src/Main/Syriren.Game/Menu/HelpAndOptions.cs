@@ -309,7 +309,7 @@ namespace Syriren.Game.Menu
                     switch ((MenuMainSelection)m_mainSelection.Selection)
                     {
                         case MenuMainSelection.HowToPlay:
-                            Engine.Context.ContextManager.Singleton().SwitchToContext(typeof(HowToPlay).AssemblyQualifiedName, (double)1.0, Color.Black);
+                            Engine.Context.ContextManager.Singleton().SwitchToContext(typeof(HowToPlay).AssemblyQualifiedName, 1.0, Color.Black);
                             break;
 
                         case MenuMainSelection.Controls:
@@ -337,7 +337,7 @@ namespace Syriren.Game.Menu
             {
                 ContextManager cm = ContextManager.Singleton();
                 Engine.Audio.AudioManager.Singleton.PlaySound((int)SoundIDs.MenuBack);
-                cm.SwitchToContext(typeof(MainMenu).AssemblyQualifiedName, (double)1.0, Color.Black);
+                cm.SwitchToContext(typeof(MainMenu).AssemblyQualifiedName, 1.0, Color.Black);
                 MainMenu.GoStraightToMainMenu = true;
             }
             else if (m_currentState == HelpState.ControlsIdle)
@@ -505,7 +505,7 @@ namespace Syriren.Game.Menu
             {
                 case FSM.StateStep.INITIALIZE:
                     m_page.CurrentAnimation = 0;
-                    ActiveButtons = (Buttons)0;
+                    ActiveButtons = Buttons.None;
                     break;
 
                 case FSM.StateStep.UPDATE:
@@ -778,7 +778,7 @@ namespace Syriren.Game.Menu
                 case FSM.StateStep.INITIALIZE:
                     ActiveButtons = Buttons.B;
                     m_credits.Visible = true;
-                    m_credits.CurrentAnimation = m_iCreditPage * 2;
+                    m_credits.CurrentAnimation = (int)Animations.Flip + (m_iCreditPage * 2);
                     break;
 
                 case FSM.StateStep.UPDATE:
