@@ -186,16 +186,16 @@ namespace Syriren.Game.Menu
             m_settingsTitle.SetPosition(HELPOPTIONS_SETTINGS_TITLE_POS);
             m_settingsTitle.Visible = false;
 
-            Vector2 v2 = HELPOPTIONS_SETTINGS_POS;
-            GameFontInfo gameFontInfo = (GameFontInfo)Renderer.Singleton.Fontmanager.GetFontInfo(2);
+            Vector2 pos = HELPOPTIONS_SETTINGS_POS;
+            GameFontInfo gameFontInfo = (GameFontInfo)Renderer.Singleton.Fontmanager.GetFontInfo((int)FontData.FontType.FontType_Options);
             for (int i = 0; i < (int)SettingsSelection.Count; i++)
             {
                 m_settingsControl[i] = (SettingsControl)Activator.CreateInstance(HELPOPTIONS_SETTINGS_INFO[i].ControlType);
-                m_settingsControl[i].Init(LocManager.Singleton.GetString(HELPOPTIONS_SETTINGS_INFO[i].AnimPath), v2, HELPOPTIONS_SETTINGS_INFO[i].OptionWidth);
+                m_settingsControl[i].Init(LocManager.Singleton.GetString(HELPOPTIONS_SETTINGS_INFO[i].AnimPath), pos, HELPOPTIONS_SETTINGS_INFO[i].OptionWidth);
                 m_settingsControl[i].Visible = false;
                 m_settingsControl[i].FontType = (int)FontData.FontType.FontType_Options;
                 m_settingsControl[i].TextOffsetY = gameFontInfo.Font.Baseline - 2;
-                v2.Y += HELPOPTIONS_SETTINGS_OFFSET_Y;
+                pos.Y += HELPOPTIONS_SETTINGS_OFFSET_Y;
             }
 
             m_settingsControl[(int)SettingsSelection.Fullscreen].Callback = FullscreenChanged;
@@ -686,15 +686,15 @@ namespace Syriren.Game.Menu
                     }
 
                     m_singleCursorAnim.Visible = true;
-                    Vector2 v2 = HELPOPTIONS_SETTINGS_POS + HELPOPTIONS_SINGLE_CURSOR_OFFSET;
-                    v2.Y += HELPOPTIONS_SETTINGS_OFFSET_Y * m_iSettingsSelection;
-                    m_singleCursorAnim.SetPosition(v2);
+                    Vector2 pos = HELPOPTIONS_SETTINGS_POS + HELPOPTIONS_SINGLE_CURSOR_OFFSET;
+                    pos.Y += HELPOPTIONS_SETTINGS_OFFSET_Y * m_iSettingsSelection;
+                    m_singleCursorAnim.SetPosition(pos);
                     break;
 
                 case FSM.StateStep.UPDATE:
-                    v2 = HELPOPTIONS_SETTINGS_POS + HELPOPTIONS_SINGLE_CURSOR_OFFSET;
-                    v2.Y += HELPOPTIONS_SETTINGS_OFFSET_Y * m_iSettingsSelection;
-                    m_singleCursorAnim.SetPosition(v2);
+                    pos = HELPOPTIONS_SETTINGS_POS + HELPOPTIONS_SINGLE_CURSOR_OFFSET;
+                    pos.Y += HELPOPTIONS_SETTINGS_OFFSET_Y * m_iSettingsSelection;
+                    m_singleCursorAnim.SetPosition(pos);
 
                     m_settingsTitle.Tick(i_gameTime);
                     for (int i = 0; i < (int)SettingsSelection.Count; i++)

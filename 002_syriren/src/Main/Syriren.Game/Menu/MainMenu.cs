@@ -166,7 +166,7 @@ namespace Syriren.Game.Menu
             m_difficultyAnim.AnimationSetPath = LocManager.Singleton.GetString(273);
             m_difficultyAnim.SetPosition(MAINMENU_SELECTION_START_POS);
             m_difficultyAnim.Visible = false;
-            GameFontInfo returnFont = Renderer.Singleton.Fontmanager.GetFontInfo(2) as GameFontInfo;
+            GameFontInfo returnFont = Renderer.Singleton.Fontmanager.GetFontInfo((int)FontData.FontType.FontType_Options) as GameFontInfo;
             m_difficultySetting.Init("", MAINMENU_SELECTION_START_POS + MAINMENU_SELECTION_OFFSET, MAINMENU_DIFFICULTY_WIDTH);
             
             string[] values = new string[MAINMENU_DIFFICULTY_LEVELS.Length];
