@@ -166,7 +166,7 @@ namespace Syriren.Game.Menu
             m_difficultyAnim.AnimationSetPath = LocManager.Singleton.GetString(273);
             m_difficultyAnim.SetPosition(MAINMENU_SELECTION_START_POS);
             m_difficultyAnim.Visible = false;
-            GameFontInfo returnFont = Renderer.Singleton.Fontmanager.GetFontInfo((int)FontData.FontType.FontType_Options) as GameFontInfo;
+            GameFontInfo fontInfo = Renderer.Singleton.Fontmanager.GetFontInfo((int)FontData.FontType.FontType_Options) as GameFontInfo;
             m_difficultySetting.Init("", MAINMENU_SELECTION_START_POS + MAINMENU_SELECTION_OFFSET, MAINMENU_DIFFICULTY_WIDTH);
             
             string[] values = new string[MAINMENU_DIFFICULTY_LEVELS.Length];
@@ -176,7 +176,7 @@ namespace Syriren.Game.Menu
             }
             m_difficultySetting.Choices = values;
             m_difficultySetting.Visible = false;
-            m_difficultySetting.TextOffsetY = returnFont.Font.Baseline - 2;
+            m_difficultySetting.TextOffsetY = fontInfo.Font.Baseline - 2;
             m_difficultySetting.FontType = (int)FontData.FontType.FontType_Menu;
 
             m_bBlinkedOut = true;
@@ -533,8 +533,7 @@ namespace Syriren.Game.Menu
                     if (m_fAttractModeDelay <= 0)
                     {
                         AudioManager.Singleton.PlayMusic("", true);
-                        ContextManager MenuManager = ContextManager.Singleton();
-                        MenuManager.SwitchToContext(typeof(AttractMode).AssemblyQualifiedName, 1, Color.Black);
+                        ContextManager.Singleton().SwitchToContext(typeof(AttractMode).AssemblyQualifiedName, 1, Color.Black);
                     }
                     InputManager.InputType type = SomeonePressedStart();
                     if(type != InputManager.InputType.Unknown)
