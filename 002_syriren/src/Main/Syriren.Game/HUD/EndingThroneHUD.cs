@@ -130,17 +130,17 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
 
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         m_fsm.ChangeState(new FSM.State(StateFirstAppear));
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -154,14 +154,14 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         m_fLocalTimer = ENDTHRONE_SPARKLE_DURATION;
                         m_iAppearance = 1;
                         AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSparkle);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_fLocalTimer > 0.0f)
                         {
@@ -185,7 +185,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -199,14 +199,14 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         m_fLocalTimer = ENDTHRONE_SPARKLE_DURATION;
                         m_iAppearance++;
                         AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSparkle);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_fLocalTimer > 0.0f)
                         {
@@ -230,7 +230,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -244,14 +244,14 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         m_fLocalTimer = ENDTHRONE_SPARKLE_DURATION;
                         m_iAppearance++;
                         AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSparkle);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_fLocalTimer > 0.0f)
                         {
@@ -274,7 +274,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -288,14 +288,14 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         m_exclamation = new FX(m_king, ENDTHRONE_EXCLAMATION_FX, ENDTHRONE_EXCLAMATION_OFFSET, false, true, false);
                         m_exclamation.ClassPriority = 7;
                         AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneExclaim);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_exclamation.Animator.Finished)
                         {
@@ -304,7 +304,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -318,7 +318,7 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         for (int t_i = 0; t_i < m_gatekeepers.Count; t_i++)
                         {
@@ -327,7 +327,7 @@ namespace Syriren.Game.HUD
                         AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSpearHit);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_gatekeepers[0].Animator.Finished)
                         {
@@ -336,7 +336,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;

@@ -1042,11 +1042,11 @@ namespace Syriren.Game.HUD
         {
 			switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     m_bIdle = true;
                 break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
 
 					m_fMagic = GameInfo.Singleton.Magic;
 					Keys = GameInfo.Singleton.Keys;
@@ -1112,7 +1112,7 @@ namespace Syriren.Game.HUD
 
 				break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_iNumberBlinks = 0;
                     m_bIdle = false;
                 break;
@@ -1124,11 +1124,11 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     m_inventory.Show();
                 break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
                     if (PauseOwner != null && PauseOwner.Cancel())
                     {
                         Paused = false;
@@ -1136,7 +1136,7 @@ namespace Syriren.Game.HUD
 
                 break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_inventory.Hide();
                 break;
             }
@@ -1146,13 +1146,13 @@ namespace Syriren.Game.HUD
         {
 			switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     m_start.Visible = true;
                     m_start.CurrentAnimation = (int)WizorbAnimationText.TextStart_NormalStart;
                     m_start.SetPosition(GetTextPosition());
                 break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
                     m_start.Tick(i_gameTime);
 
                     if (m_start.Finished)
@@ -1168,7 +1168,7 @@ namespace Syriren.Game.HUD
                     }
                 break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_start.Visible = false;
                 break;
             }
@@ -1178,7 +1178,7 @@ namespace Syriren.Game.HUD
         {
 			switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     m_level.CurrentAnimation = (int)WizorbAnimationText.TextLevel_Level;
                     m_level.Visible = true;
                     m_numbers[0].CurrentAnimation = (int)WizorbAnimationText.TextNumbers_0 + (GameInfo.Singleton.CurrentWorld * 2);
@@ -1203,7 +1203,7 @@ namespace Syriren.Game.HUD
                     }
                 break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
                     m_level.Tick(i_gameTime);
                     for (int i = 0; i < m_numbers.Length; i++)
                     {
@@ -1226,7 +1226,7 @@ namespace Syriren.Game.HUD
                     }
                 break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_level.Visible = false;
                     for (int i = 0; i < m_numbers.Length; i++)
                     {
@@ -1240,13 +1240,13 @@ namespace Syriren.Game.HUD
         {
 			switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     m_boss.Visible = true; 
                     m_boss.CurrentAnimation = (int)WizorbAnimationText.TextBoss_TextStart;
                     m_boss.SetPosition(GetTextPosition());
                 break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
                     m_boss.Tick(i_gameTime);
                     if (m_boss.Finished)
                     {
@@ -1261,7 +1261,7 @@ namespace Syriren.Game.HUD
                     }
                 break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_boss.Visible = false;
                 break;
             }
@@ -1271,13 +1271,13 @@ namespace Syriren.Game.HUD
         {
 			switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     m_bonus.Visible = true; 
                     m_bonus.CurrentAnimation = (int)WizorbAnimationText.TextBonus_TextStart;
                     m_bonus.SetPosition(GetTextPosition());
                 break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
                     m_bonus.Tick(i_gameTime);
                     if (m_bonus.Finished)
                     {
@@ -1292,7 +1292,7 @@ namespace Syriren.Game.HUD
                     }
                 break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_bonus.Visible = false;
                 break;
             }
@@ -1302,7 +1302,7 @@ namespace Syriren.Game.HUD
         {
 			switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     SendMessageAll((int)MessageType.AllMonstersKilled, null);
 
                     m_success.Visible = true; 
@@ -1312,7 +1312,7 @@ namespace Syriren.Game.HUD
                     AudioManager.Singleton.PlayMusic("Audio\\Music\\BGM_LevelComplete", false);
                 break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
                     m_success.Tick(i_gameTime);
                     if (m_success.Finished)
                     {
@@ -1348,7 +1348,7 @@ namespace Syriren.Game.HUD
                     }
                 break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_success.Visible = false;
                 break;
             }
@@ -1358,14 +1358,14 @@ namespace Syriren.Game.HUD
         {
 			switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     m_bGameOver = false;
                     m_failure.Visible = true; 
                     m_failure.CurrentAnimation = (int)WizorbAnimationText.TextMissed_TextStart;
                     m_failure.SetPosition(GetTextPosition());
                 break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
                     m_failure.Tick(i_gameTime);
                     if (m_failure.Finished)
                     {
@@ -1380,7 +1380,7 @@ namespace Syriren.Game.HUD
                     }
                 break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_failure.Visible = false;
                 break;
             }
@@ -1390,7 +1390,7 @@ namespace Syriren.Game.HUD
         {
 			switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     
                     m_completionState = CompletionState.ShowBox;
                     m_fLocalTimer = 0.0f;
@@ -1414,7 +1414,7 @@ namespace Syriren.Game.HUD
                     }
                 break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
                     
 					Coins = (int)GameInfo.Singleton.Coins;
 					HighScore = GameInfo.Singleton.GetHighScore();
@@ -1498,7 +1498,7 @@ namespace Syriren.Game.HUD
                     }
                     break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_scoreBox.Visible = false;
                     m_star.Visible = false;
                     m_completionState = CompletionState.None;
@@ -1510,11 +1510,11 @@ namespace Syriren.Game.HUD
         {
 			switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     m_gameOverControl.Show();
                     break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Update:
                     
                     m_gameOverControl.Tick(i_gameTime);
                     if (m_gameOverControl.Resume())
@@ -1523,7 +1523,7 @@ namespace Syriren.Game.HUD
                     }
                 break;
 
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_gameOverControl.Visible = false;
                     m_gameOverControl.Enabled = false;
                 break;

@@ -107,7 +107,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_fsm.ChangeState(StateShowPage);
                     break;
             }
@@ -117,14 +117,14 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         m_pages[m_iCurrentPage].CurrentAnimation = 0; //Animation IN
                         m_fLocalTimer = ATTRACT_PAGEINFO[m_iCurrentPage].m_fPageDuration;
                         m_bShowPage = true;
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_pages[m_iCurrentPage].Finished)
                         {
@@ -136,7 +136,7 @@ namespace Syriren.Game.Menu
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
                         //Hide page now (should be off screen)
                         m_bShowPage = false;
@@ -149,13 +149,13 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         m_pages[m_iCurrentPage].CurrentAnimation = 1; //Animation OUT
                         m_bShowPage = true;
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_pages[m_iCurrentPage].Finished)
                         {
@@ -172,7 +172,7 @@ namespace Syriren.Game.Menu
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
                         //Hide page now (should be off screen)
                         m_bShowPage = false;
@@ -185,13 +185,13 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         m_iCurrentPage++;
                         m_page.CurrentAnimation = 0; //Animation TURN
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_page.Finished)
                         {
@@ -199,7 +199,7 @@ namespace Syriren.Game.Menu
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
                         //Page is done turning, hide it
                         m_page.Visible = false;

@@ -131,7 +131,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         m_fsm.ChangeState(StateShowTitle);
                     }
@@ -152,7 +152,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         if (m_title.Finished)
                         {
@@ -176,7 +176,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         if (m_star.Finished)
                         {
@@ -201,7 +201,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         m_dialog.Tick(i_gameTime);
                         if (!m_dialog.IsPlaying)
@@ -226,7 +226,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         m_dialog.Tick(i_gameTime);
                         m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;

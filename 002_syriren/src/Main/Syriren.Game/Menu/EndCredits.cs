@@ -159,8 +159,8 @@ namespace Syriren.Game.Menu
 			case FSM.StateStep.Update:
 				base.m_fsm.ChangeState(new FSM.State(this.StateShowCredits));
 				return;
-			case FSM.StateStep.Start:
-			case FSM.StateStep.End:
+			case FSM.StateStep.Enter:
+			case FSM.StateStep.Exit:
 				return;
 			}
 		}
@@ -171,7 +171,7 @@ namespace Syriren.Game.Menu
 			{
 			default:
 				return;
-			case FSM.StateStep.Start:
+			case FSM.StateStep.Enter:
 				this.m_fLocalTimer = 0.3f;
 				this.m_iCurrentCreditLine++;
 				if (this.m_iCurrentCreditLine == CreditData.CREDITS_NAMES.Length - 1)
@@ -188,7 +188,7 @@ namespace Syriren.Game.Menu
 					base.m_fsm.ChangeState(new FSM.State(this.StateIdle));
 				}
 				break;
-			case FSM.StateStep.End:
+			case FSM.StateStep.Exit:
 				this.m_bTransition = false;
 				break;
 			}
@@ -200,7 +200,7 @@ namespace Syriren.Game.Menu
 			{
 			default:
 				return;
-			case FSM.StateStep.Start:
+			case FSM.StateStep.Enter:
 				this.m_fLocalTimer = 3f;
 				return;
 			case FSM.StateStep.Update:
@@ -213,7 +213,7 @@ namespace Syriren.Game.Menu
 					}
 				}
 				break;
-			case FSM.StateStep.End:
+			case FSM.StateStep.Exit:
 				break;
 			}
 		}
@@ -224,7 +224,7 @@ namespace Syriren.Game.Menu
 			{
 			default:
 				return;
-			case FSM.StateStep.Start:
+			case FSM.StateStep.Enter:
 				this.m_fLocalTimer = 0.3f;
 				this.m_bTransition = true;
 				return;
@@ -235,7 +235,7 @@ namespace Syriren.Game.Menu
 					base.m_fsm.ChangeState(new FSM.State(this.StateHidden));
 				}
 				break;
-			case FSM.StateStep.End:
+			case FSM.StateStep.Exit:
 				this.m_bTransition = false;
 				break;
 			}
@@ -247,7 +247,7 @@ namespace Syriren.Game.Menu
 			{
 			default:
 				return;
-			case FSM.StateStep.Start:
+			case FSM.StateStep.Enter:
 				this.m_fLocalTimer = 0.3f;
 				this.m_bHidden = true;
 				return;
@@ -265,7 +265,7 @@ namespace Syriren.Game.Menu
 					}
 				}
 				break;
-			case FSM.StateStep.End:
+			case FSM.StateStep.Exit:
 				this.m_bHidden = false;
 				break;
 			}

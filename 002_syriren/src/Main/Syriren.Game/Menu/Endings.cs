@@ -190,7 +190,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.STATE_ENTER:
+                case FSM.StateStep.Enter:
                     m_fLocalTimer = ENDINGS_PAGE_DURATION;
                     m_bAllowPageSwap = true;
                     if (ENDING_PAGE[(int)Ending][m_iCurrentScreen].PageText == -1)
@@ -204,7 +204,7 @@ namespace Syriren.Game.Menu
                             GameInfo.Singleton.Players[0].m_controller);
                     }
                     break;
-                case FSM.StateStep.STATE_STEP:
+                case FSM.StateStep.Update:
                     m_dialog.Tick(i_gameTime);
                     if (ENDING_PAGE[(int)Ending][m_iCurrentScreen].PageText == -1)
                     {
@@ -217,7 +217,7 @@ namespace Syriren.Game.Menu
                         GotoNextPage();
                     }
                     break;
-                case FSM.StateStep.STATE_EXIT:
+                case FSM.StateStep.Exit:
                     m_bAllowPageSwap = false;
                     break;
             }
@@ -227,10 +227,10 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.STATE_ENTER:
+                case FSM.StateStep.Enter:
                     ContextManager.Singleton().RequestFadeOut(1.0, Color.Black);
                     break;
-                case FSM.StateStep.STATE_STEP:
+                case FSM.StateStep.Update:
                     ContextManager l_contextManager = ContextManager.Singleton();
 
                     if (l_contextManager.Fadestate == ContextManager.FadeState.FADED_OUT)

@@ -406,11 +406,11 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_currentState = HelpState.Unhandled;
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_fsm.ChangeState(new FSM.State(StateHelpAppear));
                     break;
             }
@@ -420,7 +420,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     ActiveButtons = Buttons.A | Buttons.B;
                     m_helpOptionsTitle.CurrentAnimation = (int)Animations.Flip;
                     m_helpOptionsTitle.Visible = true;
@@ -435,7 +435,7 @@ namespace Syriren.Game.Menu
                         item.Animator.CurrentAnimation = (int)Animations.Flip;
                     }
                     break;
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_helpOptionsTitle.Tick(i_gameTime);
                     m_mainSelection.Tick(i_gameTime);
                     if (m_helpOptionsTitle.Finished)
@@ -450,7 +450,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_currentState = HelpState.HelpIdle;
 
                     for (int iItem = 0; iItem < m_mainSelection.Items.Count; iItem++)
@@ -459,11 +459,11 @@ namespace Syriren.Game.Menu
                         item.StayOnAnim = false;
                     }
                     break;
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_helpOptionsTitle.Tick(i_gameTime);
                     m_mainSelection.Tick(i_gameTime);
                     break;
-                case FSM.StateStep.TERMINATE:
+                case FSM.StateStep.Exit:
                     m_currentState = HelpState.Unhandled;
                     break;
             }
@@ -473,7 +473,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_helpOptionsTitle.CurrentAnimation = (int)Animations.Unflip;
 
                     for (int iItem = 0; iItem < m_mainSelection.Items.Count; iItem++)
@@ -483,7 +483,7 @@ namespace Syriren.Game.Menu
                         item.Animator.CurrentAnimation = (int)Animations.Unflip;
                     }
                     break;
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_helpOptionsTitle.Tick(i_gameTime);
                     m_mainSelection.Tick(i_gameTime);
 
@@ -492,7 +492,7 @@ namespace Syriren.Game.Menu
                         m_fsm.ChangeState(new FSM.State(StateTurnPage));
                     }
                     break;
-                case FSM.StateStep.TERMINATE:
+                case FSM.StateStep.Exit:
                     m_helpOptionsTitle.Visible = false;
                     m_mainSelection.Visible = false;
                     break;
@@ -503,12 +503,12 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_page.CurrentAnimation = 0;
                     ActiveButtons = Buttons.None;
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_page.Tick(i_gameTime);
                     if (m_page.Finished)
                     {
@@ -539,7 +539,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.TERMINATE:
+                case FSM.StateStep.Exit:
                     m_page.Visible = false;
                     break;
             }
@@ -549,7 +549,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     ActiveButtons = Buttons.B;
 
 
@@ -567,7 +567,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_controlsTitle.Tick(i_gameTime);
                     m_controllerAnim.Tick(i_gameTime);
                     if (m_controlsTitle.Finished)
@@ -582,16 +582,16 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_currentState = HelpState.ControlsIdle;
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_controlsTitle.Tick(i_gameTime);
                     m_controllerAnim.Tick(i_gameTime);
                     break;
 
-                case FSM.StateStep.TERMINATE:
+                case FSM.StateStep.Exit:
 
                     m_currentState = HelpState.Unhandled;
 
@@ -603,7 +603,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_controlsTitle.CurrentAnimation = (int)Animations.Unflip;
                     if (m_controller.GetControllerType() != InputManager.InputType.RAZER)
                     {
@@ -615,7 +615,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_controlsTitle.Tick(i_gameTime);
                     m_controllerAnim.Tick(i_gameTime);
                     if (m_controlsTitle.Finished)
@@ -624,7 +624,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.TERMINATE:
+                case FSM.StateStep.Exit:
                     m_controlsTitle.Visible = false;
                     m_controllerAnim.Visible = false;
                     break;
@@ -635,7 +635,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     ActiveButtons = Buttons.B;
 
                     m_settingsTitle.Visible = true;
@@ -648,7 +648,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_settingsTitle.Tick(i_gameTime);
                     for (int i = 0; i < (int)SettingsSelection.Count; i++)
                     {
@@ -667,7 +667,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_iSettingsSelection = 0;
                     m_currentState = HelpState.SettingsIdle;
 
@@ -691,7 +691,7 @@ namespace Syriren.Game.Menu
                     m_singleCursorAnim.SetPosition(pos);
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     pos = HELPOPTIONS_SETTINGS_POS + HELPOPTIONS_SINGLE_CURSOR_OFFSET;
                     pos.Y += HELPOPTIONS_SETTINGS_OFFSET_Y * m_iSettingsSelection;
                     m_singleCursorAnim.SetPosition(pos);
@@ -725,7 +725,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.TERMINATE:
+                case FSM.StateStep.Exit:
                     m_singleCursorAnim.Visible = false;
 
                     m_currentState = HelpState.Unhandled;
@@ -737,7 +737,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_settingsTitle.CurrentAnimation = (int)Animations.Unflip;
 
                     for (int i = 0; i < (int)SettingsSelection.Count; i++)
@@ -746,7 +746,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_settingsTitle.Tick(i_gameTime);
                     for (int i = 0; i < (int)SettingsSelection.Count; i++)
                     {
@@ -761,7 +761,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.TERMINATE:
+                case FSM.StateStep.Exit:
                     m_settingsTitle.Visible = false;
                     for (int i = 0; i < (int)SettingsSelection.Count; i++)
                     {
@@ -775,13 +775,13 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     ActiveButtons = Buttons.B;
                     m_credits.Visible = true;
                     m_credits.CurrentAnimation = (int)Animations.Flip + (m_iCreditPage * 2);
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_credits.Tick(i_gameTime);
                     if (m_credits.Finished)
                     {
@@ -795,12 +795,12 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_currentState = HelpState.CreditsIdle;
                     m_fCreditTimer = HELPTIONS_CREDITS_PAGE_DURATION;
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_credits.Tick(i_gameTime);
                     m_fCreditTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
                     if (m_fCreditTimer <= 0f)
@@ -809,7 +809,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.TERMINATE:
+                case FSM.StateStep.Exit:
                     m_currentState = HelpState.Unhandled;
                     break;
             }
@@ -819,11 +819,11 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INITIALIZE:
+                case FSM.StateStep.Enter:
                     m_credits.CurrentAnimation = (int)Animations.Unflip + (m_iCreditPage * 2);
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     m_credits.Tick(i_gameTime);
                     if (m_credits.Finished)
                     {
@@ -839,7 +839,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.TERMINATE:
+                case FSM.StateStep.Exit:
                     m_credits.Visible = false;
                     m_iCreditPage++;
                     break;

@@ -460,7 +460,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     m_fCameraPos = 0f;
                     break;
                 case FSM.StateStep.Update:
@@ -472,7 +472,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     m_fCameraPos = 1f;
                     break;
                 case FSM.StateStep.Update:
@@ -487,7 +487,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     m_titleAnim.CurrentAnimation = (int)AnimDefinitions.BEGIN;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.TitleAppear);
                     break;
@@ -516,7 +516,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     m_fLocalTimer = MAINMENU_PRESSSTART_BLINK_DURACTION;
                     m_bBlinkedOut = false;
                     m_fAttractModeDelay = MAINMENU_ATTRACTMODE_DELAY;
@@ -539,7 +539,7 @@ namespace Syriren.Game.Menu
                     if(type != InputManager.InputType.Unknown)
                         PressedStart(type);
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     m_bBlinkedOut = true;
                     break;
             }
@@ -549,7 +549,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_titleAnim.CurrentAnimation = (int)AnimDefinitions.END;
                         break;
@@ -562,7 +562,7 @@ namespace Syriren.Game.Menu
                         }
                         break;
                     }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                      m_titleAnim.Visible = false;
                      break;
             }
@@ -572,7 +572,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         PlayerIndex playerIndex = GameInfo.Singleton.Players[0].m_controller.GetPlayerIndex();
                         SaveSystemBase.Singleton.RequestLoad(GameInfo.Singleton.Save, playerIndex);
@@ -601,7 +601,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_fInterpolation = 0.0f;
                         break;
@@ -625,7 +625,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         //Setup values based on save values
                         m_mainMenuSelectionControl.Items[(int)MenuSelection.ContinueQuest].Hidden = SaveSystemBase.Singleton.LoadedSave(GameInfo.Singleton.Players[0].m_controller.GetPlayerIndex()) == false || GameInfo.Singleton.Save.m_iCurrentWorld == int.MaxValue;
@@ -666,7 +666,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_currentState = MainMenuState.MainMenuIdle;
                         for (int i = 0; i < m_mainMenuSelectionControl.Items.Count; i++)
@@ -693,7 +693,7 @@ namespace Syriren.Game.Menu
                         }
                         break;
                     }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     {
                         ActiveButtons = Buttons.None;
                         m_mainMenuSelectionControl.Ready = false;
@@ -707,7 +707,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         for (int i = 0; i < m_mainMenuSelectionControl.Items.Count; i++)
                         {
@@ -736,7 +736,7 @@ namespace Syriren.Game.Menu
                         break;
                     }
 
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     {
                         m_mainMenuSelectionControl.Visible = false;
                         break;
@@ -748,7 +748,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_fInterpolation = 1.0f;
                         break;
@@ -772,7 +772,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_difficultyAnim.CurrentAnimation = (int)AnimDefinitions.BEGIN;
                         m_difficultySetting.CurrentAnimation = (int)AnimDefinitions.BEGIN;
@@ -794,7 +794,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_difficultyAnim.CurrentAnimation = (int)AnimDefinitions.IDLE;
                         m_difficultySetting.Select();
@@ -804,7 +804,7 @@ namespace Syriren.Game.Menu
                         m_currentState = MainMenuState.DifficultyIdle;
                         break;
                     }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     {
                         ActiveButtons = Buttons.None;
                         m_currentState = MainMenuState.Unhandled;
@@ -817,7 +817,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_difficultyAnim.CurrentAnimation = (int)AnimDefinitions.END;
                         m_difficultySetting.CurrentAnimation = (int)AnimDefinitions.END;
@@ -833,7 +833,7 @@ namespace Syriren.Game.Menu
                         break;
                     }
 
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     {
                         m_difficultyAnim.Visible = false;
                         m_difficultySetting.Visible = false;

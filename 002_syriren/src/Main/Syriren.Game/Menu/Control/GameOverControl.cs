@@ -300,7 +300,7 @@ namespace Syriren.Game.Menu.Control
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         if (ContextManager.Singleton().Ready)
                         {
@@ -329,7 +329,7 @@ namespace Syriren.Game.Menu.Control
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         if (m_title.Finished)
                         {
@@ -389,7 +389,7 @@ namespace Syriren.Game.Menu.Control
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         if (m_title.Finished)
                         {
@@ -414,7 +414,7 @@ namespace Syriren.Game.Menu.Control
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     if (m_destination != MenuSelection.Count)
                     {
                         GameInfo info = GameInfo.Singleton;
@@ -478,7 +478,7 @@ namespace Syriren.Game.Menu.Control
                     m_bOpenDoors = true;
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     break;
 
                 case FSM.StateStep.Exit:
