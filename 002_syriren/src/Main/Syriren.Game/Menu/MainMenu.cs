@@ -391,10 +391,10 @@ namespace Syriren.Game.Menu
 
             switch (i_inputType)
             {
-                case InputManager.InputType.Controller1:
-                case InputManager.InputType.Controller2:
-                case InputManager.InputType.Controller3:
-                case InputManager.InputType.Controller4:
+                case InputManager.InputType.Joystick1:
+                case InputManager.InputType.Joystick2:
+                case InputManager.InputType.Joystick3:
+                case InputManager.InputType.Joystick4:
                 case InputManager.InputType.Keyboard:
                     Renderer.Singleton.HasNoMouse = true;
                     break;

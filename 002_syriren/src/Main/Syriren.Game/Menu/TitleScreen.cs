@@ -60,7 +60,7 @@ namespace Syriren.Game.Menu
 				}
 				if (InputManager.Singleton.IsButtonJustPressed(0, Buttons.Start))
 				{
-					this.PressedStart(InputManager.InputType.Gamepad1);
+					this.PressedStart(InputManager.InputType.Joystick1);
 					return;
 				}
 				if (InputManager.Singleton.IsKeyJustPressed(Keys.Enter) || InputManager.Singleton.IsMouseLeftJustClicked())
