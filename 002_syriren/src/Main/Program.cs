@@ -28,11 +28,11 @@ namespace Syriren
                 }
                 else if (args[i].ToLower().StartsWith("-scale="))
                 {
-                    string numStr = args[i].Substring("-scale=".Length);
-                    int.TryParse(numStr, out int num);
-                    if (num > 0)
+                    string scaleText = args[i].Substring("-scale=".Length);
+                    int.TryParse(scaleText, out int scale);
+                    if (scale > 0)
                     {
-                        Renderer.ForcedScale = (float)num;
+                        Renderer.ForcedScale = (float)scale;
                     }
                 }
             }
