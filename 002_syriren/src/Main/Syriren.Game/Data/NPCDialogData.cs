@@ -77,11 +77,7 @@ namespace Syriren.Game.Data
 
         public static bool AllChildrenSaved()
         {
-            var save = GameInfo.Singleton.Save;
-
-            int numChildrenSaved = GetNbChildrenSaved();
-
-            return numChildrenSaved == 4;
+            return GetNbChildrenSaved() == 4;
         }
         
         public static int GetNbChildrenSaved(){
