@@ -25,7 +25,7 @@ namespace Syriren.Game.HUD
         private const float ENDTHRONE_SPARKLE_TIMER_MS = 100.0f;
         private const float ENDTHRONE_SPARKLE_OFFSET_MAX = -200.0f;
         private const int ENDTHRONE_SPARKLE_POOL_SIZE = 30;
-        private FX[] m_sparkleFX = new FX[30];
+        private FX[] m_sparkleFX = new FX[ENDTHRONE_SPARKLE_POOL_SIZE];
         private BasicAnimatedGameObject m_king;
         private float m_fLocalTimer;
         private float m_fSparkleDelay;
@@ -130,17 +130,17 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
 
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         m_fsm.ChangeState(new FSM.State(StateFirstAppear));
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -154,21 +154,21 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         m_fLocalTimer = ENDTHRONE_SPARKLE_DURATION;
                         m_iAppearance = 1;
-                        AudioManager.Singleton.PlaySound(68);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSparkle);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_fLocalTimer > 0.0f)
                         {
                             m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
                             if (m_fLocalTimer <= 0.0f)
                             {
-                                AudioManager.Singleton.PlaySound(65);
+                                AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneAppear);
                                 m_gatekeepers[0].Active = true;
                                 m_gatekeepers[0].Animator.CurrentAnimation = ENDTHRONE_GK_APPEAR;
                                 m_gatekeepers[1].Active = true;
@@ -185,7 +185,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -199,21 +199,21 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         m_fLocalTimer = ENDTHRONE_SPARKLE_DURATION;
                         m_iAppearance++;
-                        AudioManager.Singleton.PlaySound(68);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSparkle);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_fLocalTimer > 0.0f)
                         {
                             m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
                             if (m_fLocalTimer <= 0.0f)
                             {
-                                AudioManager.Singleton.PlaySound(65);
+                                AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneAppear);
                                 m_gatekeepers[2].Active = true;
                                 m_gatekeepers[2].Animator.CurrentAnimation = ENDTHRONE_GK_APPEAR;
                                 m_gatekeepers[3].Active = true;
@@ -230,7 +230,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -244,21 +244,21 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         m_fLocalTimer = ENDTHRONE_SPARKLE_DURATION;
                         m_iAppearance++;
-                        AudioManager.Singleton.PlaySound(68);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSparkle);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_fLocalTimer > 0.0f)
                         {
                             m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
                             if (m_fLocalTimer <= 0.0f)
                             {
-                                AudioManager.Singleton.PlaySound(65);
+                                AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneAppear);
                                 m_king.Active = true;
                                 m_king.Animator.CurrentAnimation = 0;
 
@@ -274,7 +274,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -288,14 +288,14 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         m_exclamation = new FX(m_king, ENDTHRONE_EXCLAMATION_FX, ENDTHRONE_EXCLAMATION_OFFSET, false, true, false);
                         m_exclamation.ClassPriority = 7;
-                        AudioManager.Singleton.PlaySound(66);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneExclaim);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_exclamation.Animator.Finished)
                         {
@@ -304,7 +304,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;
@@ -318,16 +318,16 @@ namespace Syriren.Game.HUD
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         for (int t_i = 0; t_i < m_gatekeepers.Count; t_i++)
                         {
                             m_gatekeepers[t_i].Animator.CurrentAnimation = ENDTHRONE_GK_SPEAR;
                         }
-                        AudioManager.Singleton.PlaySound(67);
+                        AudioManager.Singleton.PlaySound((int)SoundIDs.ThroneSpearHit);
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         if (m_gatekeepers[0].Animator.Finished)
                         {
@@ -336,7 +336,7 @@ namespace Syriren.Game.HUD
                         }
                         break;
                     }
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
 
                         break;

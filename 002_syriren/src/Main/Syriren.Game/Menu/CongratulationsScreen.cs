@@ -91,13 +91,13 @@ namespace Syriren.Game.Menu
             if (m_iShownReward >= 1)
             {
                 Renderer rend = Renderer.Singleton;
-                rend.DrawTextAligned(0, CONGRATS_REWARD_1_POS + CONGRATS_DROPSHADOW_OFFSET, LocManager.Singleton.GetString(184), Color.Black, Renderer.Alignement.Center);
-                rend.DrawTextAligned(0, CONGRATS_REWARD_1_POS, LocManager.Singleton.GetString(184), Color.White, Renderer.Alignement.Center);
+                rend.DrawTextAligned((int)FontData.FontType.FontType_Default, CONGRATS_REWARD_1_POS + CONGRATS_DROPSHADOW_OFFSET, LocManager.Singleton.GetString(184), Color.Black, Renderer.Alignement.Center);
+                rend.DrawTextAligned((int)FontData.FontType.FontType_Default, CONGRATS_REWARD_1_POS, LocManager.Singleton.GetString(184), Color.White, Renderer.Alignement.Center);
 
                 if (m_iShownReward >= 2)
                 {
-                    rend.DrawTextAligned(0, CONGRATS_REWARD_2_POS + CONGRATS_DROPSHADOW_OFFSET, LocManager.Singleton.GetString(185), Color.Black, Renderer.Alignement.Center);
-                    rend.DrawTextAligned(0, CONGRATS_REWARD_2_POS, LocManager.Singleton.GetString(185), Color.White, Renderer.Alignement.Center);
+                    rend.DrawTextAligned((int)FontData.FontType.FontType_Default, CONGRATS_REWARD_2_POS + CONGRATS_DROPSHADOW_OFFSET, LocManager.Singleton.GetString(185), Color.Black, Renderer.Alignement.Center);
+                    rend.DrawTextAligned((int)FontData.FontType.FontType_Default, CONGRATS_REWARD_2_POS, LocManager.Singleton.GetString(185), Color.White, Renderer.Alignement.Center);
                 }
             }
         }
@@ -131,7 +131,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         m_fsm.ChangeState(StateShowTitle);
                     }
@@ -152,7 +152,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         if (m_title.Finished)
                         {
@@ -176,7 +176,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         if (m_star.Finished)
                         {
@@ -201,7 +201,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         m_dialog.Tick(i_gameTime);
                         if (!m_dialog.IsPlaying)
@@ -226,7 +226,7 @@ namespace Syriren.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     {
                         m_dialog.Tick(i_gameTime);
                         m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;

@@ -21,17 +21,16 @@ namespace Syriren.Game.Menu
 		public override void Init()
 		{
 			base.Init();
-			this.m_cyrus.AnimationSetPath = "2d\\Animations\\Menus\\Ending\\Ending";
+			this.m_cyrus.AnimationSetPath = ENDCREDITS_CYRUS_ANIM;
 			this.m_cyrus.SetPosition(CreditData.CREDITS_CYRUS_POS);
-			float num = (float)(CreditData.CREDITS_NAMES.Length * 3.9f);
-			this.m_fImageDuration = num / (float)EndCredits.ENDCREDITS_IMAGE.Length;
+			this.m_fImageDuration = CreditData.CREDITS_NAMES.Length * 3.9f / (float)EndCredits.ENDCREDITS_IMAGE.Length;
 			ContextManager contextManager = ContextManager.Singleton();
 			this.m_images = new Texture2D[EndCredits.ENDCREDITS_IMAGE.Length];
 			for (int i = 0; i < EndCredits.ENDCREDITS_IMAGE.Length; i++)
 			{
 				this.m_images[i] = contextManager.LoadContent<Texture2D>(EndCredits.ENDCREDITS_IMAGE[i]);
 			}
-			AudioManager.Singleton.PlayMusic("Audio\\Music\\BGM_EndCredits", true);
+			AudioManager.Singleton.PlayMusic(ENDCREDITS_MUSIC, true);
 		}
 
 		public override void Load()
@@ -44,7 +43,7 @@ namespace Syriren.Game.Menu
 			this.m_bHidden = false;
 			this.m_fBlinkTimer = 0f;
 			this.m_cyrusAnimState = EndCredits.CyrusAnimState.Idle;
-			base.m_fsm.SetState(new global::Syriren.System.FSM.FSM.State(this.StateWaitToStart));
+			base.m_fsm.SetState(new FSM.State(this.StateWaitToStart));
 		}
 
 		public override void Uninit()
@@ -72,12 +71,12 @@ namespace Syriren.Game.Menu
 		public override void Render()
 		{
 			base.Render();
-			Renderer singleton = Renderer.Singleton;
+			Renderer renderer = Renderer.Singleton;
 			this.m_cyrus.Render();
-			singleton.DrawTexture(this.m_images[this.m_iCurrentImage], Vector2.Zero, Vector2.Zero, CreditData.CREDITS_IMAGE_POS, Vector2.Zero, Color.White);
+			renderer.DrawTexture(this.m_images[this.m_iCurrentImage], Vector2.Zero, Vector2.Zero, CreditData.CREDITS_IMAGE_POS, Vector2.Zero, Color.White);
 			if (!this.m_bHidden && this.m_iCurrentCreditLine >= 0 && this.m_iCurrentCreditLine < CreditData.CREDITS_NAMES.Length)
 			{
-				Vector2 vector = CreditData.CREDITS_HEADER_POS;
+				Vector2 pos = CreditData.CREDITS_HEADER_POS;
 				for (int i = 0; i < CreditData.CREDITS_NAMES[this.m_iCurrentCreditLine].Length; i++)
 				{
 					Color color = Color.White;
@@ -100,8 +99,8 @@ namespace Syriren.Game.Menu
 					{
 						color = CreditData.CREDITS_NAME_COLOR;
 					}
-					singleton.DrawTextAligned(0, vector, LocManager.Singleton.GetString(CreditData.CREDITS_NAMES[this.m_iCurrentCreditLine][i].m_iName), color, Renderer.Alignement.Center);
-					vector += CreditData.CREDITS_OFFSET;
+					renderer.DrawTextAligned((int)FontData.FontType.FontType_Default, pos, LocManager.Singleton.GetString(CreditData.CREDITS_NAMES[this.m_iCurrentCreditLine][i].m_iName), color, Renderer.Alignement.Center);
+					pos += CreditData.CREDITS_OFFSET;
 				}
 			}
 		}
@@ -123,7 +122,7 @@ namespace Syriren.Game.Menu
 			case EndCredits.CyrusAnimState.Wait:
 				if (this.m_fCyrusTimer <= 0f)
 				{
-					this.m_fCyrusTimer = 1f;
+					this.m_fCyrusTimer = ENDCREDITS_CYRUS_BLINKOUT_DURATION;
 					this.m_cyrusAnimState = (EndCredits.CyrusAnimState)((int)this.m_cyrusAnimState + 1);
 				}
 				break;
@@ -131,13 +130,13 @@ namespace Syriren.Game.Menu
 				this.m_fBlinkTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 				if (this.m_fBlinkTimer <= 0f)
 				{
-					this.m_fBlinkTimer = 0.0334f;
+					this.m_fBlinkTimer = ENDCREDITS_CYRUS_BLINK_DURATION;
 					this.m_cyrus.CurrentAnimation = ((this.m_cyrus.CurrentAnimation == 0) ? 1 : 0);
 				}
 				if (this.m_fCyrusTimer <= 0f)
 				{
 					this.m_cyrus.CurrentAnimation = 1;
-					this.m_fCyrusTimer = 10f;
+					this.m_fCyrusTimer = ENDCREDITS_CYRUS_DEAD_DURATION;
 					this.m_cyrusAnimState = (EndCredits.CyrusAnimState)((int)this.m_cyrusAnimState + 1);
 				}
 				break;
@@ -145,124 +144,120 @@ namespace Syriren.Game.Menu
 				if (this.m_fCyrusTimer <= 0f)
 				{
 					this.m_cyrusAnimState = (EndCredits.CyrusAnimState)((int)this.m_cyrusAnimState + 1);
-					base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateHideCredits));
+					base.m_fsm.ChangeState(new FSM.State(this.StateHideCredits));
 				}
 				break;
 			}
 		}
 
-		public void StateWaitToStart(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateWaitToStart(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
 			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
-				base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateShowCredits));
+			case FSM.StateStep.Update:
+				base.m_fsm.ChangeState(new FSM.State(this.StateShowCredits));
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.Enter:
+			case FSM.StateStep.Exit:
 				return;
 			}
 		}
 
-		public void StateShowCredits(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateShowCredits(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case FSM.StateStep.Enter:
 				this.m_fLocalTimer = 0.3f;
 				this.m_iCurrentCreditLine++;
 				if (this.m_iCurrentCreditLine == CreditData.CREDITS_NAMES.Length - 1)
 				{
-					this.m_fCyrusTimer = 1f;
+					this.m_fCyrusTimer = ENDCREDITS_CYRUS_WAIT_DURATION;
 					this.m_cyrusAnimState = (EndCredits.CyrusAnimState)((int)this.m_cyrusAnimState + 1);
 				}
 				this.m_bTransition = true;
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
+			case FSM.StateStep.Update:
 				this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 				if (this.m_fLocalTimer <= 0f)
 				{
-					base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateIdle));
+					base.m_fsm.ChangeState(new FSM.State(this.StateIdle));
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.Exit:
 				this.m_bTransition = false;
 				break;
 			}
 		}
 
-		public void StateIdle(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateIdle(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case FSM.StateStep.Enter:
 				this.m_fLocalTimer = 3f;
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
+			case FSM.StateStep.Update:
 				if (this.m_iCurrentCreditLine < CreditData.CREDITS_NAMES.Length - 1)
 				{
 					this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 					if (this.m_fLocalTimer <= 0f)
 					{
-						base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateHideCredits));
+						base.m_fsm.ChangeState(new FSM.State(this.StateHideCredits));
 					}
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.Exit:
 				break;
 			}
 		}
 
-		public void StateHideCredits(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateHideCredits(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case FSM.StateStep.Enter:
 				this.m_fLocalTimer = 0.3f;
 				this.m_bTransition = true;
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
+			case FSM.StateStep.Update:
 				this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 				if (this.m_fLocalTimer <= 0f)
 				{
-					base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateHidden));
+					base.m_fsm.ChangeState(new FSM.State(this.StateHidden));
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.Exit:
 				this.m_bTransition = false;
 				break;
 			}
 		}
 
-		public void StateHidden(global::Syriren.System.FSM.FSM.StateStep i_stateStep, GameTime i_gameTime)
+		public void StateHidden(FSM.StateStep i_stateStep, GameTime i_gameTime)
 		{
-			global::Syriren.System.FSM.FSM.StateStep stateStep = i_stateStep;
-			switch (stateStep)
+			switch (i_stateStep)
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case FSM.StateStep.Enter:
 				this.m_fLocalTimer = 0.3f;
 				this.m_bHidden = true;
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Update:
+			case FSM.StateStep.Update:
 				this.m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 				if (this.m_fLocalTimer <= 0f)
 				{
 					if (this.m_iCurrentCreditLine + 1 < CreditData.CREDITS_NAMES.Length)
 					{
-						base.m_fsm.ChangeState(new global::Syriren.System.FSM.FSM.State(this.StateShowCredits));
+						base.m_fsm.ChangeState(new FSM.State(this.StateShowCredits));
 					}
 					else
 					{
@@ -270,7 +265,7 @@ namespace Syriren.Game.Menu
 					}
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case FSM.StateStep.Exit:
 				this.m_bHidden = false;
 				break;
 			}

@@ -166,7 +166,7 @@ namespace Syriren.Game.Menu
             m_difficultyAnim.AnimationSetPath = LocManager.Singleton.GetString(273);
             m_difficultyAnim.SetPosition(MAINMENU_SELECTION_START_POS);
             m_difficultyAnim.Visible = false;
-            GameFontInfo returnFont = Renderer.Singleton.Fontmanager.GetFontInfo(2) as GameFontInfo;
+            GameFontInfo fontInfo = Renderer.Singleton.Fontmanager.GetFontInfo((int)FontData.FontType.FontType_Options) as GameFontInfo;
             m_difficultySetting.Init("", MAINMENU_SELECTION_START_POS + MAINMENU_SELECTION_OFFSET, MAINMENU_DIFFICULTY_WIDTH);
             
             string[] values = new string[MAINMENU_DIFFICULTY_LEVELS.Length];
@@ -176,8 +176,8 @@ namespace Syriren.Game.Menu
             }
             m_difficultySetting.Choices = values;
             m_difficultySetting.Visible = false;
-            m_difficultySetting.TextOffsetY = returnFont.Font.Baseline - 2;
-            m_difficultySetting.FontType = 1;
+            m_difficultySetting.TextOffsetY = fontInfo.Font.Baseline - 2;
+            m_difficultySetting.FontType = (int)FontData.FontType.FontType_Menu;
 
             m_bBlinkedOut = true;
             m_currentState = MainMenuState.Unhandled;
@@ -347,7 +347,7 @@ namespace Syriren.Game.Menu
             //if not blinkedout display press start
             if (m_bBlinkedOut == false)
             {
-                const int letterSymbolFontID = 1;
+                const int letterSymbolFontID = (int)FontData.FontType.FontType_Menu;
                 if (InputManager.Singleton.HasPluggedInController() == true)
                 {
                     renderer.DrawTextAligned(letterSymbolFontID, MAINMENU_PRESSSTART_POS, LocManager.Singleton.GetString((int)BackgroundChat.BkgChatStringDef.BKGCHAT_MAINMENU_PRESSSTART), Color.White, Renderer.Alignement.Center);
@@ -391,10 +391,10 @@ namespace Syriren.Game.Menu
 
             switch (i_inputType)
             {
-                case InputManager.InputType.Controller1:
-                case InputManager.InputType.Controller2:
-                case InputManager.InputType.Controller3:
-                case InputManager.InputType.Controller4:
+                case InputManager.InputType.Joystick1:
+                case InputManager.InputType.Joystick2:
+                case InputManager.InputType.Joystick3:
+                case InputManager.InputType.Joystick4:
                 case InputManager.InputType.Keyboard:
                     Renderer.Singleton.HasNoMouse = true;
                     break;
@@ -460,7 +460,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     m_fCameraPos = 0f;
                     break;
                 case FSM.StateStep.Update:
@@ -472,7 +472,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     m_fCameraPos = 1f;
                     break;
                 case FSM.StateStep.Update:
@@ -487,7 +487,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     m_titleAnim.CurrentAnimation = (int)AnimDefinitions.BEGIN;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.TitleAppear);
                     break;
@@ -516,7 +516,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     m_fLocalTimer = MAINMENU_PRESSSTART_BLINK_DURACTION;
                     m_bBlinkedOut = false;
                     m_fAttractModeDelay = MAINMENU_ATTRACTMODE_DELAY;
@@ -533,14 +533,13 @@ namespace Syriren.Game.Menu
                     if (m_fAttractModeDelay <= 0)
                     {
                         AudioManager.Singleton.PlayMusic("", true);
-                        ContextManager MenuManager = ContextManager.Singleton();
-                        MenuManager.SwitchToContext(typeof(AttractMode).AssemblyQualifiedName, 1, Color.Black);
+                        ContextManager.Singleton().SwitchToContext(typeof(AttractMode).AssemblyQualifiedName, 1, Color.Black);
                     }
                     InputManager.InputType type = SomeonePressedStart();
                     if(type != InputManager.InputType.Unknown)
                         PressedStart(type);
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     m_bBlinkedOut = true;
                     break;
             }
@@ -550,7 +549,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_titleAnim.CurrentAnimation = (int)AnimDefinitions.END;
                         break;
@@ -563,7 +562,7 @@ namespace Syriren.Game.Menu
                         }
                         break;
                     }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                      m_titleAnim.Visible = false;
                      break;
             }
@@ -573,7 +572,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         PlayerIndex playerIndex = GameInfo.Singleton.Players[0].m_controller.GetPlayerIndex();
                         SaveSystemBase.Singleton.RequestLoad(GameInfo.Singleton.Save, playerIndex);
@@ -602,7 +601,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_fInterpolation = 0.0f;
                         break;
@@ -626,7 +625,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         //Setup values based on save values
                         m_mainMenuSelectionControl.Items[(int)MenuSelection.ContinueQuest].Hidden = SaveSystemBase.Singleton.LoadedSave(GameInfo.Singleton.Players[0].m_controller.GetPlayerIndex()) == false || GameInfo.Singleton.Save.m_iCurrentWorld == int.MaxValue;
@@ -667,7 +666,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_currentState = MainMenuState.MainMenuIdle;
                         for (int i = 0; i < m_mainMenuSelectionControl.Items.Count; i++)
@@ -694,7 +693,7 @@ namespace Syriren.Game.Menu
                         }
                         break;
                     }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     {
                         ActiveButtons = Buttons.None;
                         m_mainMenuSelectionControl.Ready = false;
@@ -708,7 +707,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         for (int i = 0; i < m_mainMenuSelectionControl.Items.Count; i++)
                         {
@@ -737,7 +736,7 @@ namespace Syriren.Game.Menu
                         break;
                     }
 
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     {
                         m_mainMenuSelectionControl.Visible = false;
                         break;
@@ -749,7 +748,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_fInterpolation = 1.0f;
                         break;
@@ -773,7 +772,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_difficultyAnim.CurrentAnimation = (int)AnimDefinitions.BEGIN;
                         m_difficultySetting.CurrentAnimation = (int)AnimDefinitions.BEGIN;
@@ -795,7 +794,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_difficultyAnim.CurrentAnimation = (int)AnimDefinitions.IDLE;
                         m_difficultySetting.Select();
@@ -805,7 +804,7 @@ namespace Syriren.Game.Menu
                         m_currentState = MainMenuState.DifficultyIdle;
                         break;
                     }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     {
                         ActiveButtons = Buttons.None;
                         m_currentState = MainMenuState.Unhandled;
@@ -818,7 +817,7 @@ namespace Syriren.Game.Menu
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Enter:
                     {
                         m_difficultyAnim.CurrentAnimation = (int)AnimDefinitions.END;
                         m_difficultySetting.CurrentAnimation = (int)AnimDefinitions.END;
@@ -834,7 +833,7 @@ namespace Syriren.Game.Menu
                         break;
                     }
 
-                case FSM.StateStep.End:
+                case FSM.StateStep.Exit:
                     {
                         m_difficultyAnim.Visible = false;
                         m_difficultySetting.Visible = false;
