@@ -2,7 +2,6 @@ namespace Syriren.Engine.Audio
 {
     /// <summary>
     /// Sound ids for AudioManager.PlaySound(int): each value indexes Syriren.Game.Data.SFXHeader.Sounds.
-    /// The values are fixed: game code also passes some of them as literal ints (e.g. 34, 50, 51).
     /// </summary>
     public enum SoundIDs
     {

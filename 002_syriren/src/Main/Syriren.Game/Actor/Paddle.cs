@@ -16,6 +16,7 @@ using Syriren.Game.Actor.Objects;
 using Syriren.Game.Actor.Pickups;
 using Syriren.Game.Actor.Projectiles;
 using Syriren.Game.Controller;
+using Syriren.Game.Data;
 using Syriren.Game.HUD;
 using Syriren.Game.Menu.Control;
 using Syriren.System;
@@ -1121,9 +1122,9 @@ namespace Syriren.Game.Actor
             {
                 if (m_bMagicTypeA)
                 {
-                    if ((_gameInfo.Magic >= 40) && (!m_lastBallBounced.Cannonball))
+                    if ((_gameInfo.Magic >= GlobalGameSettings.MAGIC_CANNONBALL_COST) && (!m_lastBallBounced.Cannonball))
                     {
-                        _gameInfo.Magic -= 40;
+                        _gameInfo.Magic -= GlobalGameSettings.MAGIC_CANNONBALL_COST;
                         m_cannonballFX.Animator.CurrentAnimation = 0;
                         m_cannonballFX.Animator.SetPosition(Position);
                         m_lastBallBounced.Cannonball = true;
@@ -1132,9 +1133,9 @@ namespace Syriren.Game.Actor
                 }
                 else
                 {
-                    if (_gameInfo.Magic >= 30)
+                    if (_gameInfo.Magic >= GlobalGameSettings.MAGIC_WING_COST)
                     {
-                        _gameInfo.Magic -= 30;
+                        _gameInfo.Magic -= GlobalGameSettings.MAGIC_WING_COST;
                         m_lastBallBounced.Control(m_controller);
                         AudioManager.Singleton.PlaySound((int)SoundIDs.SpellControlBall);
                     }
@@ -1144,15 +1145,15 @@ namespace Syriren.Game.Actor
             {
                 if (m_bMagicTypeA)
                 {
-                    if ((_gameInfo.Magic >= 10) && ShootFireball())
+                    if ((_gameInfo.Magic >= GlobalGameSettings.MAGIC_FIREBALL_COST) && ShootFireball())
                     {
-                        _gameInfo.Magic -= 10;
+                        _gameInfo.Magic -= GlobalGameSettings.MAGIC_FIREBALL_COST;
                         AudioManager.Singleton.PlaySound((int)SoundIDs.SpellFireball);
                     }
                 }
                 else
                 {
-                    if (_gameInfo.Magic >= 10)
+                    if (_gameInfo.Magic >= GlobalGameSettings.MAGIC_DEFLECT_COST)
                     {
                         int _nbBallsDeflected = 0;
                         Vector2 _ballsPosMean = Vector2.Zero;
@@ -1170,7 +1171,7 @@ namespace Syriren.Game.Actor
 
                         if (_nbBallsDeflected > 0)
                         {
-                            _gameInfo.Magic -= 10;
+                            _gameInfo.Magic -= GlobalGameSettings.MAGIC_DEFLECT_COST;
                             _ballsPosMean /= _nbBallsDeflected;
 
                             m_windFX.Animator.CurrentAnimation = 0;
@@ -1404,10 +1405,10 @@ namespace Syriren.Game.Actor
                         else
                             if (!GameInfo.Singleton.HasMultiball
                                 && m_controller.UseMagicB()
-                                && (GameInfo.Singleton.Magic >= 30.0f)
+                                && (GameInfo.Singleton.Magic >= GlobalGameSettings.MAGIC_PLACEBALL_COST)
                                 && m_bShouldShowPlaceBall)
                             {
-                                GameInfo.Singleton.Magic -= 30.0f;
+                                GameInfo.Singleton.Magic -= GlobalGameSettings.MAGIC_PLACEBALL_COST;
                                 m_fsm.ChangeState(StatePlaceBall);
                             }
                     }

@@ -177,7 +177,7 @@ namespace Syriren.Game.Menu.Control
 
                 case MagicType.CloseRange:
                     m_bADisabled = (game.Magic < GlobalGameSettings.MAGIC_CANNONBALL_COST) ? true : false;
-                    m_bBDisabled = (game.Magic < 30f) ? true : false;
+                    m_bBDisabled = (game.Magic < GlobalGameSettings.MAGIC_WING_COST) ? true : false;
                     break;
 
                 case MagicType.QuickCast:
