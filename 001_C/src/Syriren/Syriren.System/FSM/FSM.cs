@@ -11,26 +11,13 @@ namespace Syriren.System.FSM
     public class FSM
     {
         /// <summary>
-        /// The three steps of a state. Every file spells them its own way: all the spellings are aliases
-        /// of Enter = 0, Update = 1 and Exit = 2.
+        /// The three steps of a state.
         /// </summary>
         public enum StateStep
         {
             Enter = 0,
             Update = 1,
             Exit = 2,
-
-            // Enter
-            ENTER = Enter, Init = Enter, INIT = Enter, INITIALIZE = Enter, Begin = Enter, Start = Enter,
-            STEP_ENTRY = Enter, STATE_ENTER = Enter, ON_ENTER = Enter,
-
-            // Update
-            UPDATE = Update, Tick = Update, TICK = Update, Run = Update, Running = Update, Execute = Update,
-            STAY = Update, PROCESS = Update, STEP_TICK = Update, STATE_STEP = Update, ON_UPDATE = Update,
-
-            // Exit
-            EXIT = Exit, Release = Exit, TERMINATE = Exit, Leave = Exit, End = Exit, UnInit = Exit,
-            UNINIT = Exit, STATE_EXIT = Exit, ON_EXIT = Exit,
         }
 
         public delegate void State(StateStep i_stateStep, GameTime i_gameTime);

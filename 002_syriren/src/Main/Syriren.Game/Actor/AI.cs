@@ -324,13 +324,13 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER: 
+                case FSM.StateStep.Enter: 
                     m_fLocalTimer = AI_PUSHBACK_DURATION;
                     m_bPushedBack = true;
 					AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyPushBack);
                     break;
 
-                case FSM.StateStep.TICK:
+                case FSM.StateStep.Update:
                     m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 
                     if (m_fLocalTimer < AI_PUSHBACK_SLOW_DOWN_DURATION)
@@ -345,7 +345,7 @@ namespace Syriren.Game.Actor
                     
                     break;
 
-                case FSM.StateStep.EXIT: m_bPushedBack = false; 
+                case FSM.StateStep.Exit: m_bPushedBack = false; 
                 break;
             }
         }
@@ -354,13 +354,13 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     break;
 
-                case FSM.StateStep.TICK:
+                case FSM.StateStep.Update:
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                 break;
             }
         }
@@ -371,12 +371,12 @@ namespace Syriren.Game.Actor
 
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     if (HideShadowOnDeath)
                         ShowShadow = false;
                     break;
-                case FSM.StateStep.EXIT:
-                case FSM.StateStep.TICK:                    
+                case FSM.StateStep.Exit:
+                case FSM.StateStep.Update:                    
                    break;
 
             }

@@ -118,7 +118,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Enter:
                     break;
 
                 case FSM.StateStep.Update:

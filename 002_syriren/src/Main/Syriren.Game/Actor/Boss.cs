@@ -154,14 +154,14 @@ namespace Syriren.Game.Actor
 		{
 			switch (i_stateStep)
 			{
-				case FSM.StateStep.INIT:
+				case FSM.StateStep.Enter:
 					KillAllEnemies();
 					m_bBlowUp = true;
 					break;
-				case FSM.StateStep.TICK:
+				case FSM.StateStep.Update:
 					DoBlowUp();
 					break;
-				case FSM.StateStep.UNINIT:
+				case FSM.StateStep.Exit:
 					m_bBlowUp = false;
 					break;
 			}

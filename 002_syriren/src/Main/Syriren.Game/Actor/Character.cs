@@ -258,7 +258,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     m_iHP = 0;
                     StopFlashing();
                     if (m_body != null)
@@ -271,7 +271,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.TICK:
+                case FSM.StateStep.Update:
                     if ((Animator.Finished || !Animator.Ready) && Active)
                     {
                         m_bDead = true;
@@ -279,7 +279,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     break;
             }
         }

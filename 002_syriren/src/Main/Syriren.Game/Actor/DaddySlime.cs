@@ -332,7 +332,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = (int)DaddySlimeAnimations.Wander;
                         m_fLocalTimer = DADDYSLIME_DECISION_TIME;
@@ -341,7 +341,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.PROCESS:
+                case FSM.StateStep.Update:
                     {
                         SetMoveSpeed(Vector2.Zero);
 
@@ -421,14 +421,14 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = (int)DaddySlimeAnimations.Spitting;
                         Animator.CycleOnLastFrame = true;
                     }
                     break;
 
-                case FSM.StateStep.PROCESS:
+                case FSM.StateStep.Update:
                     {
                         SetMoveSpeed(Vector2.Zero);
                         
@@ -454,7 +454,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                      {
                          Animator.CurrentAnimation = (int)DaddySlimeAnimations.HopPrepare;
                          Animator.CycleOnLastFrame = true;
@@ -468,7 +468,7 @@ namespace Syriren.Game.Actor
                      }
                      break;
 
-                case FSM.StateStep.PROCESS:
+                case FSM.StateStep.Update:
                      {
                          if (Animator.CurrentAnimation == (int)DaddySlimeAnimations.JumpLocomotion)
                          {
@@ -522,7 +522,7 @@ namespace Syriren.Game.Actor
                     break;
                 
                 // Exit
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
                         SetMoveSpeed(Vector2.Zero);
 
@@ -539,7 +539,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         ShowShadow = false;
 
@@ -554,7 +554,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.PROCESS:
+                case FSM.StateStep.Update:
                     {
                         BodyComponent.LinearVelocity = Vector2.Zero;
 
@@ -602,7 +602,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
                         ShowShadow = true;
                         BodyComponent.Enabled = true;
@@ -619,7 +619,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = (int)DaddySlimeAnimations.SpawnPrepare;
                         Animator.CycleOnLastFrame = true;
@@ -627,7 +627,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.PROCESS:
+                case FSM.StateStep.Update:
                     {
                         SetMoveSpeed(Vector2.Zero);
                         if (Animator.Finished)
@@ -683,7 +683,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
                 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
                         m_iNbHitsLeftToSpawn = DADDYSLIME_NB_HITS_BEFORE_SPAWN;
                     }
@@ -701,7 +701,7 @@ namespace Syriren.Game.Actor
             switch (i_stateStep)
             {
                 // Init
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = (int)DaddySlimeAnimations.HurtedDeath;
                         Animator.CycleOnLastFrame = true;
@@ -712,7 +712,7 @@ namespace Syriren.Game.Actor
                     break;
 
                 // We process part 2 of dying
-                case FSM.StateStep.PROCESS:
+                case FSM.StateStep.Update:
                     {
                         // Apply flashing lights
                         ApplyFlash(DADDYSLIME_FLASH);

@@ -284,11 +284,11 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.FSM.StateStep.Init:
+                case FSM.FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 0;
                     m_fLocalTimer = DEVILKING_IDLE_DELAY;
                     break;
-                case FSM.FSM.StateStep.Running:
+                case FSM.FSM.StateStep.Update:
                     if (m_fLocalTimer > 0)
                     {
                         m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
@@ -352,12 +352,12 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.FSM.StateStep.Init:
+                case FSM.FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 1;
                     Animator.CycleOnLastFrame = true;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossShoot);
                     break;
-                case FSM.FSM.StateStep.Running:
+                case FSM.FSM.StateStep.Update:
                     if (Animator.Finished)
                     {
                         m_fsm.ChangeState(new FSM.FSM.State(StateIdle));
@@ -386,11 +386,11 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.FSM.StateStep.Init:
+                case FSM.FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 2;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossSummon);
                     break;
-                case FSM.FSM.StateStep.Running:
+                case FSM.FSM.StateStep.Update:
                     if (Animator.JustChangedFrames)
                     {
                         for (int i = 0; i < DEVILKING_FRAMES_TO_SUMMON_KNIGHT.Length; i++)
@@ -416,12 +416,12 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.FSM.StateStep.Init:
+                case FSM.FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 3;
                     Animator.CycleOnLastFrame = true;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossSlash);
                     break;
-                case FSM.FSM.StateStep.Running:
+                case FSM.FSM.StateStep.Update:
                     if (Animator.CurrentFrameID >= DEVILKING_FIRST_SLASH_DMG_FRAME && Animator.CurrentFrameID <= DEVILKING_LAST_SLASH_DMG_FRAME)
                     {
                         AttackPaddle();
@@ -440,13 +440,13 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.FSM.StateStep.Init:
+                case FSM.FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 5;
                     Animator.CycleOnLastFrame = true;
                     BodyComponent.Enabled = false;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossTeleportOut);
                     break;
-                case FSM.FSM.StateStep.Running:
+                case FSM.FSM.StateStep.Update:
                     if (Animator.CurrentAnimation == 5)
                     {
                         if (Animator.Finished)
@@ -490,12 +490,12 @@ namespace Syriren.Game.Actor
             base.StateBlowUp(i_stateStep, i_gameTime);
             switch (i_stateStep)
             {
-                case FSM.FSM.StateStep.Init:
+                case FSM.FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 6;
                     Animator.CycleOnLastFrame = true;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.FinalBossBlowUp);
                     break;
-                case FSM.FSM.StateStep.Running:
+                case FSM.FSM.StateStep.Update:
                     ApplyFlash(DEVILKING_FLASH);
                     if (Animator.Finished)
                     {

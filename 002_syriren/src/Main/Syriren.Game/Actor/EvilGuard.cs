@@ -314,7 +314,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)EnumAnim2D.IDLE;
                     break;
 
@@ -343,7 +343,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Enter:
                     break;
 
                 case FSM.StateStep.Update:
@@ -362,7 +362,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Exit:
                     SetMoveSpeed(Vector2.Zero);
                     break;
 
@@ -375,7 +375,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)EnumAnim2D.ATTACK;
                     m_bPushing = true;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.EvilGuardPush);
@@ -388,7 +388,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Exit:
                     m_bPushing = false;
                     break;
 
@@ -401,7 +401,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Enter:
                     m_helpFX.Stop();
                     m_helpFX = null;
                     Animator.CurrentAnimation = (int)EnumAnim2D.DEAD;

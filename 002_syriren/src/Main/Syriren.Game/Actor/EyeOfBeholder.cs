@@ -152,7 +152,7 @@ namespace Syriren.Game.Actor
             // step into the state
             switch ( i_stateStep )
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)eEnemySprite.EYE_FLY;
                     m_fCurrentSpeed = 0.0F;
                     if ( HP <= 0 )
@@ -163,7 +163,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
                 // do the job
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     if ( HP <= 0 )
                     {
                         if ( PassedTarget( EYEOFBEHOLDER_DEATH_POS ) )
@@ -211,7 +211,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
                 // the state ended
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     m_body.LinearVelocity = Vector2.Zero;
                     break;
             }
@@ -223,7 +223,7 @@ namespace Syriren.Game.Actor
             // step into the state
             switch ( i_stateStep )
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)eEnemySprite.EYE_LASER_START;
                     Animator.CycleOnLastFrame = true; 
                     m_bLasering = true;
@@ -231,7 +231,7 @@ namespace Syriren.Game.Actor
                     AudioManager.Singleton.PlaySound( (int)SoundIDs.EyeOfBeholderLaserStart );
                     break;
                 // do the job
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     if ( Animator.Finished )
                     {
                         if ( Animator.CurrentAnimation == (int)eEnemySprite.EYE_LASER_START )
@@ -252,7 +252,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
                 // the state ended
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     m_bLasering = false;
                     break;
             }
@@ -264,7 +264,7 @@ namespace Syriren.Game.Actor
             // step into the state
             switch ( i_stateStep )
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     m_bStoned = true;
                     Animator.CurrentAnimation = (int)eEnemySprite.EYE_STONE_START;
                     Animator.CycleOnLastFrame = true;
@@ -272,7 +272,7 @@ namespace Syriren.Game.Actor
                     AudioManager.Singleton.PlaySound( (int)SoundIDs.EyeOfBeholderStone );
                     break;
                 // do the job
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     if ( m_fLocalTimer > 0.0F )
                     {
                         m_fLocalTimer -= (float)( i_gameTime.ElapsedGameTime.TotalSeconds );
@@ -300,7 +300,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
                 // the state ended
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     m_bStoned = false;
                     break;
             }
@@ -313,7 +313,7 @@ namespace Syriren.Game.Actor
 
             switch ( i_stateStep )
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)eEnemySprite.EYE_DIED;
                     Animator.CycleOnLastFrame = true;
                     BodyComponent.Enabled = false;
@@ -321,7 +321,7 @@ namespace Syriren.Game.Actor
                     AudioManager.Singleton.PlaySound( (int)SoundIDs.EyeOfBeholderDead );
                     break;
                 // do the job
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     ApplyFlash(EYEOFBEHOLDER_FLASH);
                     if ( Animator.JustChangedFrames && Animator.CurrentFrameID == EYEOFBEHOLDER_BLOWUP_FRAME )
                     {

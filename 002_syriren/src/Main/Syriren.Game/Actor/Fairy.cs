@@ -278,10 +278,10 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     m_fLocalTimer = FAIRY_DROP_ITEM_DELAY;
                     break;
-                case FSM.StateStep.TICK:
+                case FSM.StateStep.Update:
                         
                     Position2D = CalculatePosOnSineWave(m_fCurrentTime);
 

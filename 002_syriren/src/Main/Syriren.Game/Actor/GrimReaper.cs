@@ -193,7 +193,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = 1;
                         m_fCurrentSpeed = 0.0f;
@@ -207,7 +207,7 @@ namespace Syriren.Game.Actor
                         }
                         break;
                     }
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
                     {
                         //if we are dying
                         if (HP <= 0)
@@ -262,7 +262,7 @@ namespace Syriren.Game.Actor
 
                         break;
                     }
-                case FSM.StateStep.UnInit:
+                case FSM.StateStep.Exit:
                     m_body.LinearVelocity = Vector2.Zero;
                     break;
             }
@@ -271,13 +271,13 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 3;
                     Animator.CycleOnLastFrame = true;
 
                     AudioManager.Singleton.PlaySound((int)SoundIDs.GrimReaperDeflect);
                     break;
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
                     if (Animator.Finished)
                         m_fsm.ChangeState((FSM.State)StateFly);
                     break;
@@ -287,13 +287,13 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 4;
                     Animator.CycleOnLastFrame = true;
 
                     AudioManager.Singleton.PlaySound((int)SoundIDs.GrimReaperSlash);
                     break;
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
                     if (Animator.JustChangedFrames && Animator.CurrentFrameID == GRIMREAPER_SLASH_PROJECTILE_FRAME)
                     {
                         m_projectile.Reset();
@@ -310,13 +310,13 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 2;
                     Animator.CycleOnLastFrame = true;
 
                     AudioManager.Singleton.PlaySound((int)SoundIDs.GrimReaperPoint);
                     break;
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
                     if (Animator.JustChangedFrames && Animator.CurrentFrameID == GRIMREAPER_POINT_PROJECTILE_FRAME)
                     {
                         Vector3 position = this.Position + GRIMREAPER_POINT_PROJECTILE_OFFSET; ;
@@ -336,7 +336,7 @@ namespace Syriren.Game.Actor
             base.StateBlowUp(i_stateStep, i_gameTime);
             switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 0;
                     Animator.CycleOnLastFrame = true;
 
@@ -344,7 +344,7 @@ namespace Syriren.Game.Actor
 
                     AudioManager.Singleton.PlaySound((int)SoundIDs.GrimReaperBlowUp);
                     break;
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
                     ApplyFlash(GRIMREAPER_FLASH);
                     if (Animator.Finished)
                     {

@@ -457,7 +457,7 @@ namespace Syriren.Game.Actor
                     break;
 
                 // Run
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
                     if (!m_fsm.ChangedState)
                     {
                         // idle anim
@@ -475,7 +475,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Exit:
                     m_bReadyToTalk = false;
                     break;
             }
@@ -502,7 +502,7 @@ namespace Syriren.Game.Actor
                     break;
 
                 // Run
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
 
                     if (Animator.Finished)
                     {
@@ -522,7 +522,7 @@ namespace Syriren.Game.Actor
                     break;
 
                 // Run
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
                     
                     if (!Scene2d.Active.DialogBox.IsPlaying)
                     {
@@ -531,7 +531,7 @@ namespace Syriren.Game.Actor
                     break;
 
                 // Leave
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Exit:
                     break;
             }
         }

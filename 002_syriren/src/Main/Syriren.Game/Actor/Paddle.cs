@@ -1225,15 +1225,15 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 0;
                     break;
-                case FSM.StateStep.STAY:
+                case FSM.StateStep.Update:
                     {
                         m_fsm.ChangeState(StateIntro);
                     }
                     break;
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                 default:
                     break;
             }
@@ -1246,12 +1246,12 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = 0;
                     Animator.CycleOnLastFrame = true;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.PaddleWarpIn);
                     break;
-                case FSM.StateStep.STAY:
+                case FSM.StateStep.Update:
                     {
                         if (Animator.Finished)
                         {
@@ -1259,7 +1259,7 @@ namespace Syriren.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                 default:
                     break;
             }
@@ -1272,13 +1272,13 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         m_balls[0].PlaceBall();
                         BodyComponent.LinearVelocity = Vector2.Zero;
                     }
                     break;
-                case FSM.StateStep.STAY:
+                case FSM.StateStep.Update:
                     {
                         Vector2 _direction = m_controller.GetDirection(true);
                         _direction.Y = -_direction.Y;
@@ -1297,7 +1297,7 @@ namespace Syriren.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                 default:
                     break;
             }
@@ -1312,7 +1312,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         BodyComponent.LinearVelocity = Vector2.Zero;
                         GameInfo _gameInfo = GameInfo.Singleton;
@@ -1372,7 +1372,7 @@ namespace Syriren.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.STAY:
+                case FSM.StateStep.Update:
                     {
                         UpdatePos(i_gameTime);
                         if (m_bShouldShrink)
@@ -1413,7 +1413,7 @@ namespace Syriren.Game.Actor
                             }
                     }
                     break;
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     {
                         m_currentState = PaddleState.Unhandled;
                         m_ballDirection.Visible = false;
@@ -1440,10 +1440,10 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Enter:
+                case FSM.StateStep.Exit:
                     break;
-                case FSM.StateStep.STAY:
+                case FSM.StateStep.Update:
                     {
                         if (m_bShouldShrink)
                         {
@@ -1470,7 +1470,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         AudioManager.Singleton.PlaySound((int)SoundIDs.ChildBeam);
                         SendMessageAll((int)MessageType.HideBalls, null);
@@ -1478,7 +1478,7 @@ namespace Syriren.Game.Actor
                         m_childBeamFX.Visible = true;
                     }
                     break;
-                case FSM.StateStep.STAY:
+                case FSM.StateStep.Update:
                     {
                         if (m_childBeamFX.Animator.Finished)
                         {
@@ -1498,7 +1498,7 @@ namespace Syriren.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     m_childBeamFX.Visible = false;
                     break;
                 default:
@@ -1510,7 +1510,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         BodyComponent.Enabled = false;
                         Animator.CurrentAnimation = 8; // die
@@ -1526,7 +1526,7 @@ namespace Syriren.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.STAY:
+                case FSM.StateStep.Update:
                     {
                         if (Animator.Finished)
                         {
@@ -1534,7 +1534,7 @@ namespace Syriren.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     BodyComponent.Enabled = true;
                     m_currentState = PaddleState.Unhandled;
                     break;
@@ -1547,12 +1547,12 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         BodyComponent.LinearVelocity = Vector2.Zero;
                     }
                     break;
-                case FSM.StateStep.STAY:
+                case FSM.StateStep.Update:
                     {
                         if (GameInfo.Singleton.Lives > 0)
                         {

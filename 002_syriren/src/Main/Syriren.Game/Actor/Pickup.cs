@@ -248,7 +248,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.STEP_ENTRY:
+                case FSM.StateStep.Enter:
                 {
                     this.Active = true;
                     this.Animator.CurrentAnimation = 1;
@@ -256,7 +256,7 @@ namespace Syriren.Game.Actor
                     m_fLocalTimer = SyrirenMath.GetRandom(1, (int)PICKUP_SPARKLE_TIMER_MS);
                     break;
                 }
-                case FSM.StateStep.STEP_TICK:
+                case FSM.StateStep.Update:
                 {
                     if (m_body.LinearVelocity.Y != 0 && GoodPickup())
                     {
@@ -312,14 +312,14 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.STEP_ENTRY:
+                case FSM.StateStep.Enter:
                 {
                     this.BodyComponent.Enabled = false;
                     this.Animator.CurrentAnimation = 0;
                     this.Animator.CycleOnLastFrame = true;
                     break;
                 }
-                case FSM.StateStep.STEP_TICK:
+                case FSM.StateStep.Update:
                 {
                     if (this.Animator.Finished == true)
                     {
@@ -334,7 +334,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.STEP_ENTRY:
+                case FSM.StateStep.Enter:
                 {
                     this.Active = false;
                     break;

@@ -340,7 +340,7 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                                         
                                         BodyComponent.LinearVelocity = Vector2.Zero;
                                         Position2D = GetPositionFromTile(m_vCurrentTilePosition);
@@ -348,14 +348,14 @@ namespace Syriren.Game.Actor
                                         m_bIdle = true;
                                         break;
 
-                case FSM.StateStep.TICK: 
+                case FSM.StateStep.Update: 
                                         if (!ReachedTargetPosition())
                                         {
                                             m_fsm.ChangeState(new FSM.State(StateWalk));
                                         }
                                         break;
 
-                case FSM.StateStep.EXIT: m_bIdle = false;
+                case FSM.StateStep.Exit: m_bIdle = false;
                                         break;
             }
         }
@@ -364,10 +364,10 @@ namespace Syriren.Game.Actor
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER: m_bWalking = true;
+                case FSM.StateStep.Enter: m_bWalking = true;
                     break;
 
-                case FSM.StateStep.TICK:
+                case FSM.StateStep.Update:
                     if (ReachedTargetPosition())
                     {
                         BodyComponent.LinearVelocity = Vector2.Zero;
@@ -375,7 +375,7 @@ namespace Syriren.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.EXIT: m_bWalking = false;
+                case FSM.StateStep.Exit: m_bWalking = false;
                     break;
             }
         }

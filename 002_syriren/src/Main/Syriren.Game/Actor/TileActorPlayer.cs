@@ -363,7 +363,7 @@ namespace Syriren.Game.Actor
 					m_bMouseReleased = !InputManager.Singleton.IsMouseLeftClicked();
 					break;
 				}
-			case FSM.StateStep.Tick:
+			case FSM.StateStep.Update:
 				{
 					if (Scene2d.Active.TypeOfLevel != TILEACTORPLAYER_SCENE_TYPE_MENU)
 					{
@@ -409,7 +409,7 @@ namespace Syriren.Game.Actor
 					SetDirection(m_direction);
 					break;
 				}
-			case FSM.StateStep.Tick:
+			case FSM.StateStep.Update:
 				{
 					CalculateNextPosition(i_gameTime);
 
@@ -435,7 +435,7 @@ namespace Syriren.Game.Actor
 					BodyComponent.Enabled = false;
 					break;
 				}
-			case FSM.StateStep.Tick:
+			case FSM.StateStep.Update:
 				{
 					float distToMove = (float)i_gameTime.ElapsedGameTime.TotalSeconds * WalkSpeed;
 					m_vWalkInPos.Y -= distToMove;
@@ -460,7 +460,7 @@ namespace Syriren.Game.Actor
 					SetDirection(m_direction);
 					break;
 				}
-			case FSM.StateStep.Tick:
+			case FSM.StateStep.Update:
 				{
 					if (Scene2d.Active.DialogBox.IsPlaying == false)
 					{
@@ -480,7 +480,7 @@ namespace Syriren.Game.Actor
 					m_fLocalTimer = TILEACTORPLAYER_DELAY_INTRO;
 					break;
 				}
-			case FSM.StateStep.Tick:
+			case FSM.StateStep.Update:
 				{
 					m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 					if (m_fLocalTimer <= 0.0f)
@@ -530,7 +530,7 @@ namespace Syriren.Game.Actor
 					ContextManager.Singleton().RequestFadeOut(1.0, Color.Black);
 					break;
 				}
-			case FSM.StateStep.Tick:
+			case FSM.StateStep.Update:
 				{
 					ContextManager  contextManager = ContextManager.Singleton();
 

@@ -159,7 +159,7 @@ namespace Syriren.Game.Actor
                     break;
 
                 // Run
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
 
                     if (m_fLocalTimer > 0)
                     {
@@ -173,7 +173,7 @@ namespace Syriren.Game.Actor
                     break;                
 
                 // Leave
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Exit:
                     base.StateIdle(i_stateStep, i_gameTime);
                     break;                
             }
@@ -193,7 +193,7 @@ namespace Syriren.Game.Actor
                     break;
 
                 // Run
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Update:
                     if (ReachedTargetPosition() && m_iStepsToTake > 0)
                     {
                         --m_iStepsToTake;
@@ -225,7 +225,7 @@ namespace Syriren.Game.Actor
                     break;
 
                 // Leave
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Exit:
                     base.StateWalk(i_stateStep, i_gameTime);
                     break;
             }

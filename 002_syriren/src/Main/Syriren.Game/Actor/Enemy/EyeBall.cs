@@ -35,14 +35,14 @@ namespace Syriren.Game.Actor.Enemy
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.STEP_ENTRY:
+                case FSM.StateStep.Enter:
                 {
                     this.Animator.CurrentAnimation = 1;//Idle
                     m_fLocalTimer = EYEBALL_IDLE_DURATION;
 
                     break;
                 }
-                case FSM.StateStep.STEP_TICK:
+                case FSM.StateStep.Update:
                 {
                     m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 
@@ -62,7 +62,7 @@ namespace Syriren.Game.Actor.Enemy
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.STEP_ENTRY:
+                case FSM.StateStep.Enter:
                 {
                     this.Animator.CurrentAnimation = 1;//Idle
                     m_fLocalTimer = EYEBALL_FLY_DURATION;
@@ -81,7 +81,7 @@ namespace Syriren.Game.Actor.Enemy
 
                     break;
                 }
-                case FSM.StateStep.STEP_TICK:
+                case FSM.StateStep.Update:
                 {
                     m_fLocalTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
 
@@ -101,7 +101,7 @@ namespace Syriren.Game.Actor.Enemy
 
             switch (i_stateStep)
             {
-                case FSM.StateStep.STEP_ENTRY:
+                case FSM.StateStep.Enter:
                 {
                     Animator.CurrentAnimation = 0;
                     Animator.CycleOnLastFrame = true;
@@ -119,7 +119,7 @@ namespace Syriren.Game.Actor.Enemy
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.STEP_ENTRY:
+                case FSM.StateStep.Enter:
                 {
                     BodyComponent.Enabled = false;
 
@@ -129,7 +129,7 @@ namespace Syriren.Game.Actor.Enemy
 
                     break;
                 }
-                case FSM.StateStep.STEP_TICK:
+                case FSM.StateStep.Update:
                 {
                     //Move based on original velocity
                     Position2D = Position2D + m_vExplodeDir * (float)i_gameTime.ElapsedGameTime.TotalSeconds;

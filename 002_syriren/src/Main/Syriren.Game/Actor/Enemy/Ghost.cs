@@ -68,7 +68,7 @@ namespace Syriren.Game.Actor.Enemy
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case global::Syriren.System.FSM.FSM.StateStep.Enter:
 				base.Animator.CurrentAnimation = 1;
 				this.m_fLocalTimer = GHOST_IDLE_DURATION;
 				return;
@@ -86,7 +86,7 @@ namespace Syriren.Game.Actor.Enemy
 					return;
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case global::Syriren.System.FSM.FSM.StateStep.Exit:
 				break;
 			}
 		}
@@ -97,7 +97,7 @@ namespace Syriren.Game.Actor.Enemy
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case global::Syriren.System.FSM.FSM.StateStep.Enter:
 			{
 				base.Animator.CurrentAnimation = 1;
 				this.m_fLocalTimer = GHOST_FLY_DURATION;
@@ -122,7 +122,7 @@ namespace Syriren.Game.Actor.Enemy
 					return;
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case global::Syriren.System.FSM.FSM.StateStep.Exit:
 				break;
 			}
 		}
@@ -133,7 +133,7 @@ namespace Syriren.Game.Actor.Enemy
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case global::Syriren.System.FSM.FSM.StateStep.Enter:
 				base.Animator.CurrentAnimation = 3;
 				base.Animator.CycleOnLastFrame = true;
 				base.SetMoveSpeed(Vector2.Zero);
@@ -156,7 +156,7 @@ namespace Syriren.Game.Actor.Enemy
 					return;
 				}
 				break;
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case global::Syriren.System.FSM.FSM.StateStep.Exit:
 				this.m_fTeleportTimer = (float)global::Syriren.SyrirenMath.GetRandom(GHOST_TELEPORT_DELAY_MIN, GHOST_TELEPORT_DELAY_MAX);
 				base.BodyComponent.Enabled = true;
 				this.ShowShadow = true;
@@ -171,14 +171,14 @@ namespace Syriren.Game.Actor.Enemy
 			{
 			default:
 				return;
-			case global::Syriren.System.FSM.FSM.StateStep.Start:
+			case global::Syriren.System.FSM.FSM.StateStep.Enter:
 				base.Animator.CurrentAnimation = 0;
 				base.Animator.CycleOnLastFrame = true;
 				base.SetMoveSpeed(Vector2.Zero);
 				AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyDeath);
 				return;
 			case global::Syriren.System.FSM.FSM.StateStep.Update:
-			case global::Syriren.System.FSM.FSM.StateStep.End:
+			case global::Syriren.System.FSM.FSM.StateStep.Exit:
 				break;
 			}
 		}

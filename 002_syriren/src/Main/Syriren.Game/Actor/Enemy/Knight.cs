@@ -105,12 +105,12 @@ namespace Syriren.Game.Actor.Enemy
             // step into the state
             switch ( i_stateStep )
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)eEnemySprite.KNI_WALK_FRONT;
                     SetDirection();
                     break;
                 // do the job
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     // restore velocity after hit
                     SetMoveSpeed( m_vCurrentVelocity );
 
@@ -159,14 +159,14 @@ namespace Syriren.Game.Actor.Enemy
             // step into the state
             switch ( i_stateStep )
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)eEnemySprite.KNI_DEFLECT;
                     Animator.CycleOnLastFrame = true;
                     m_fLocalTimer = KNIGHT_DEFLECT_CYCLE_DURATION;
                     m_bDeflect = true;
                     break;
                 // do the job
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     SetMoveSpeed( Vector2.Zero );
                     if ( Animator.Finished )
                     {
@@ -190,7 +190,7 @@ namespace Syriren.Game.Actor.Enemy
                     }
                     break;
                 // the state ended
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     m_bDeflect = false;
                     break;
             }
@@ -202,7 +202,7 @@ namespace Syriren.Game.Actor.Enemy
 
             switch ( i_stateStep )
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)eEnemySprite.KNI_HIT;
                     break;
             }
@@ -213,21 +213,21 @@ namespace Syriren.Game.Actor.Enemy
             // step into the state
             switch ( i_stateStep )
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)eEnemySprite.KNI_TELEPORT;
                     ShowShadow = false;
                     BodyComponent.Enabled = false;
                     SetMoveSpeed( Vector2.Zero );
                     break;
                 // do the job
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     if ( Animator.Finished )
                     {
                         m_fsm.ChangeState( new FSM.State( this.StateWalk ) );
                     }
                     break;
                 // the state ended
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Exit:
                     ShowShadow = true;
                     BodyComponent.Enabled = true;
                     break;
@@ -240,7 +240,7 @@ namespace Syriren.Game.Actor.Enemy
 
             switch ( i_stateStep )
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)eEnemySprite.KNI_DIED;
                     Animator.CycleOnLastFrame = true;
                     SetMoveSpeed( Vector2.Zero );

@@ -68,14 +68,14 @@ namespace Syriren.Game.Actor.Enemy
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)SlimeAnimations.IDLE;
                     SetMoveSpeed(Vector2.Zero);
 
                     m_fIdleTimer = SyrirenMath.GetRandom(1, 5);
 
                     break;
-                case FSM.StateStep.TICK:
+                case FSM.StateStep.Update:
                     {
                         m_fIdleTimer -= (float)i_gameTime.ElapsedGameTime.TotalSeconds;
                         if (m_fIdleTimer <= 0)
@@ -91,7 +91,7 @@ namespace Syriren.Game.Actor.Enemy
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     if (m_vLaunchDir.Length() > 1)
                     {
                         this.Position += new Vector3(0, 1, 0);
@@ -106,7 +106,7 @@ namespace Syriren.Game.Actor.Enemy
                         Animator.CycleOnLastFrame = true;
                     }
                     break;
-                case FSM.StateStep.TICK:
+                case FSM.StateStep.Update:
                     {
                         if (m_body.LinearVelocity.Length() > 0)
                         {
@@ -155,7 +155,7 @@ namespace Syriren.Game.Actor.Enemy
 
             switch (i_stateStep)
             {
-                case FSM.StateStep.INIT:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = (int)SlimeAnimations.DEATH;
                     Animator.CycleOnLastFrame = true;
                     AudioManager.Singleton.PlaySound((int)SoundIDs.EnemyDeath); // Slime death

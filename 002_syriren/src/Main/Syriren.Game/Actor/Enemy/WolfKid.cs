@@ -57,13 +57,13 @@ namespace Syriren.Game.Actor.Enemy
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = (int)AnimationType.WalkUp;
                         SetDirection();
                         break;
                     }
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Update:
                     {
                         SetMoveSpeed(m_vCurrentVelocity);
 
@@ -107,7 +107,7 @@ namespace Syriren.Game.Actor.Enemy
 
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = (int)AnimationType.WalkDown;
                         Animator.Paused = true;
@@ -122,7 +122,7 @@ namespace Syriren.Game.Actor.Enemy
 
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = (int)AnimationType.Death; 
                         Animator.CycleOnLastFrame = true;

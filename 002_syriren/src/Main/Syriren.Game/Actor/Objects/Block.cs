@@ -260,7 +260,7 @@ namespace Syriren.Game.Actor.Objects
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     ShowDamage();
                     break;
             }
@@ -272,7 +272,7 @@ namespace Syriren.Game.Actor.Objects
 
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = BLOCK_ANIM_BREAK;
                     Animator.CycleOnLastFrame = true;
                     AudioManager.Singleton.PlaySound(BLOCK_SFX_BREAK);

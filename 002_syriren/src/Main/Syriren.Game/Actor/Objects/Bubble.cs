@@ -70,7 +70,7 @@ namespace Syriren.Game.Actor.Objects
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     Animator.CurrentAnimation = BUBBLE_ANIM_IDLE;
                     break;
             }
@@ -80,14 +80,14 @@ namespace Syriren.Game.Actor.Objects
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Enter:
                     BodyComponent.Enabled = false;
                     Animator.CurrentAnimation = BUBBLE_ANIM_POP;
                     Animator.CycleOnLastFrame = true;
                     AudioManager.Singleton.PlaySound(BUBBLE_SFX_POP);
                     break;
 
-                case FSM.StateStep.TICK:
+                case FSM.StateStep.Update:
                     if ((Animator.Finished || !Animator.Ready) && Active)
                     {
                         Active = false;

@@ -280,11 +280,11 @@ namespace Syriren.Game.Actor.Objects
         {
             switch(i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
 					m_bIdle = true;
                     DoorDirection = DoorDirection;
                     break;
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     if (!m_bReturnedFromLevel && LockedDoor) // Locked door                    
                     {
                         Ball ball = BallInRange();
@@ -297,7 +297,7 @@ namespace Syriren.Game.Actor.Objects
                         }
                     }
                     break;
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
 					m_bIdle = false;
                     break;
             }
@@ -309,13 +309,13 @@ namespace Syriren.Game.Actor.Objects
         {
 			switch(i_stateStep)
             {
-				case FSM.StateStep.Init:
+				case FSM.StateStep.Enter:
 					m_bOpen = true;
 					DoorDirection = DoorDirection;
                     Animator.CycleOnLastFrame = true;
                     m_capturedBall = null;
 					break;
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     // Check if there is no ball in another door on hold that we want to warp
                     if (m_warpTo.GetLink() == null || !(m_warpTo.GetLink() is Door) || !((Door)m_warpTo.GetLink()).CapturedABall)
                     {                     
@@ -324,7 +324,7 @@ namespace Syriren.Game.Actor.Objects
                             m_fsm.ChangeState(new FSM.State(StateCapture));
                     }
                     break;
-				case FSM.StateStep.Release:
+				case FSM.StateStep.Exit:
 					m_bOpen = false;
                     break;
             }
@@ -336,11 +336,11 @@ namespace Syriren.Game.Actor.Objects
         {
             switch(i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
 					m_capturedBall.Capture(true, Vector2.Zero);
 					m_bCaptured = true;
                     break;
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     if (!m_capturedBall.Disappeared)
                     {
                         Vector3 delta = Position - m_capturedBall.Position;
@@ -392,7 +392,7 @@ namespace Syriren.Game.Actor.Objects
                         }
                     }
                     break;
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
 					m_bCaptured = false;
                     break;
             }
@@ -405,10 +405,10 @@ namespace Syriren.Game.Actor.Objects
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Enter:
                     m_bCaptured = true;
                     break;
-                case FSM.StateStep.Tick:
+                case FSM.StateStep.Update:
                     if (!m_capturedBall.Disappeared)
                     {
                         Vector3 offsetWithDoor = Vector3.Zero;
@@ -455,7 +455,7 @@ namespace Syriren.Game.Actor.Objects
                         }
                     }
                     break;
-                case FSM.StateStep.Release:
+                case FSM.StateStep.Exit:
                     m_bCaptured = false;
                     break;
             }

@@ -110,7 +110,7 @@ namespace Syriren.Game.Actor.Objects
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ON_ENTER:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = 1;
                         BodyComponent.Enabled = true;
@@ -123,7 +123,7 @@ namespace Syriren.Game.Actor.Objects
         {
             switch (i_stateStep)
             {
-                case FSM.StateStep.ON_ENTER:
+                case FSM.StateStep.Enter:
                     {
                         Animator.CurrentAnimation = 0;
                         BodyComponent.Enabled = false;
@@ -133,7 +133,7 @@ namespace Syriren.Game.Actor.Objects
                         break;
                     }
 
-                case FSM.StateStep.ON_UPDATE:
+                case FSM.StateStep.Update:
                     {
                         // Wait for the animation to finish, then transition to the new level
                         if (Animator.Finished)
@@ -144,7 +144,7 @@ namespace Syriren.Game.Actor.Objects
                         break;
                     }
 
-                case FSM.StateStep.ON_EXIT:
+                case FSM.StateStep.Exit:
                     {
                         BodyComponent.Enabled = true;
                         break;

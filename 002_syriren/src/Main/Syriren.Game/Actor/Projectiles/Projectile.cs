@@ -192,7 +192,7 @@ namespace Syriren.Game.Actor.Projectiles
 					BodyComponent.LinearVelocity = Direction * Speed;
 					break;
 				}
-			case FSM.StateStep.Tick:
+			case FSM.StateStep.Update:
 				{
 					BodyComponent.LinearVelocity = Direction * Speed;
 
@@ -215,7 +215,7 @@ namespace Syriren.Game.Actor.Projectiles
 					Animator.CurrentAnimation = PROJECTILE_ANIM_EXPLODE;
 					break;
 				}
-			case FSM.StateStep.Tick:
+			case FSM.StateStep.Update:
 				{
 					if (Animator.Finished)
 					{
