@@ -14,7 +14,6 @@ namespace Syriren
             OverPlayfield,
 
             Count,
-            ActorVeryVeryGood = TopMost,
         }
 
         public const float RENDER_PRIORITY_RANGE = 0.2f;

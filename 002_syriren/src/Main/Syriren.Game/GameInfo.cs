@@ -436,7 +436,7 @@ namespace Syriren.Game
 
         public void IncrementPickupsLost()
         {
-            if (Scene2d.Active.TypeOfLevel != (int)Scene2d.LevelType.BonusLevel)
+            if (Scene2d.Active.TypeOfLevel != (int)Scene2d.LevelType.Bonus)
             {
                 PickupsLostInLevel++;
             }

@@ -30,11 +30,6 @@ namespace Syriren.Engine.Context
             FS_FadingOut,
             FS_FadedOut,
             FS_FadingIn,
-
-            FadedIn = FS_FadedIn,
-            FadedOut = FS_FadedOut,
-            FADED_IN = FS_FadedIn,
-            FADED_OUT = FS_FadedOut,
         }
 
         private enum RequestType

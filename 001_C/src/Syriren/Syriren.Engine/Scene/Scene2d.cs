@@ -43,11 +43,7 @@ namespace Syriren.Engine.Scene
 			Editor,
 			SacredPlace,
 			Mountain,
-			Ice,
-			BonusLevel = Bonus,
-			SACREDPLACE = SacredPlace,
-			MOUNTAIN = Mountain,
-			ICE = Ice
+			Ice
 		}
 		
 		static private List<Scene2d> ms_opennedScenes = new List<Scene2d>();

@@ -25,15 +25,6 @@ namespace Syriren.System.Input
             Unknown,
             None,
             Keyboard,           // a keyboard without the pointer
-
-            // Other spellings of the same inputs
-            Gamepad1 = Joystick1,
-            XBox360 = Joystick1,
-            Controller1 = Joystick1,
-            Controller2 = Joystick2,
-            Controller3 = Joystick3,
-            Controller4 = Joystick4,
-            KeyboardMouse = Keyboard1,
         }
 
         private const int INPUTMANAGER_PAD_COUNT = 4;

@@ -24,7 +24,7 @@ namespace Syriren.Game.Actor
         #region public methods
 
         [Description("Speed increment when bouncing on a bumper")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
         [Category("Class")]
         protected float BumperSpeedIncrement
         {
@@ -533,14 +533,14 @@ namespace Syriren.Game.Actor
                 if (m_bigSparkFX[i] == null || m_bigSparkFX[i].Disposed)
                 {
                     m_bigSparkFX[i] = new FX(this, BALL_BIGHITSPARK, Vector3.Zero, false, false, true);
-                    m_bigSparkFX[i].ClassPriority = (int)PrioritySettings.Priority.ActorVeryVeryGood;
+                    m_bigSparkFX[i].ClassPriority = (int)PrioritySettings.Priority.TopMost;
                     m_bigSparkFX[i].Active = false;
                 }
 
                 if (m_smallSparkFX[i] == null || m_smallSparkFX[i].Disposed)
                 {
                     m_smallSparkFX[i] = new FX(this, BALL_SMALLHITSPARK, Vector3.Zero, false, false, true);
-                    m_smallSparkFX[i].ClassPriority = (int)PrioritySettings.Priority.ActorVeryVeryGood;
+                    m_smallSparkFX[i].ClassPriority = (int)PrioritySettings.Priority.TopMost;
                     m_smallSparkFX[i].Active = false;
                 }
             }
@@ -550,7 +550,7 @@ namespace Syriren.Game.Actor
                 m_placeBallFX = new FX(this, BALL_PLACEBALL_FX, Vector3.Zero, true, false, false);
                 m_placeBallFX.Position += new Vector3(0.0f, 1.0f, 0.0f);
                 m_placeBallFX.Link = this;
-                m_placeBallFX.ClassPriority = (int)PrioritySettings.Priority.ActorVeryVeryGood;
+                m_placeBallFX.ClassPriority = (int)PrioritySettings.Priority.TopMost;
                 m_placeBallFX.Visible = false;
             }
 
@@ -1046,7 +1046,7 @@ namespace Syriren.Game.Actor
             get
             {
                 if (m_bPlaceBall)
-                    return PrioritySettings.Priority.ActorVeryVeryGood;
+                    return PrioritySettings.Priority.TopMost;
 
                 return base.ObjectPriority;
             }

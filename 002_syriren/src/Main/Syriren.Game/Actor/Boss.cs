@@ -21,7 +21,7 @@ namespace Syriren.Game.Actor
 
 		private int										m_dropFrame = 0;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.GLOBAL)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
 		[EnumType(typeof(DataType))]
 		[Category("Class")]
 		[Description("Drop type on death")]
@@ -33,7 +33,7 @@ namespace Syriren.Game.Actor
 		}
 
 		[Description("Frame to spawn drop")]
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.GLOBAL)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
 		[Category("Class")]
 		public int DropFrame
 		{

@@ -92,7 +92,7 @@ namespace Syriren.Game.Actor
         }
 
         [Description("Attack zone for slash")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ObjectProperty)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
         [Category("Class")]
         public Rectangle AttackZone
         {
@@ -100,7 +100,7 @@ namespace Syriren.Game.Actor
             set { m_attackZone = value; }
         }
     
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ObjectProperty)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
         [Category("Class")]
         [Description("Summon zone to summon knights")]
         public Rectangle SummonZone

@@ -41,7 +41,7 @@ namespace Syriren.Game.Actor
         int m_iRightWall = int.MaxValue;
 
         [global::System.ComponentModel.TypeConverter(typeof(EnumTypeConverter)), EnumType(typeof(Objects.Rune.Colors))]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.INSTANCE)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Instance)]
         [global::System.ComponentModel.Category("Instance")]
         [global::System.ComponentModel.Description("Unlocks sacred child of color")]
         public int Color

@@ -65,7 +65,7 @@ namespace Syriren.Game.Actor
         }
 
 		[Category("Class")]
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.GLOBAL)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
 		[Description("Animation Set")]
 		public string AnimationSet
 		{

@@ -71,7 +71,7 @@ namespace Syriren.Game.Actor
                 return false;
             }
         }
-        [Category("Class"), GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Description("Displacement zone for figure 8.")]
+        [Category("Class"), GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class), Description("Displacement zone for figure 8.")]
         public Vector2 DisplacementZone
         {
             get { return m_vDisplacementZone; }

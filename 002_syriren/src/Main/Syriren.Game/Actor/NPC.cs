@@ -23,7 +23,7 @@ namespace Syriren.Game.Actor
     {
         private NPCDialogData.NPCType m_npcType = NPCDialogData.NPCType.Npc01;
         [Category("Class"),
-        GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassBased),
+        GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class),
         Description("Type of npc(mainly for dialogs)"),
         TypeConverter(typeof(EnumTypeConverter)),
         EnumType(typeof(NPCDialogData.NPCType))]
@@ -42,7 +42,7 @@ namespace Syriren.Game.Actor
         VillageData.VillageSections m_villageRepairPart = VillageData.VillageSections.None;
         [EnumType(typeof(VillageData.VillageSections)),
         TypeConverter(typeof(EnumTypeConverter)),
-        GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassBased),
+        GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class),
         Category("Class"),
         Description("Part to repair in village")]
         public int RepairPart
@@ -66,7 +66,7 @@ namespace Syriren.Game.Actor
 
         int m_nbIdles = 0;
         [Description("Number of idle animations")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassBased)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
         [Category("Class")]
         public int NumberIdles
         {

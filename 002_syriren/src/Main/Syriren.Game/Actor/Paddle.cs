@@ -137,7 +137,7 @@ namespace Syriren.Game.Actor
             get { return base.AnimationOffset + m_vBumpOffset.Position; }
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
         [global::System.ComponentModel.Description("Speed reduction factor when glued")]
         [global::System.ComponentModel.Category("Class")]
         protected float GlueFactor
@@ -255,7 +255,7 @@ namespace Syriren.Game.Actor
 
             if ((GameInfo.Singleton.CurrentLevel == 0) &&
                 !GameInfo.Singleton.OnSacredChildPath &&
-                (Scene2d.Active.TypeOfLevel != (int)LevelType.SACREDPLACE))
+                (Scene2d.Active.TypeOfLevel != (int)LevelType.SacredPlace))
             {
                 m_fsm.SetState(StateWaitForIntro);
             }
@@ -577,7 +577,7 @@ namespace Syriren.Game.Actor
                 case MessageType.HideBalls:
                     if (!m_bOneBallBounced)
                     {
-                        if (Scene2d.Active.TypeOfLevel != (int)LevelType.SACREDPLACE)
+                        if (Scene2d.Active.TypeOfLevel != (int)LevelType.SacredPlace)
                         {
                             AchievementManager.Singleton.UnlockAchievement((int)Syriren.Game.Data.AchievementsData.AchievementID.Telekinesis);
                         }
@@ -796,8 +796,8 @@ namespace Syriren.Game.Actor
         {
             if (GameInfo.Singleton.RampartHP > 0)
             {
-                if ((Scene2d.Active.TypeOfLevel == (int)LevelType.MOUNTAIN) ||
-                    (Scene2d.Active.TypeOfLevel == (int)LevelType.ICE))
+                if ((Scene2d.Active.TypeOfLevel == (int)LevelType.Mountain) ||
+                    (Scene2d.Active.TypeOfLevel == (int)LevelType.Ice))
                 {
                     Block _block = (Block)GameObjectSpawner.Spawn(PADDLE_RAMPART_TEMPLATE, PADDLE_RAMPART_POS);
                     _block.Rampart = true;
@@ -998,7 +998,7 @@ namespace Syriren.Game.Actor
 
         private void AchievementTestNoBubbleWrap()
         {
-            if (Scene2d.Active.TypeOfLevel == (int)LevelType.SACREDPLACE)
+            if (Scene2d.Active.TypeOfLevel == (int)LevelType.SacredPlace)
             {
                 foreach (GameObjectLayer.GameObjectData data in Scene2d.Active.GameObject2dList)
                 {
@@ -1195,7 +1195,7 @@ namespace Syriren.Game.Actor
             if (AllBallsLost())
             {
                 //Add achievemnet NoBubbleWrap
-                if (Scene2d.Active.TypeOfLevel == (int)LevelType.SACREDPLACE)
+                if (Scene2d.Active.TypeOfLevel == (int)LevelType.SacredPlace)
                 {
                     AchievementTestNoBubbleWrap();
                     ContextManager.Singleton().PopContext(1.0f, Color.Black);

@@ -48,7 +48,7 @@ namespace Syriren.Game.Actor
 
         [global::System.ComponentModel.Description("Type of pickup")]
         [global::System.ComponentModel.TypeConverter(typeof(EnumTypeConverter))]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor | GameObjectAttributes.PropertyScope.SaveFile)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
         [global::System.ComponentModel.Category("Class")]
         [EnumTypeAttribute(typeof(PickupTypes.PickupType))]
         public int PickupType

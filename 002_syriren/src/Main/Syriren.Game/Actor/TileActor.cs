@@ -61,7 +61,7 @@ namespace Syriren.Game.Actor
         {
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS), Category("Class"),
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class), Category("Class"),
             Description("Dimensions in tiles of collision")]
         public Point TileDimensions
         {
@@ -69,7 +69,7 @@ namespace Syriren.Game.Actor
             set { m_vDimensions = value; }
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS), Category("Class"),
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class), Category("Class"),
         Description("Walk Speed")]
         public float WalkSpeed
         {

@@ -212,8 +212,8 @@ namespace Syriren.Game.Actor
 
 				if (direction.Length() == 0.0f && InputManager.Singleton.IsMouseLeftClicked() == true)
 				{
-					if (m_controller.GetControllerType() == InputManager.InputType.KeyboardMouse 
-						|| m_controller.GetControllerType() == InputManager.InputType.XBox360)
+					if (m_controller.GetControllerType() == InputManager.InputType.Keyboard1 
+						|| m_controller.GetControllerType() == InputManager.InputType.Joystick1)
 					{
 						// Convert mous click to movement direction
 						Vector2 vTransToCamera = Position2D - Scene2d.Active.GameCamera.Position2D;
@@ -534,7 +534,7 @@ namespace Syriren.Game.Actor
 				{
 					ContextManager  contextManager = ContextManager.Singleton();
 
-					if (contextManager.Fadestate == ContextManager.FadeState.FadedOut)
+					if (contextManager.Fadestate == ContextManager.FadeState.FS_FadedOut)
 					{
 						SetDirection(PlayerDirection.Up);
 
@@ -545,7 +545,7 @@ namespace Syriren.Game.Actor
 
 						contextManager.RequestFadeIn(1.0);
 					}
-					else if (contextManager.Fadestate == ContextManager.FadeState.FadedIn)
+					else if (contextManager.Fadestate == ContextManager.FadeState.FS_FadedIn)
 					{
 						GameInfo.Singleton.Save.m_amuletPickedUp[2] = true;
 						Scene2d.Active.DialogBox.Play(LocManager.Singleton.GetString(64), 

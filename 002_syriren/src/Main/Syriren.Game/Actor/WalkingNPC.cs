@@ -13,7 +13,7 @@ namespace Syriren.Game.Actor
     {
         private Microsoft.Xna.Framework.Rectangle m_walkZone = new Rectangle(0, 0, int.MaxValue, int.MaxValue);
         [Description("Zone allowed to walk")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.InstanceBased)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Instance)]
         [Category("Instance")]
         public Rectangle WalkZone
         {

@@ -233,7 +233,7 @@ namespace Syriren.Game.Menu
                 case FSM.StateStep.Update:
                     ContextManager l_contextManager = ContextManager.Singleton();
 
-                    if (l_contextManager.Fadestate == ContextManager.FadeState.FADED_OUT)
+                    if (l_contextManager.Fadestate == ContextManager.FadeState.FS_FadedOut)
                     {
                         ++m_iCurrentScreen;
 
@@ -242,7 +242,7 @@ namespace Syriren.Game.Menu
                         LoadPage();
                         l_contextManager.RequestFadeIn(1.0);
                     }
-                    else if (l_contextManager.Fadestate == ContextManager.FadeState.FADED_IN)
+                    else if (l_contextManager.Fadestate == ContextManager.FadeState.FS_FadedIn)
                     {
                         m_fsm.ChangeState(StateShowPage);
                     }

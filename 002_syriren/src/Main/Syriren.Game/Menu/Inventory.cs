@@ -263,7 +263,7 @@ namespace Syriren.Game.Menu
                     }
                     else
                     {
-                        ContextManager.Singleton().Popup.Show(LocManager.Singleton.GetString((uint)LocManager.TextIDs.POPUP_BACK_TO_MAP), PopupType.YES_NO, BackToMap, INVENTORY_POPUP_POS);
+                        ContextManager.Singleton().Popup.Show(LocManager.Singleton.GetString((uint)LocManager.TextIDs.POPUP_BACK_TO_MAP), PopupType.YesNo, BackToMap, INVENTORY_POPUP_POS);
                     }
 
                     break;
@@ -284,7 +284,7 @@ namespace Syriren.Game.Menu
                     }
                     else
                     {
-                        ContextManager.Singleton().Popup.Show(LocManager.Singleton.GetString((uint)LocManager.TextIDs.POPUP_QUIT_WORLD), PopupType.YES_NO, QuitWorld, INVENTORY_POPUP_POS);
+                        ContextManager.Singleton().Popup.Show(LocManager.Singleton.GetString((uint)LocManager.TextIDs.POPUP_QUIT_WORLD), PopupType.YesNo, QuitWorld, INVENTORY_POPUP_POS);
                     }
                     break;
             }

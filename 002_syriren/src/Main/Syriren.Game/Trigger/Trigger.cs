@@ -14,7 +14,7 @@ namespace Syriren.Game.Trigger
     {
         private Microsoft.Xna.Framework.Rectangle m_zone = new Rectangle(-10, -10, 20, 20);
         [Description("Zone to trigger")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.InstanceBased)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Instance)]
         [Category("Instance")]
         public Rectangle Zone
         {

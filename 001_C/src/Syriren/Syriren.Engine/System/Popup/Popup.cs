@@ -11,7 +11,6 @@ namespace Syriren.Engine.System.Popup
     public enum PopupType
     {
         YesNo,
-        YES_NO = YesNo,
     }
 
     public delegate void PopupChoiceCallback(bool i_bYes);

@@ -9,7 +9,7 @@ namespace Syriren.Game.Actor.Enemy
 	{
 		[global::System.ComponentModel.Description("Zone allowed to teleport")]
 		[global::System.ComponentModel.Category("Instance")]
-		[global::Syriren.Engine.GameObjectAttributes(global::Syriren.Engine.GameObjectAttributes.PropertyScope.Instance)]
+		[global::Syriren.Engine.GameObjectAttributes(global::Syriren.Engine.GameObjectAttributes.PropertyScope.PS_Instance)]
 		public global::Microsoft.Xna.Framework.Rectangle TeleportZone
 		{
 			get

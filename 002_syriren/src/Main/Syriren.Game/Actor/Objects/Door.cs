@@ -56,7 +56,7 @@ namespace Syriren.Game.Actor.Objects
 		//-- Data
 
         [Description("Radius to start attracting the ball")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
         [Category("Class")]
         public float BallAttractZone
         {
@@ -64,7 +64,7 @@ namespace Syriren.Game.Actor.Objects
             set { m_ballAttractZone = value; }
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
         [Category("Class")]
         [Description("Requires a key to open")]
         public bool LockedDoor
@@ -75,7 +75,7 @@ namespace Syriren.Game.Actor.Objects
 
         [Description("Once done with next level, come back here.")]
         [Category("Instance")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.INSTANCE_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Instance)]
         public bool ReturnToLevel
         {
             get { return m_bReturnHere; }
@@ -84,7 +84,7 @@ namespace Syriren.Game.Actor.Objects
 
         [Description("Start sacred path.")]
         [Category("Instance")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.INSTANCE_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Instance)]
         public bool SacredPath
         {
             get { return m_bSacredPath; }
@@ -93,7 +93,7 @@ namespace Syriren.Game.Actor.Objects
 
         [Category("Instance")]
         [Description("Level to transition to")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.INSTANCE_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Instance)]
         public string GoToLevel
         {
             get { return m_sGotoLevel; }
@@ -101,7 +101,7 @@ namespace Syriren.Game.Actor.Objects
         }
 
         [Category("Instance")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.INSTANCE_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Instance)]
         [TypeConverter(typeof(EnumTypeConverter))]
         [Description("Door direction")]
         [EnumType(typeof(Door.Direction))]
@@ -151,7 +151,7 @@ namespace Syriren.Game.Actor.Objects
         }
         
         [Description("Door to teleport ball to")]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.INSTANCE_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Instance)]
         [Category("Instance")]
         public GameObjectLink WarpToDoor
         {

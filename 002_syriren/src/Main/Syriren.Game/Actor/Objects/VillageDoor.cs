@@ -27,7 +27,7 @@ namespace Syriren.Game.Actor.Objects
     {
         private string m_sGotoLevel = "";
 
-        [CategoryAttribute("Instance"),DescriptionAttribute("Level to transition to"),GameObjectAttributes(GameObjectAttributes.PropertyScope.OBJECT_SPECIFIC)]
+        [CategoryAttribute("Instance"),DescriptionAttribute("Level to transition to"),GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Instance)]
         public string GoToLevel
         {
             get

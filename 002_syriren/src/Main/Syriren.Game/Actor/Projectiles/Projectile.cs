@@ -38,7 +38,7 @@ namespace Syriren.Game.Actor.Projectiles
 
 		// Declaration in Syriren file
 		private float m_fSpeed = 100.0f;
-		[Category("Class"), Description("Travel speed"), GameObjectAttributes(GameObjectAttributes.PropertyScope.TEMPLATE)]
+		[Category("Class"), Description("Travel speed"), GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class)]
 		public float Speed
 		{
 			get
@@ -55,7 +55,7 @@ namespace Syriren.Game.Actor.Projectiles
 		private ProjectileTypes m_type;
 		[Category("Class"), 
 		 Description("Type of projectile"), 
-		 GameObjectAttributes(GameObjectAttributes.PropertyScope.TEMPLATE), 
+		 GameObjectAttributes(GameObjectAttributes.PropertyScope.PS_Class), 
 		 TypeConverter(typeof(EnumTypeConverter)),
 		 EnumType(typeof(ProjectileTypes))]
 		public int ProjectileType

@@ -229,7 +229,7 @@ namespace Syriren.Game.Menu.Control
                             }
                             else
                             {
-                                ContextManager.Singleton().Popup.Show(LocManager.Singleton.GetString(48), PopupType.YES_NO, QuitWorld);
+                                ContextManager.Singleton().Popup.Show(LocManager.Singleton.GetString(48), PopupType.YesNo, QuitWorld);
                             }
                         }
                         break;
