@@ -14,7 +14,6 @@ using Syriren.System.Helper;
 using Syriren;
 using Syriren.Engine.System;
 using FarseerPhysics.Dynamics;
-using FarseerPhysic = FarseerPhysics.Factories;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Collision.Shapes;
 

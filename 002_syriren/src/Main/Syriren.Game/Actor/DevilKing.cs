@@ -14,7 +14,6 @@ using Syriren.Game.Actor.Enemy;
 using FarseerPhysics.Collision;
 using Syriren.Engine.Effects;
 using Syriren.Engine.Audio;
-using FarseerPhysics.Factories;
 using Syriren.Engine.System.Achievements;
 using FSM = Syriren.System.FSM;
 

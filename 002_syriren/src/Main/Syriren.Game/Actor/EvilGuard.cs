@@ -19,7 +19,6 @@ using Syriren.Game.Actor.Objects;
 using Syriren.Game.Actor.Enemy;
 using Syriren.Game.HUD;
 using FarseerPhysics.Dynamics;
-using FarseerPhysic = FarseerPhysics.Factories;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Dynamics.Joints;

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FarseerPhysics.Dynamics;
-using FarseerPhysics.Factories;
 using Syriren;
 using Syriren.Engine;
 using Syriren.Engine.Audio;
